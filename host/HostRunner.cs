@@ -1,0 +1,230 @@
+// The host's commands: run frames, press keys, click UI methods, fill fields and show what the game holds.
+using System;
+using System.Collections;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Host
+{
+    public class HostRunner
+    {
+        const BindingFlags Members = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
+
+        public bool Finished { get; private set; }
+
+        /// <summary>Starts the player: a fresh engine, the scenes registered, "Loader" loaded.</summary>
+        public void Start()
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
+            Scenes.Register();
+            Engine.Reset();
+            Engine.LoadScene("Loader");
+        }
+
+        public void Frames(int n)
+        {
+            for (int i = 0; i < n && !Engine.quitRequested; i++) Engine.RunFrame();
+            Finished |= Engine.quitRequested;
+        }
+
+        /// <summary>Runs one command line; a mistake prints one line and the host goes on.</summary>
+        public void Execute(string line)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return;
+            Console.WriteLine("> " + line);
+            string[] parts = line.Split(new[] { ' ' }, 2);
+            string rest = parts.Length > 1 ? parts[1].Trim() : "";
+            try
+            {
+                switch (parts[0])
+                {
+                    case "frames": Frames(int.Parse(rest, CultureInfo.InvariantCulture)); break;
+                    case "wait": Frames((int)Math.Ceiling(float.Parse(rest, CultureInfo.InvariantCulture) / Time.frameStep - 1e-3)); break;
+                    case "key": Input.PressKey(Key(rest)); Frames(1); Input.ReleaseKey(Key(rest)); break;
+                    case "hold": Input.PressKey(Key(rest)); break;
+                    case "release": Input.ReleaseKey(Key(rest)); break;
+                    case "mouse":
+                        string[] xy = rest.Split(' ');
+                        Input.SetMousePosition(new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f));
+                        break;
+                    case "click": Click(rest); break;
+                    case "type": Fill(rest, true); break;
+                    case "toggle": Fill(rest, false); break;
+                    case "set": Fill(rest, false); break;
+                    case "show": Show(rest); break;
+                    case "scene": SceneManager.LoadScene(rest); Frames(1); break;
+                    case "quit": Application.Quit(); Finished = true; break;
+                    default: Console.WriteLine("unknown command: " + parts[0]); break;
+                }
+            }
+            catch (HostError e) { Console.WriteLine(e.Message); }
+            catch (FormatException) { Console.WriteLine("bad number in: " + line); }
+            catch (Exception e) when (e is TargetInvocationException && e.InnerException != null)
+            {
+                Debug.LogException(e.InnerException);
+            }
+        }
+
+        class HostError : Exception
+        {
+            public HostError(string message) : base(message) { }
+        }
+
+        static KeyCode Key(string name)
+        {
+            KeyCode k;
+            if (!Enum.TryParse(name, true, out k)) throw new HostError("unknown key: " + name);
+            return k;
+        }
+
+        static Type FindType(string name)
+        {
+            Type[] types = typeof(Engine).Assembly.GetTypes();
+            Type t = types.FirstOrDefault(x => x.FullName == name) ?? types.FirstOrDefault(x => x.Name == name && typeof(Object).IsAssignableFrom(x))
+                     ?? types.FirstOrDefault(x => x.Name == name);
+            if (t == null) throw new HostError("no type " + name);
+            return t;
+        }
+
+        /// <summary>The object a path such as Type.member.member leads to; the member before the last, with the last name.</summary>
+        static object Resolve(string path, out MemberInfo last, out object owner)
+        {
+            string[] names = path.Split('.');
+            Type type = FindType(names[0]);
+            object current = null;
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                current = Object.FindObjectOfType(type);
+                if (current == null && names.Length > 1 && Member(type, names[1]) != null && !IsStatic(Member(type, names[1])))
+                    throw new HostError("no active " + type.Name);
+            }
+            owner = current;
+            last = null;
+            for (int i = 1; i < names.Length; i++)
+            {
+                Type t = current != null ? current.GetType() : type;
+                MemberInfo m = Member(t, names[i]);
+                if (m == null) throw new HostError("no member " + t.Name + "." + names[i]);
+                owner = current;
+                last = m;
+                current = Get(m, IsStatic(m) ? null : current);
+                if (current == null && i < names.Length - 1) throw new HostError(names[i] + " is null");
+            }
+            return current;
+        }
+
+        static MemberInfo Member(Type t, string name)
+        {
+            return (MemberInfo)t.GetField(name, Members) ?? t.GetProperty(name, Members);
+        }
+
+        static bool IsStatic(MemberInfo m)
+        {
+            FieldInfo f = m as FieldInfo;
+            return f != null ? f.IsStatic : ((PropertyInfo)m).GetMethod.IsStatic;
+        }
+
+        static object Get(MemberInfo m, object target)
+        {
+            FieldInfo f = m as FieldInfo;
+            return f != null ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
+        }
+
+        static void SetMember(MemberInfo m, object target, string text)
+        {
+            FieldInfo f = m as FieldInfo;
+            Type t = f != null ? f.FieldType : ((PropertyInfo)m).PropertyType;
+            object v = Convert(text, t);
+            if (f != null) f.SetValue(target, v); else ((PropertyInfo)m).SetValue(target, v);
+        }
+
+        static object Convert(string text, Type t)
+        {
+            if (t == typeof(string)) return text;
+            if (t.IsEnum) return Enum.Parse(t, text, true);
+            if (t == typeof(bool)) return text == "on" || text == "1" || text.ToLowerInvariant() == "true";
+            return System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
+        }
+
+        void Click(string rest)
+        {
+            string[] parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            int dot = parts[0].LastIndexOf('.');
+            if (dot < 0) throw new HostError("click needs Type.Method");
+            Type type = FindType(parts[0].Substring(0, dot));
+            string name = parts[0].Substring(dot + 1);
+            string[] args = parts.Skip(1).ToArray();
+            MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
+                .FirstOrDefault(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
+            if (method == null) throw new HostError("no method " + type.Name + "." + name + " taking " + args.Length + " arguments");
+            object target = null;
+            if (!method.IsStatic)
+            {
+                target = Object.FindObjectsOfType(type).FirstOrDefault(o => !(o is Behaviour) || ((Behaviour)o).enabled);
+                if (target == null) throw new HostError("no active " + type.Name);
+            }
+            ParameterInfo[] ps = method.GetParameters();
+            object[] values = ps.Select((p, i) => i < args.Length ? Convert(args[i], p.ParameterType) : p.DefaultValue).ToArray();
+            method.Invoke(target, values);
+        }
+
+        /// <summary>type, toggle and set: fill the control held in Type.field, raising its events, or set a plain value.</summary>
+        void Fill(string rest, bool endEdit)
+        {
+            string[] parts = rest.Split(new[] { ' ' }, 2);
+            string text = parts.Length > 1 ? parts[1] : "";
+            MemberInfo member;
+            object owner;
+            object held = Resolve(parts[0], out member, out owner);
+            if (held is InputField) { ((InputField)held).text = text; if (endEdit) ((InputField)held).onEndEdit.Invoke(text); }
+            else if (held is TMP_InputField) { ((TMP_InputField)held).text = text; if (endEdit) ((TMP_InputField)held).onEndEdit.Invoke(text); }
+            else if (held is Toggle) ((Toggle)held).isOn = (bool)Convert(text, typeof(bool));
+            else if (held is Slider) ((Slider)held).value = float.Parse(text, CultureInfo.InvariantCulture);
+            else if (held is Dropdown) ((Dropdown)held).value = int.Parse(text, CultureInfo.InvariantCulture);
+            else if (member != null) SetMember(member, IsStatic(member) ? null : owner, text);
+            else throw new HostError("nothing to fill at " + parts[0]);
+        }
+
+        void Show(string path)
+        {
+            MemberInfo member;
+            object owner;
+            object v = Resolve(path, out member, out owner);
+            Console.WriteLine(path + " = " + Describe(v));
+        }
+
+        static string Describe(object v)
+        {
+            if (v == null || (v is Object && !(Object)v)) return "null";
+            if (v is Text) return "\"" + ((Text)v).text + "\"";
+            if (v is TMP_Text) return "\"" + ((TMP_Text)v).text + "\"";
+            if (v is InputField) return "\"" + ((InputField)v).text + "\"";
+            if (v is TMP_InputField) return "\"" + ((TMP_InputField)v).text + "\"";
+            if (v is Toggle) return ((Toggle)v).isOn ? "on" : "off";
+            if (v is Slider) return ((Slider)v).value.ToString(CultureInfo.InvariantCulture);
+            if (v is Dropdown)
+            {
+                Dropdown d = (Dropdown)v;
+                return d.value + (d.value < d.options.Count ? " (" + d.options[d.value].text + ")" : "");
+            }
+            if (v is Transform) return ((Transform)v).name + " at " + ((Transform)v).position;
+            if (v is GameObject) return ((GameObject)v).name + (((GameObject)v).activeInHierarchy ? " (active)" : " (inactive)");
+            if (v is string) return "\"" + v + "\"";
+            if (v is IEnumerable)
+            {
+                object[] items = ((IEnumerable)v).Cast<object>().ToArray();
+                return items.Length + " [" + string.Join(", ", items.Select(Describe)) + "]";
+            }
+            return System.Convert.ToString(v, CultureInfo.InvariantCulture);
+        }
+    }
+}
