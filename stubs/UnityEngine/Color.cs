@@ -1,4 +1,4 @@
-// Stand-in for the engine (UnityEngine): colours.
+// Stand-in for the engine (UnityEngine): colours, and their HTML form.
 using System;
 
 namespace UnityEngine
@@ -52,5 +52,15 @@ namespace UnityEngine
         public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
 
         static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
+    }
+
+    public static class ColorUtility
+    {
+        /// <summary>"RRGGBBAA" in upper-case hex.</summary>
+        public static string ToHtmlStringRGBA(Color color)
+        {
+            Color32 c = color;
+            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2") + c.a.ToString("X2");
+        }
     }
 }

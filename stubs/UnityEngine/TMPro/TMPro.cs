@@ -12,6 +12,9 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
+    /// <summary>Text in the world rather than on a canvas.</summary>
+    public class TextMeshPro : TMP_Text { }
+
     public class TMP_InputField : Selectable
     {
         public class OnChangeEvent : UnityEvent<string> { }
@@ -32,5 +35,8 @@ namespace TMPro
                 onValueChanged.Invoke(v);
             }
         }
+
+        /// <summary>The host types whole texts at once, so no field is ever being typed in.</summary>
+        public bool isFocused { get { return false; } }
     }
 }

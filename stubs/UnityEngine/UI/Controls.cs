@@ -1,4 +1,5 @@
 // Stand-in for the engine (UnityEngine.UI): UI controls as plain state holders; setters raise their events.
+// A control's target graphic and a scroll view's scrollbar, when the scene sets none, are the ones under it.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -14,6 +15,21 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+        public RectTransform rectTransform { get { return (RectTransform)transform; } }
+    }
+
+    public class Image : Graphic
+    {
+        float m_FillAmount = 1f;
+
+        public Sprite sprite { get; set; }
+        public float fillAmount { get { return m_FillAmount; } set { m_FillAmount = Mathf.Clamp01(value); } }
+    }
+
+    public class RawImage : Graphic
+    {
+        public Texture texture { get; set; }
     }
 
     public class Text : Graphic
@@ -21,9 +37,40 @@ namespace UnityEngine.UI
         public virtual string text { get; set; } = "";
     }
 
+    public struct ColorBlock
+    {
+        public Color normalColor { get; set; }
+    }
+
     public class Selectable : UIBehaviour
     {
+        Graphic m_TargetGraphic;
+
         public bool interactable { get; set; } = true;
+        public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white };
+        public Graphic targetGraphic
+        {
+            get { if (m_TargetGraphic == null) m_TargetGraphic = GetComponentInChildren<Graphic>(); return m_TargetGraphic; }
+            set { m_TargetGraphic = value; }
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        float m_Value;
+
+        public float value { get { return m_Value; } set { m_Value = Mathf.Clamp01(value); } }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        Scrollbar m_Vertical;
+
+        public Scrollbar verticalScrollbar
+        {
+            get { if (m_Vertical == null) m_Vertical = GetComponentInChildren<Scrollbar>(); return m_Vertical; }
+            set { m_Vertical = value; }
+        }
     }
 
     public class Button : Selectable
@@ -102,6 +149,9 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
+
+        public void ClearOptions() { options.Clear(); }
+        public void AddOptions(List<OptionData> newOptions) { options.AddRange(newOptions); }
     }
 
     public class InputField : Selectable
@@ -124,5 +174,24 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
+
+        /// <summary>True from selecting or activating the field until it is deactivated.</summary>
+        public bool isFocused { get; private set; }
+
+        public void Select() { isFocused = true; }
+        public void ActivateInputField() { isFocused = true; }
+        public void DeactivateInputField() { isFocused = false; }
+    }
+}
+
+namespace UnityEngine
+{
+    public class Canvas : Behaviour { }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
     }
 }
