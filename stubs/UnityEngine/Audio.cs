@@ -5,6 +5,12 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         AudioClip() { }
+
+        /// <summary>A clip of that name; its samples are not kept.</summary>
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip { name = name };
+        }
     }
 
     public class AudioSource : Behaviour
