@@ -69,7 +69,8 @@ namespace UnityEngine
         }
 
         /// <summary>Moves by the motion, one axis at a time (up/down first), stopping against each solid box
-        /// it would enter, so it slides along walls and stands on the ground.</summary>
+        /// it would enter (not its own, nor those it is already in), so it slides along walls and stands on
+        /// the ground.</summary>
         public void Move(Vector3 motion)
         {
             for (int axis = 1; axis < 4; axis++)
@@ -80,7 +81,7 @@ namespace UnityEngine
                 float d = Mathf.Abs(motion[a]), sign = Mathf.Sign(motion[a]);
                 foreach (Collider c in Physics.Colliders())
                 {
-                    if (c == this || c.isTrigger) continue;
+                    if (c.isTrigger || c.transform.IsChildOf(transform)) continue;
                     Bounds b = c.bounds;
                     b.extents += self.extents;
                     bool across = true;

@@ -166,6 +166,8 @@ namespace UnityEngine
         internal Texture2D texture;
         internal Rect rect;
 
+        Sprite() { }
+
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             return new Sprite { texture = texture, rect = rect, name = texture == null ? "" : texture.name };
