@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Rewired;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -52,6 +53,14 @@ namespace Host
                     case "key": Input.PressKey(Key(rest)); Frames(1); Input.ReleaseKey(Key(rest)); break;
                     case "hold": Input.PressKey(Key(rest)); break;
                     case "release": Input.ReleaseKey(Key(rest)); break;
+                    case "action": ReInput.PressAction(rest); Frames(1); ReInput.ReleaseAction(rest); break;
+                    case "hold-action": ReInput.PressAction(rest); break;
+                    case "release-action": ReInput.ReleaseAction(rest); break;
+                    case "axis":
+                        string[] av = rest.Split(' ');
+                        if (av.Length != 2) throw new HostError("axis needs an action and a value");
+                        ReInput.SetAxis(av[0], float.Parse(av[1], CultureInfo.InvariantCulture));
+                        break;
                     case "mouse":
                         string[] xy = rest.Split(' ');
                         Input.SetMousePosition(new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0f));
