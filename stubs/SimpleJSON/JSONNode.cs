@@ -9,7 +9,7 @@ using System.Text.Json;
 
 namespace SimpleJSON
 {
-    public enum JSONBinaryTag { Array = 1, Value = 3 }
+    public enum JSONBinaryTag { Array, Value }
 
     public class JSONNode
     {
@@ -50,16 +50,16 @@ namespace SimpleJSON
     {
         static readonly JsonSerializerOptions quoting = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-        public string Value;
+        readonly string m_Data;
 
-        public JSONData(string aData) { Value = aData; }
+        public JSONData(string aData) { m_Data = aData; }
 
-        public override string ToString() { return JsonSerializer.Serialize(Value, quoting); }
+        public override string ToString() { return JsonSerializer.Serialize(m_Data, quoting); }
 
         public override void Serialize(BinaryWriter aWriter)
         {
             aWriter.Write((byte)JSONBinaryTag.Value);
-            aWriter.Write(Value);
+            aWriter.Write(m_Data);
         }
     }
 
