@@ -30,6 +30,16 @@ namespace UnityEngine
 
         Texture2D() : this(2, 2) { }
 
+        public Color[] GetPixels() { return System.Array.ConvertAll(pixels, c => (Color)c); }
+        public void SetPixels(Color[] colors) { pixels = System.Array.ConvertAll(colors, c => (Color32)c); }
+        public bool Resize(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color32[width * height];
+            return true;
+        }
+
         /// <summary>Sends the pixels to the graphics card: nothing to do here.</summary>
         public void Apply() { }
 
