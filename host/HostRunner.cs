@@ -9,6 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Object = UnityEngine.Object;
 
 namespace Host
@@ -61,6 +62,13 @@ namespace Host
                     case "toggle": Fill(rest, false); break;
                     case "set": Fill(rest, false); break;
                     case "show": Show(rest); break;
+                    case "room": AddRoom(rest); break;
+                    case "player-joins":
+                        if (PhotonServer.PlayerJoins(rest) == null) Console.WriteLine("no player can join: not in an online room, or it is full");
+                        break;
+                    case "player-leaves":
+                        if (!PhotonServer.PlayerLeaves(rest)) Console.WriteLine("no other player " + rest + " in the room");
+                        break;
                     case "scene": SceneManager.LoadScene(rest); Frames(1); break;
                     case "quit": Application.Quit(); Finished = true; break;
                     default: Console.WriteLine("unknown command: " + parts[0]); break;
@@ -153,6 +161,26 @@ namespace Host
             if (t.IsEnum) return Enum.Parse(t, text, true);
             if (t == typeof(bool)) return text == "on" || text == "1" || text.ToLowerInvariant() == "true";
             return System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>room NAME key=value...: a room another player made; values are int, then bool, else text;
+        /// max=N sets its max players (10 when not given).</summary>
+        static void AddRoom(string rest)
+        {
+            string[] parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) throw new HostError("room needs a NAME");
+            Hashtable properties = new Hashtable();
+            int max = 10;
+            foreach (string pair in parts.Skip(1))
+            {
+                int eq = pair.IndexOf('='), i;
+                bool b;
+                if (eq < 1) throw new HostError("room property needs key=value: " + pair);
+                string key = pair.Substring(0, eq), text = pair.Substring(eq + 1);
+                object value = int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? (object)i : bool.TryParse(text, out b) ? (object)b : text;
+                if (key == "max") max = i; else properties[key] = value;
+            }
+            if (!PhotonServer.AddRoom(parts[0], properties, max)) Console.WriteLine("room " + parts[0] + " exists already");
         }
 
         void Click(string rest)
