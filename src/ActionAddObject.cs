@@ -51,7 +51,7 @@ public class ActionAddObject : IUndoableAndRedoableAction
         addingObjectInScene.boolean = _addingPrefab.boolean;
         addingObjectInScene.color = _addingPrefab.color;
         // Runs after the id, transform and values are set, so it acts on the final values.
-        if(addingObjectInScene.specialSerialization != SpecialSerialization.None)
+        if(addingObjectInScene.specialSerialization != EditableSpecialSerialization.None)
         {
             addingObjectInScene.ExecuteSpecialSerializers();
         }
@@ -82,7 +82,7 @@ public class ActionAddObject : IUndoableAndRedoableAction
         addingObjectInScene.floatThree = _addingPrefab.floatThree;
         addingObjectInScene.boolean = _addingPrefab.boolean;
         addingObjectInScene.color = _addingPrefab.color;
-        if (addingObjectInScene.specialSerialization != SpecialSerialization.None)
+        if (addingObjectInScene.specialSerialization != EditableSpecialSerialization.None)
         {
             addingObjectInScene.ExecuteSpecialSerializers();
         }

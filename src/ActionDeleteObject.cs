@@ -66,7 +66,7 @@ public class ActionDeleteObject : IUndoableAndRedoableAction
                 obj.floatThree = floatthree[i];
                 obj.boolean = boolean[i];
                 obj.color = color[i];
-                if (obj.specialSerialization != SpecialSerialization.None)
+                if (obj.specialSerialization != EditableSpecialSerialization.None)
                 {
                     obj.ExecuteSpecialSerializers();
                 }

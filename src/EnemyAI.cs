@@ -167,7 +167,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
     private bool isStuck
     {
         get {
-            if (myPlayerManager != null && myPlayerManager.state != CPlayerManager.State.assembled)
+            if (myPlayerManager != null && myPlayerManager.state != PlayerState.Live)
             {
                 return false;
             }
@@ -199,7 +199,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
         }
         if ( target && CPlayerManager.playersDict.ContainsKey( target ) )
         {
-            if ( CPlayerManager.playersDict[target].state == CPlayerManager.State.assembled )
+            if ( CPlayerManager.playersDict[target].state == PlayerState.Live )
             {
                 // Toggles instead of setting to true, so firing comes in on and off bursts across
                 // successive decisions.
@@ -236,7 +236,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
 
     void FixedUpdate()
     {
-        if ( myPlayerManager != null && myPlayerManager.state != CPlayerManager.State.assembled )
+        if ( myPlayerManager != null && myPlayerManager.state != PlayerState.Live )
         {
             return;
         }
@@ -256,7 +256,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
             return;
         }
 
-        if (myPlayerManager != null && myPlayerManager.state != CPlayerManager.State.assembled)
+        if (myPlayerManager != null && myPlayerManager.state != PlayerState.Live)
         {
             return;
         }
@@ -441,7 +441,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
                         
                         if ( manager.Team != myPlayerManager.Team )
                         {
-                            if ( !Get.IntervalElapsedSince( manager.lastTimeMoved, 0.4f ) && manager.state == CPlayerManager.State.assembled )
+                            if ( !Get.IntervalElapsedSince( manager.lastTimeMoved, 0.4f ) && manager.state == PlayerState.Live )
                             {
                                 ViewedMoving.Add( manager );
                             }
@@ -457,7 +457,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
                     }
                     else
                     {
-                        if ( !Get.IntervalElapsedSince( manager.lastTimeMoved, 0.4f ) && manager.state == CPlayerManager.State.assembled )
+                        if ( !Get.IntervalElapsedSince( manager.lastTimeMoved, 0.4f ) && manager.state == PlayerState.Live )
                         {
                             ViewedMoving.Add( manager );
                         }
@@ -479,7 +479,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
             {
                 // Movers are dropped when they leave view or are no longer assembled; null entries
                 // are left in place.
-                if ( ( manager != null && !CurrentlyInView.Contains( manager.transform ) ) || manager != null && manager.state != CPlayerManager.State.assembled )
+                if ( ( manager != null && !CurrentlyInView.Contains( manager.transform ) ) || manager != null && manager.state != PlayerState.Live )
                 {
                     removeFromMoving.Add( manager );
                 }

@@ -23,7 +23,7 @@ public class KillOnTouch : MonoBehaviour
 			WhatTheBox.CPlayerManager player = WhatTheBox.CPlayerManager.playersDict[collision.transform];
 			// Inactive players and players at zero health are skipped, so a dead player takes no
 			// further hits.
-			if(player != null && player.state == WhatTheBox.CPlayerManager.PlayerState.Active && player.Health > 0)
+			if(player != null && player.state == WhatTheBox.PlayerState.Live && player.Health > 0)
 			{
 				player.TakeDamage( 50, -1);
 			}
@@ -40,7 +40,7 @@ public class KillOnTouch : MonoBehaviour
         if(WhatTheBox.CPlayerManager.playersDict.ContainsKey(collision.transform))
 		{
 			WhatTheBox.CPlayerManager player = WhatTheBox.CPlayerManager.playersDict[collision.transform];
-			if(player != null && player.state == WhatTheBox.CPlayerManager.PlayerState.Active  && player.Health > 0)
+			if(player != null && player.state == WhatTheBox.PlayerState.Live  && player.Health > 0)
 			{
 				player.TakeDamage( 50, -1);
 			}

@@ -117,7 +117,7 @@ public class LevelSerializer : MonoBehaviour
     {
         UGCQueryHandle_t m_workshopItemQuery = SteamUGC.CreateQueryUGCDetailsRequest(new PublishedFileId_t[] { field }, 1);
 
-        Execute(SteamUGC.SendQueryUGCRequest(m_workshopItemQuery), OnSpecificItemCallCompleted);
+        Execute<SteamUGCQueryCompleted_t>(SteamUGC.SendQueryUGCRequest(m_workshopItemQuery), OnSpecificItemCallCompleted);
     }
 
     void OnSpecificItemCallCompleted(SteamUGCQueryCompleted_t p_callback, bool p_bIOFailure)

@@ -201,7 +201,7 @@ namespace WhatTheBox
 				for (int i = 0; i < CPlayerManager.playersList.Count; i++)
 				{
 					// Only players in the NORMAL state count as live.
-					if (CPlayerManager.playersList[i].state == (byte)CPlayerManager.eState.NORMAL)
+					if (CPlayerManager.playersList[i].state == PlayerState.Live)
 					{
 						toReturn++;
 					}
@@ -1215,7 +1215,7 @@ namespace WhatTheBox
 
 					for (int i = 0; i < CPlayerManager.playersList.Count; i++)
 					{
-						if (CPlayerManager.playersList[i].state == (byte)CPlayerManager.eState.NORMAL)
+						if (CPlayerManager.playersList[i].state == PlayerState.Live)
 						{
 							livePlayers.Add(CPlayerManager.playersList[i]);
 						}

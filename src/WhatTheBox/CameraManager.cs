@@ -248,7 +248,7 @@ namespace WhatTheBox {
 				float minStickPower = 0.01f;
 				// While walking, the look rate rises to 0.025 once IntervalElapsedSince reports
 				// 0.8 s since lastTimeMovedMouse.
-				if(this.myPlayer != null && this.myPlayer.state == CPlayerManager.CharacterState.Walking) {
+				if(this.myPlayer != null && this.myPlayer.state == PlayerState.Live) {
 					if(Get.IntervalElapsedSince(myPlayer.lastTimeMovedMouse, 0.8f))
 						minStickPower = 0.025f;
 					else

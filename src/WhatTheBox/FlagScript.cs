@@ -188,7 +188,7 @@ namespace WhatTheBox
 
                     if (CPlayerManager.playersList[i].photonView.ownerId == Holder)
                     {
-                        if (CPlayerManager.playersList[i].state == CPlayerManager.State.Alive)
+                        if (CPlayerManager.playersList[i].state == PlayerState.Live)
                         {
                             // Every client follows the holder's BoxCutterAnim locally, which is
                             // why only the holder id is serialized while the flag is held.
@@ -250,7 +250,7 @@ namespace WhatTheBox
                 {
                     // Pickup requires the player to be alive, within 2, spawned over 3 s ago, and
                     // dead longer ago than the respawn time plus 3 s.
-                    if (CPlayerManager.playersList[i].state == CPlayerManager.State.Alive && Get.IsInRange(this.transform, CPlayerManager.playersList[i].transform, 2)
+                    if (CPlayerManager.playersList[i].state == PlayerState.Live && Get.IsInRange(this.transform, CPlayerManager.playersList[i].transform, 2)
                         && Get.IntervalElapsedSince(CPlayerManager.playersList[i].lastTimeSpawned, 3) && Get.IntervalElapsedSince(CPlayerManager.playersList[i].lastTimeDied, CGameManager.Instance.TimeRespawn + 3))
                     {
                         // A teammate's touch returns the flag only when it is away from base. The

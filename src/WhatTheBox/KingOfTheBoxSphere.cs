@@ -44,7 +44,7 @@ namespace WhatTheBox
                 CPlayerManager inRangePlayer = null;
 
                 for (int i = 0; i < CPlayerManager.playersList.Count; i++)
-                    if (Get.DistanceTo(CPlayerManager.playersList[i].transform, transform) < transform.localScale.x * 0.5f && CPlayerManager.playersList[i].state == CPlayerManager.State.Alive)
+                    if (Get.DistanceTo(CPlayerManager.playersList[i].transform, transform) < transform.localScale.x * 0.5f && CPlayerManager.playersList[i].state == PlayerState.Live)
                     {
                         // When exactly one player is counted, this holds that player.
                         inRangePlayer = CPlayerManager.playersList[i];

@@ -16,6 +16,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = true; }

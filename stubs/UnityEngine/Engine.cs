@@ -57,12 +57,14 @@ namespace UnityEngine
             return buildIndex >= 0 && buildIndex < sceneOrder.Count ? sceneOrder[buildIndex] : null;
         }
 
-        /// <summary>Destroys every object and starts the clock, input and saved settings afresh, then runs the
-        /// [RuntimeInitializeOnLoadMethod] methods as a starting player does.</summary>
+        /// <summary>Destroys every object, gives the game's static fields back their first values and starts the
+        /// clock, input and saved settings afresh, then runs the [RuntimeInitializeOnLoadMethod] methods: a
+        /// player starting anew.</summary>
         public static void Reset()
         {
             foreach (GameObject go in sceneObjects.ToArray())
                 if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
+            RestoreStatics();
             sceneObjects.Clear(); behaviours.Clear(); startQueue.Clear(); destroyQueue.Clear();
             invokes.Clear(); coroutines.Clear(); batch.Clear(); batchDepth = 0; templateObjects = null;
             pendingScene = null; fixedAccumulator = 0f; quitRequested = false;
@@ -74,6 +76,32 @@ namespace UnityEngine
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (!t.ContainsGenericParameters && m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null)
                         m.Invoke(null, null);
+        }
+
+        static Dictionary<FieldInfo, object> initialStatics;
+
+        /// <summary>The first time, runs every static constructor of the scripts and plug-ins and keeps a copy of
+        /// their static fields; afterwards puts copies of those first values back.</summary>
+        static void RestoreStatics()
+        {
+            bool first = initialStatics == null;
+            if (first)
+            {
+                initialStatics = new Dictionary<FieldInfo, object>();
+                foreach (Type t in typeof(Engine).Assembly.GetTypes())
+                {
+                    if (t.ContainsGenericParameters || (t.Namespace ?? "").StartsWith("UnityEngine") || t.Namespace == "TMPro") continue;
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsLiteral && !f.IsInitOnly) initialStatics[f] = null;
+                }
+            }
+            foreach (FieldInfo f in initialStatics.Keys.ToArray())
+            {
+                Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+                if (first) initialStatics[f] = DeepCopy(f.GetValue(null), map);
+                else f.SetValue(null, DeepCopy(initialStatics[f], map));
+            }
         }
 
         /// <summary>Loads a scene now, as the player does with the first scene.</summary>

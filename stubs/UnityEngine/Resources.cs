@@ -1,7 +1,8 @@
 // Stand-in for the engine (UnityEngine): Resources returns the prefab templates and assets that the host
-// registered by path, built on first load; else null.
+// registered by path, built on first load, or a text file of the game's Resources folder as a TextAsset; else null.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace UnityEngine
@@ -22,12 +23,19 @@ namespace UnityEngine
             Object o;
             if (loaded.TryGetValue(path, out o) && o) return o;
             Func<Object> builder;
-            if (!builders.TryGetValue(path, out builder)) return null;
+            if (!builders.TryGetValue(path, out builder)) return LoadTextFile(path);
             o = null;
             Engine.BuildTemplate(() => { o = builder(); return o as GameObject; });
             loaded[path] = o;
             return o;
         }
+        /// <summary>A text file in the Resources folder beside the game (path.txt) is a TextAsset.</summary>
+        static Object LoadTextFile(string path)
+        {
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
+            return File.Exists(file) ? loaded[path] = new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) } : null;
+        }
+
         public static T Load<T>(string path) where T : Object
         {
             Object o = Load(path);
