@@ -21,14 +21,14 @@ namespace Host
 
         public bool Finished { get; private set; }
 
-        /// <summary>Starts the player: a fresh engine, the scenes registered, "Loader" loaded.</summary>
-        public void Start()
+        /// <summary>Starts the player: a fresh engine, the scenes registered, the first scene ("Loader") loaded.</summary>
+        public void Start(string firstScene = "Loader")
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
             Scenes.Register();
             Engine.Reset();
-            Engine.LoadScene("Loader");
+            if (firstScene != null) Engine.LoadScene(firstScene);
         }
 
         public void Frames(int n)

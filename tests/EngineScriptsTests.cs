@@ -24,7 +24,7 @@ namespace Game.Tests
         [Fact]
         public void ShakeMovesItsTargetAndPutsItBack()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 Shake shake = new GameObject("box").AddComponent<Shake>();
                 shake.transform.localPosition = new Vector3(1f, 2f, 3f);
@@ -40,7 +40,7 @@ namespace Game.Tests
         [Fact]
         public void ShakeOnTheMainCameraReturnsToItsLocalOrigin()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 GameObject cam = new GameObject("cam");
                 cam.tag = "MainCamera";
@@ -56,7 +56,7 @@ namespace Game.Tests
         [Fact]
         public void BillboardCopiesTheMainCameraRotation()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 GameObject cam = new GameObject("Main Camera", typeof(Camera));
                 cam.tag = "MainCamera";
@@ -71,7 +71,7 @@ namespace Game.Tests
         [Fact]
         public void SliderTextShowsTheValueInItsColourOrTheZeroText()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 Slider slider = new GameObject("speed").AddComponent<Slider>();
                 slider.maxValue = 10f;
@@ -95,7 +95,7 @@ namespace Game.Tests
         [Fact]
         public void MonoSingletonFindsItsOneInstanceAndNoneOfTwo()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 Assert.Null(TestSingleton.Instance);
                 TestSingleton first = new GameObject("a").AddComponent<TestSingleton>();
@@ -111,7 +111,7 @@ namespace Game.Tests
         [Fact]
         public void RegistriesFollowEnableAndDisable()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 GameObject go = new GameObject("point", typeof(KingOfBoxPossiblePoint), typeof(TestForTheKnife));
                 Assert.Contains(go.GetComponent<KingOfBoxPossiblePoint>(), KingOfBoxPossiblePoint.points);
@@ -129,7 +129,7 @@ namespace Game.Tests
         [Fact]
         public void MapMarkersSetTheBoundsAtStart()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 MapMinMax min = new GameObject("min").AddComponent<MapMinMax>();
                 min.isMin = true;

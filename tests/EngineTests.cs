@@ -11,7 +11,7 @@ namespace Game.Tests
         [Fact]
         public void LightsGoOffBelowQualityTwoAndComeBack()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 DisableLightIfLow lamp = new GameObject("lamp", typeof(Light)).AddComponent<DisableLightIfLow>();
                 QualitySettings.SetQualityLevel(1);
@@ -26,7 +26,7 @@ namespace Game.Tests
         [Fact]
         public void TvScreensFollowTheTvOptionWhenEnabled()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 GameObject tv = new GameObject("tv");
                 tv.SetActive(false);
@@ -45,7 +45,7 @@ namespace Game.Tests
         [Fact]
         public void EachSceneLoadPlaysAnOrdinaryTrackNoneTwiceUntilAllHavePlayed()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 Engine.RegisterScene("Arena", () => { });
                 MusicManager music = new GameObject("music", typeof(AudioSource)).AddComponent<MusicManager>();

@@ -21,7 +21,7 @@ namespace Game.Tests
         [Fact]
         public void RandomYRotTurnsOnlyTheYawAndUndoesAndRedoesWithTheKeys()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 EditorSystems(host);
                 GameObject box = new GameObject("box");
@@ -41,7 +41,7 @@ namespace Game.Tests
         [Fact]
         public void TransformWithNumbersSetsThePoseAndTheGizmoFollowsUndoAndRedo()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 EditorSystems(host);
                 GameObject a = new GameObject("a"), b = new GameObject("b");
@@ -67,7 +67,7 @@ namespace Game.Tests
         [Fact]
         public void MirrorFlipsTheSelectionAcrossTheGizmoAndUndoes()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 EditorSystems(host);
                 GameObject a = new GameObject("a"), b = new GameObject("b");
@@ -89,7 +89,7 @@ namespace Game.Tests
         [Fact]
         public void AimBarTakesTheAmountLeftBeforeItStartedAndColoursTheCharge()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 AimUI.lastAimAmount = 0.3f;
                 AimUI aim = new GameObject("aim").AddComponent<AimUI>();
@@ -110,7 +110,7 @@ namespace Game.Tests
         [Fact]
         public void LabelsInTheEditorLookAtTheEditorCameraAfterHalfASecond()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 GameObject cam = new GameObject("Editor Camera", typeof(Camera), typeof(EditorCamera));
                 cam.tag = "MainCamera";
@@ -142,7 +142,7 @@ namespace Game.Tests
         [Fact]
         public void TvScreensFollowTheSavedSettingWhenEnabled()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 GameObject tv = new GameObject("tv");
                 tv.SetActive(false);
@@ -162,7 +162,7 @@ namespace Game.Tests
         [Fact]
         public void TimedRecycleReturnsTheSpawnedCopyToItsPool()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 GameObject prefab = Engine.BuildTemplate(() =>
                 {

@@ -16,11 +16,12 @@ namespace Game.Tests
         public readonly HostRunner Runner = new HostRunner();
         public readonly string DataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 
-        public TestHost()
+        /// <summary>A started player on the host's first scene, or on no scene at all (null).</summary>
+        public TestHost(string firstScene = "Loader")
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
             Console.SetOut(output);
-            Runner.Start();
+            Runner.Start(firstScene);
         }
 
         /// <summary>Runs host commands, one a line.</summary>

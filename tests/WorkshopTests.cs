@@ -31,7 +31,7 @@ namespace Game.Tests
         [Fact]
         public void OwnedSortingListsOnlyTheUsersItemsAndWhetherTheyAreInstalled()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 ulong me = SteamUser.GetSteamID().m_SteamID;
                 StoreItem(host, 1001, "Castle", me, true);
@@ -51,7 +51,7 @@ namespace Game.Tests
         [Fact]
         public void RequestsStayCountedUntilPrunedOnceAnsweredOrFailed()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 StoreItem(host, 1001, "Castle", SteamUser.GetSteamID().m_SteamID, true);
                 List<string> calls = new List<string>(), errors = new List<string>();
@@ -72,7 +72,7 @@ namespace Game.Tests
         [Fact]
         public void CancelledRequestsNeverCallBack()
         {
-            using (TestHost host = new TestHost())
+            using (TestHost host = new TestHost(null))
             {
                 List<string> calls = new List<string>();
                 WorkshopRequestList requests = new WorkshopRequestList(null);

@@ -523,10 +523,11 @@ namespace UnityEngine
                         yield return f;
         }
 
-        /// <summary>Fills each serialized field left null: a string gets "", a [Serializable] class a new
-        /// instance, an engine object the one of that type already in the scene, else a blank placeholder
-        /// (a prefab template where the field's name says "prefab"). Placeholders are filled the same way,
-        /// three levels deep at most.</summary>
+        /// <summary>Fills each serialized field left null: a string gets "", an array or list an empty one (their
+        /// items stay as the builder left them), a [Serializable] class a new instance, a script the one of that
+        /// type already in the scene, else (and always for engine components) a blank placeholder (a prefab
+        /// template where the field's name says "prefab"). Placeholders are filled the same way, three levels
+        /// deep at most.</summary>
         static void FillReferences(List<GameObject> objects, int depth)
         {
             int before = objects.Count;
@@ -539,6 +540,8 @@ namespace UnityEngine
                         if (f.GetValue(c) != null) continue;
                         Type t = f.FieldType;
                         if (t == typeof(string)) f.SetValue(c, "");
+                        else if (t.IsArray) f.SetValue(c, Array.CreateInstance(t.GetElementType(), 0));
+                        else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(t));
                         else if (typeof(Object).IsAssignableFrom(t))
                         {
                             if (depth < 3) f.SetValue(c, Placeholder(t, f.Name, c, objects, depth));
@@ -556,7 +559,7 @@ namespace UnityEngine
             bool wantsPrefab = fieldName.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
             if (typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject))
             {
-                if (t != typeof(GameObject) && !typeof(Transform).IsAssignableFrom(t) && !wantsPrefab)
+                if (t != typeof(GameObject) && !IsEngineType(t) && !wantsPrefab)
                 {
                     IEnumerable<GameObject> pool = templateObjects != null ? (IEnumerable<GameObject>)scope : SceneObjects();
                     foreach (GameObject go in pool)
@@ -590,8 +593,19 @@ namespace UnityEngine
             return o;
         }
 
+        /// <summary>Engine components (transforms, texts, buttons, colliders, ...) are wired one to a field in a
+        /// scene, so such a field gets a placeholder of its own; a script's field gets the script already there.</summary>
+        static bool IsEngineType(Type t)
+        {
+            string ns = t.Namespace ?? "";
+            return ns.StartsWith("UnityEngine") || ns == "TMPro";
+        }
+
+        /// <summary>The type a placeholder takes for a field: the field's own, or a concrete one under it. A field of a
+        /// bare base type (Object, Component, Behaviour, MonoBehaviour) names no kind of thing and stays null.</summary>
         static Type Concrete(Type t)
         {
+            if (t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)) return null;
             if (!t.IsAbstract && !t.IsInterface && (t.GetConstructor(AnyInstance, null, Type.EmptyTypes, null) != null || t == typeof(GameObject)))
                 return t;
             return t.Assembly.GetTypes().Where(s => t.IsAssignableFrom(s) && !s.IsAbstract && s.GetConstructor(AnyInstance, null, Type.EmptyTypes, null) != null)

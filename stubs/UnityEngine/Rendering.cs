@@ -11,6 +11,9 @@ namespace UnityEngine
 
         internal Material() { }
 
+        /// <summary>A material of the shader, as the host's scenes make them.</summary>
+        public Material(Shader shader) { name = shader.name; }
+
         internal Material(Material source)
         {
             name = source.name;
@@ -20,6 +23,11 @@ namespace UnityEngine
         public Color color { get { Color c; return colors.TryGetValue("_Color", out c) ? c : Color.white; } set { SetColor("_Color", value); } }
 
         public void SetColor(string name, Color value) { colors[name] = value; }
+    }
+
+    public class Shader : Object
+    {
+        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Mesh : Object
