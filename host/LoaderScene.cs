@@ -24,6 +24,7 @@ namespace Host
             GameObject cam = Go("Main Camera", null, typeof(Camera), typeof(PostProcessingBehaviour), typeof(Frost), typeof(PostProcessingEffectsControl));
             cam.tag = "MainCamera";
             Add<EventSystem>("EventSystem");
+            Add<ConsoleGUILogger>("Console");
             Add<DialogManager>("Dialog");
 
             CxLauncher launcher = Add<CxLauncher>("Launcher");

@@ -53,6 +53,13 @@ public class ConsoleGUILogger : MonoBehaviour
 
     void Update()
     {
+        if (Input.GetKeyDown(toggleKey))
+        {
+            show = !show;
+            screenText.gameObject.SetActive(show);
+            UpdateScreen();
+        }
+
         if (Application.isEditor)
         {
             if (Input.GetKeyDown(KeyCode.R)) {
@@ -117,7 +124,7 @@ public class ConsoleGUILogger : MonoBehaviour
 
     static void HandleLog(string message, string stackTrace, LogType type)
     {
-        if (logs.Count > _logMax)
+        if (logs.Count >= _logMax)
         {
             if (logs.Count > 1)
                 logs.RemoveAt(0);
