@@ -200,14 +200,19 @@ namespace Host
             string[] parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             int dot = parts[0].LastIndexOf('.');
             if (dot < 0) throw new HostError("click needs Type.Method");
-            Type type = FindType(parts[0].Substring(0, dot));
+            string owner = parts[0].Substring(0, dot);
+            object held = null;
+            MemberInfo member;
+            object holder;
+            if (owner.Contains(".")) held = Resolve(owner, out member, out holder) ?? throw new HostError(owner + " is null");
+            Type type = held != null ? held.GetType() : FindType(owner);
             string name = parts[0].Substring(dot + 1);
             string[] args = parts.Skip(1).ToArray();
             MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                 .FirstOrDefault(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
             if (method == null) throw new HostError("no method " + type.Name + "." + name + " taking " + args.Length + " arguments");
-            object target = null;
-            if (!method.IsStatic)
+            object target = held;
+            if (!method.IsStatic && target == null)
             {
                 target = Object.FindObjectsOfType(type).FirstOrDefault(o => !(o is Behaviour) || ((Behaviour)o).enabled);
                 if (target == null) throw new HostError("no active " + type.Name);

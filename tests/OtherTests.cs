@@ -36,5 +36,24 @@ namespace Game.Tests
                 Assert.Equal(new[] { "Deathmatch", "Small" }, config.validTags);
             }
         }
+
+        [Fact]
+        public void DebugOptionsChangeTheGameAndTellTheirListeners()
+        {
+            using (TestHost host = new TestHost())
+            {
+                SaveManager.SetInt("AO", 1);
+                SaveManager.Save();
+                string changed = null;
+                SROptions.Current.PropertyChanged += (sender, name) => changed = name;
+                host.Run("set SROptions.Current.ToggleUIVisibility false", "set SROptions.Current.AloneMinigame true",
+                    "click SROptions.Current.ClearSaveFile", "click SROptions.Current.OnPropertyChanged ToggleUIVisibility");
+                Assert.False(CGameManager.showingCanvases);
+                Assert.False(SROptions.Current.AloneMinigame);
+                Assert.Equal(0, SaveManager.GetInt("AO", 0));
+                Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, SaveManager.fileName)));
+                Assert.Equal("ToggleUIVisibility", changed);
+            }
+        }
     }
 }
