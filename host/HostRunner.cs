@@ -72,6 +72,12 @@ namespace Host
                     case "set": Fill(rest, false); break;
                     case "show": Show(rest); break;
                     case "room": AddRoom(rest); break;
+                    case "room-ends":
+                        if (!PhotonServer.EndRoom(rest)) Console.WriteLine("no room " + rest + " of another player");
+                        break;
+                    case "room-fills":
+                        if (!PhotonServer.FillRoom(rest)) Console.WriteLine("no room " + rest + " of another player");
+                        break;
                     case "player-joins":
                         if (PhotonServer.PlayerJoins(rest) == null) Console.WriteLine("no player can join: not in an online room, or it is full");
                         break;
@@ -115,7 +121,8 @@ namespace Host
             return t;
         }
 
-        /// <summary>The object a path such as Type.member.member leads to; the member before the last, with the last name.</summary>
+        /// <summary>The object a path such as Type.member.member (or Type.list.2.member) leads to; the member before the last,
+        /// with the last name.</summary>
         static object Resolve(string path, out MemberInfo last, out object owner)
         {
             string[] names = path.Split('.');
@@ -132,6 +139,17 @@ namespace Host
             for (int i = 1; i < names.Length; i++)
             {
                 Type t = current != null ? current.GetType() : type;
+                int index;
+                if (current is IList && int.TryParse(names[i], out index))
+                {
+                    IList list = (IList)current;
+                    if (index < 0 || index >= list.Count) throw new HostError(names[i] + " is out of range: " + list.Count + " items");
+                    owner = current;
+                    last = null;
+                    current = list[index];
+                    if (current == null && i < names.Length - 1) throw new HostError("item " + names[i] + " is null");
+                    continue;
+                }
                 MemberInfo m = Member(t, names[i]);
                 if (m == null) throw new HostError("no member " + t.Name + "." + names[i]);
                 owner = current;
@@ -199,15 +217,24 @@ namespace Host
         {
             string[] parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             int dot = parts[0].LastIndexOf('.');
-            if (dot < 0) throw new HostError("click needs Type.Method");
-            Type type = FindType(parts[0].Substring(0, dot));
+            if (dot < 0) throw new HostError("click needs Type.Method or Type.member.Method");
+            string path = parts[0].Substring(0, dot);
+            Type type = path.IndexOf('.') < 0 || typeof(Engine).Assembly.GetTypes().Any(x => x.FullName == path) ? FindType(path) : null;
+            object target = null;
+            if (type == null)
+            {
+                MemberInfo member;
+                object owner;
+                target = Resolve(path, out member, out owner);
+                if (target == null) throw new HostError(path + " is null");
+                type = target.GetType();
+            }
             string name = parts[0].Substring(dot + 1);
             string[] args = parts.Skip(1).ToArray();
             MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                 .FirstOrDefault(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length);
             if (method == null) throw new HostError("no method " + type.Name + "." + name + " taking " + args.Length + " arguments");
-            object target = null;
-            if (!method.IsStatic)
+            if (!method.IsStatic && target == null)
             {
                 target = Object.FindObjectsOfType(type).FirstOrDefault(o => !(o is Behaviour) || ((Behaviour)o).enabled);
                 if (target == null) throw new HostError("no active " + type.Name);

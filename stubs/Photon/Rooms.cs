@@ -139,6 +139,22 @@ public static class PhotonServer
         return true;
     }
 
+    /// <summary>Another player's room ends: the server drops it. False when there is no such room or the local player is in it.</summary>
+    public static bool EndRoom(string name)
+    {
+        Room r = Find(name);
+        return r != null && r != PhotonNetwork.room && rooms.Remove(r);
+    }
+
+    /// <summary>Other players fill another player's room up to its max players. False when there is no such room or the local player is in it.</summary>
+    public static bool FillRoom(string name)
+    {
+        Room r = Find(name);
+        if (r == null || r == PhotonNetwork.room) return false;
+        while (!r.full) r.Add(new PhotonPlayer("Player" + (r.playerCount + 1)));
+        return true;
+    }
+
     /// <summary>Another player enters the current room: OnPhotonPlayerConnected. Null when not in an online room
     /// or it is full.</summary>
     public static PhotonPlayer PlayerJoins(string name)
