@@ -19,6 +19,21 @@ namespace Host
             { "Cemetery", GameMode.Deathmatch | GameMode.OneShot | GameMode.SuperBox | GameMode.TeamDeathMatch },
         };
 
+        /// <summary>A map's toggle in the create-room menu: the Toggle sits on the toggle's own object, whose name the
+        /// launcher sets to the map's scene.</summary>
+        static MapSelectionToggle MapTogglePrefab()
+        {
+            GameObject template = Engine.BuildTemplate(() =>
+            {
+                MapSelectionToggle map = Add<MapSelectionToggle>("Map toggle");
+                map.mToggle = map.gameObject.AddComponent<Toggle>();
+                map.otherBackgroundOn = Color.white;
+                map.otherBackgroundOff = Color.grey;
+                return map.gameObject;
+            });
+            return template.GetComponent<MapSelectionToggle>();
+        }
+
         static void Loader()
         {
             GameObject cam = Go("Main Camera", null, typeof(Camera), typeof(PostProcessingBehaviour), typeof(Frost), typeof(PostProcessingEffectsControl));
@@ -31,6 +46,9 @@ namespace Host
             foreach (KeyValuePair<string, GameMode> map in BuiltInMaps)
                 launcher.possibleMaps.Add(new Map { mode = map.Value, mLevel = new Level { mapName = map.Key, mapPreview = new Texture2D(8, 8) } });
             launcher.customMapGameModes = (GameMode)63;
+            launcher.mapSelectionTogglePrefab = MapTogglePrefab();
+            launcher.masterServerDropdown = Dropdown("Region", ui, new[] { "US East", "US West", "Canada East", "South America", "Asia", "Japan", "Australia", "Europe" },
+                launcher.ConnectMasterServerBasedDropdown);
             launcher.serverToggles = new Toggle[8];
             for (int i = 0; i < 8; i++)
             {
@@ -59,6 +77,7 @@ namespace Host
             options.BloomToggle = Toggle("Bloom", o, false, options.ChangeBloom);
             options.SSToggle = Toggle("Supersampling", o, false, options.ChangeSS);
             options.BadWordsToggle = Toggle("Bad words filter", o, false, on => options.ChangeBadWordsFiltering());
+            options.TVToggle = Toggle("TV screens", o, true, on => options.ChangeTVScreen());
             options.sensitivitySlider = Slider("Sensitivity", o, 1f, 100f, 20f, false, options.ChangeSensitivity);
             options.sfxVolumeSlider = Slider("SFX volume", o, 0f, 10f, 10f, false, v => options.ChangedSFXVolume());
             options.musicVolumeSlider = Slider("Music volume", o, 0f, 10f, 10f, false, v => options.ChangedMusicVolume());
@@ -67,7 +86,9 @@ namespace Host
             options.resolutionDropdown = Dropdown("Resolution", o, new string[0], options.ChangeRes);
 
             Add<ProfileUIHelper>("Profile");
-            Go("Version", null, typeof(TextMeshProUGUI), typeof(CheckNewVersion));
+            CheckNewVersion version = Go("Version", null, typeof(TextMeshProUGUI), typeof(CheckNewVersion)).GetComponent<CheckNewVersion>();
+            version.livestreamButton = Go("Live stream", version.transform);
+            version.livestreamButton.SetActive(false);
             PlayerNameInputField playerName = Add<PlayerNameInputField>("Player name");
             playerName._inputField = playerName.gameObject.AddComponent<InputField>();
             Go("Redefine controls", null, typeof(Button), typeof(RedefineControlsConnectButton));

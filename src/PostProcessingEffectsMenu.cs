@@ -9,6 +9,7 @@ public class PostProcessingEffectsMenu : MonoBehaviour
     public Toggle BloomToggle;
     public Toggle AOToggle;
     public Toggle BadWordsToggle;
+    public Toggle TVToggle;
 
     public Slider sensitivitySlider;
     public Slider sfxVolumeSlider;
@@ -34,6 +35,7 @@ public class PostProcessingEffectsMenu : MonoBehaviour
         SSToggle.isOn = SaveManager.GetInt("SS", 0) == 1;
         BadWordsToggle.isOn = SaveManager.GetInt("BadWords", 1) == 1;
         CGameManager.BadWordsFiltering = BadWordsToggle.isOn;
+        TVToggle.isOn = SaveManager.GetInt("TV", 1) == 1;
 
         sensitivitySlider.value = SaveManager.GetFloat("Sensitivity", 20);
         sfxVolumeSlider.value = SaveManager.GetInt("sfxvolume", 10);
@@ -122,7 +124,7 @@ public class PostProcessingEffectsMenu : MonoBehaviour
 
     public void ChangeTVScreen()
     {
-        SaveManager.SetInt("TV", BadWordsToggle.isOn == true ? 1 : 0);
+        SaveManager.SetInt("TV", TVToggle.isOn == true ? 1 : 0);
         SaveManager.Save();
         for(int i = 0; i < TVScreenController.TVScreens.Count; i++)
         {
@@ -158,6 +160,7 @@ public class PostProcessingEffectsMenu : MonoBehaviour
         // QualitySettings order.
         QualitySettings.SetQualityLevel(qualityDropdown.value);
         SaveManager.SetInt("Quality", qualityDropdown.value);
+        SaveManager.Save();
         DisableLightIfLow.UpdateAllLights();
     }
 

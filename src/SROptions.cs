@@ -184,7 +184,7 @@ public class SROptions
     }
 
     /// <summary>
-    /// Removes every key, including the TV setting, so screens fall back to on.
+    /// Removes every key.
     /// </summary>
     [Category("Utilities")]
     public void ClearPlayerPrefs()

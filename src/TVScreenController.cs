@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using WhatTheBox;
 
 public class TVScreenController : MonoBehaviour
 {
@@ -14,13 +15,13 @@ public class TVScreenController : MonoBehaviour
             TVScreens.Add(this);
         }
 
-        // Screens show when the TV pref is 1, which is the value a missing key reads as. The pref
-        // is read only on enable, so a changed setting applies after re-enable.
+        // Screens show when the saved TV setting is 1, which is the value a missing key reads as. The
+        // setting is read only on enable, so a changed setting applies after re-enable.
         if (screen.Length > 0)
         {
             for (int i = 0; i < screen.Length; i++)
             {
-                screen[i].gameObject.SetActive(PlayerPrefs.GetInt("TV", 1) == 1);
+                screen[i].gameObject.SetActive(SaveManager.GetInt("TV", 1) == 1);
             }
         }
     }

@@ -35,7 +35,7 @@ namespace Game.Tests
                 controller.screen[0].SetActive(false);
                 tv.SetActive(true);
                 Assert.True(controller.screen[0].activeSelf);
-                PlayerPrefs.SetInt("TV", 0);
+                WhatTheBox.SaveManager.SetInt("TV", 0);
                 tv.SetActive(false);
                 tv.SetActive(true);
                 Assert.False(controller.screen[0].activeSelf);

@@ -148,12 +148,12 @@ namespace Game.Tests
                 tv.SetActive(false);
                 TVScreenController controller = tv.AddComponent<TVScreenController>();
                 controller.screen = new[] { new GameObject("screen") };
-                PlayerPrefs.SetInt("TV", 0);
+                WhatTheBox.SaveManager.SetInt("TV", 0);
                 tv.SetActive(true);
                 Assert.False(controller.screen[0].activeSelf);
                 Assert.Contains(controller, TVScreenController.TVScreens);
                 tv.SetActive(false);
-                PlayerPrefs.DeleteKey("TV");
+                WhatTheBox.SaveManager.SetInt("TV", 1);
                 tv.SetActive(true);
                 Assert.True(controller.screen[0].activeSelf);
             }

@@ -972,7 +972,7 @@ namespace WhatTheBox{
 							rooms[i].Recycle();
 						}
 
-						Get.RemoveNullEntries(rooms);
+						rooms.Clear();
 					}
 
 					if (!noRoomsAvailable.gameObject.activeInHierarchy) {
@@ -1046,7 +1046,7 @@ namespace WhatTheBox{
 							rooms[i].Recycle();
 						}
 					}
-					Get.RemoveNullEntries(rooms);
+					rooms.RemoveAll(r => !r.listingupdated);
 				}
 				Get.RemoveNullEntries(rooms);
 				bool availabeRooms = false;

@@ -1,5 +1,5 @@
 // Stand-in for the engine (UnityEngine): the screen, the cursor and the system, holding values. The screen
-// starts at 1920x1080, full screen, and lists a few common resolutions.
+// starts at 1920x1080, full screen, or as the last run left it, and lists a few common resolutions.
 using System.Runtime.InteropServices;
 
 namespace UnityEngine
@@ -14,7 +14,14 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
+        static bool full = true;
+
+        /// <summary>Kept in PlayerPrefs, as the engine's player keeps the screen mode for the next start.</summary>
+        public static bool fullScreen
+        {
+            get { return full; }
+            set { full = value; PlayerPrefs.SetInt("Screenmanager Fullscreen mode", value ? 1 : 0); }
+        }
 
         public static Resolution[] resolutions
         {
@@ -35,15 +42,23 @@ namespace UnityEngine
             set { Cursor.lockState = value ? CursorLockMode.Locked : CursorLockMode.None; }
         }
 
+        /// <summary>The size and mode are kept in PlayerPrefs for the next start, as the engine's player does.</summary>
         public static void SetResolution(int w, int h, bool fullscreen)
         {
             width = w;
             height = h;
             fullScreen = fullscreen;
+            PlayerPrefs.SetInt("Screenmanager Resolution Width", w);
+            PlayerPrefs.SetInt("Screenmanager Resolution Height", h);
         }
 
         [RuntimeInitializeOnLoadMethod]
-        static void ResetState() { SetResolution(1920, 1080, true); }
+        static void ResetState()
+        {
+            width = PlayerPrefs.GetInt("Screenmanager Resolution Width", 1920);
+            height = PlayerPrefs.GetInt("Screenmanager Resolution Height", 1080);
+            full = PlayerPrefs.GetInt("Screenmanager Fullscreen mode", 1) == 1;
+        }
     }
 
     public enum CursorLockMode { None, Locked, Confined }
