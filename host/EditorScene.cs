@@ -1,7 +1,11 @@
-// The level editor's object catalogue, on the "LevelSerializer" prefab.
+// The "LevelEditor" scene, and the level editor's object catalogue on the "LevelSerializer" prefab.
 using System;
 using System.Collections.Generic;
+using RTEditor;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using WhatTheBox;
 
 namespace Host
@@ -59,6 +63,93 @@ namespace Host
             };
             serializer.SkyboxMaterial = new[] { new Material(Shader.Find("Skybox/Day")) { name = "Day" }, new Material(Shader.Find("Skybox/Night")) { name = "Night" } };
             return serializer.gameObject;
+        }
+    
+
+        /// <summary>The "LevelEditor" scene: the editor, its UI wired as the scene's inspector wires it, RTEditor's
+        /// systems and the editor camera.</summary>
+        static void LevelEditorScene()
+        {
+            GameObject cam = Go("Main Camera", null, typeof(Camera), typeof(EditorCamera));
+            cam.tag = "MainCamera";
+            Add<EventSystem>("EventSystem");
+            Add<DialogManager>("Dialog");
+            RuntimeEditorApplication rtEditor = Add<RuntimeEditorApplication>("RTEditor");
+            Go("Selection", rtEditor.transform, typeof(EditorObjectSelection));
+            Go("Gizmos", rtEditor.transform, typeof(EditorGizmoSystem));
+            Go("Undo", rtEditor.transform, typeof(EditorUndoRedoSystem));
+            Go("Map min", null, typeof(MapMinMax)).GetComponent<MapMinMax>().isMin = true;
+            Go("Map max", null, typeof(MapMinMax));
+
+            LevelEditor editor = Add<LevelEditor>("LevelEditor");
+            editor.rtEditorApplication = rtEditor;
+            editor.groundEnvLayerMask = 1;
+            editor.selectableLayerMask = 1;
+            editor.PaletteButtonPrefab = Engine.BuildTemplate(() => Go("Palette slot", null, typeof(Button), typeof(ObjPaletteButton))).GetComponent<ObjPaletteButton>();
+
+            Transform menu = Go("Menu", editor.transform).transform;
+            editor.levelEditorMenu = menu.gameObject;
+            editor.bottomPaletteGrid = Go("Palette", menu).transform;
+            editor.wallToggle = BrushToggle("Walls", menu, editor);
+            editor.stairsToggle = BrushToggle("Stairs", menu, editor);
+            editor.groundToggle = BrushToggle("Ground", menu, editor);
+            editor.utilToggle = BrushToggle("Util", menu, editor);
+            editor.decorToggle = BrushToggle("Decor", menu, editor);
+            editor.DialogPanel = Panel("All objects", menu);
+            editor.allSelectGrid = Go("Grid", editor.DialogPanel.transform).transform;
+            editor.LoadSceneDialogPanel = Panel("Load level", menu);
+            editor.LoadSceneGrid = Go("Grid", editor.LoadSceneDialogPanel.transform).transform;
+            editor.SaveSceneDialogPanel = Panel("Save level", menu);
+            editor.SaveSceneGrid = Go("Grid", editor.SaveSceneDialogPanel.transform).transform;
+            editor.saveMapNameInput = Add<InputField>("Map name", editor.SaveSceneDialogPanel.transform);
+            editor.SteamWorkshopChoicePanel = Panel("Workshop choice", menu);
+            editor.WorkshopUploaderCanvas = Panel("Workshop uploader", menu).AddComponent<SteamWorkshopUploader>();
+
+            TMP_InputField[] boxes = new TMP_InputField[9];
+            editor.TransformPanel = Go("Transform", menu).transform;
+            for (int i = 0; i < boxes.Length; i++)
+            {
+                int box = i;
+                boxes[i] = Add<TMP_InputField>(((LevelEditor.transformBoxType)i).ToString(), editor.TransformPanel);
+                boxes[i].onEndEdit.AddListener(text => editor.ChangeTransformValues(box));
+            }
+            editor.tmPosXInput = boxes[0]; editor.tmPosYInput = boxes[1]; editor.tmPosZInput = boxes[2];
+            editor.tmRotXInput = boxes[3]; editor.tmRotYInput = boxes[4]; editor.tmRotZInput = boxes[5];
+            editor.tmScaleXInput = boxes[6]; editor.tmScaleYInput = boxes[7]; editor.tmScaleZInput = boxes[8];
+
+            GameObject inspector = Panel("Inspector", menu);
+            editor.ExtendedInspector = inspector;
+            editor.floatOneLabel = Add<TextMeshProUGUI>("Label", Go("Float one", inspector.transform).transform);
+            editor.floatTwoLabel = Add<TextMeshProUGUI>("Label", Go("Float two", inspector.transform).transform);
+            editor.floatThreeLabel = Add<TextMeshProUGUI>("Label", Go("Float three", inspector.transform).transform);
+            editor.colorLabel = Add<TextMeshProUGUI>("Label", Go("Colour", inspector.transform).transform);
+            editor.booleanLabel = Add<TextMeshProUGUI>("Label", Go("Boolean", inspector.transform).transform);
+            editor.FloatOneInput = Add<TMP_InputField>("Input", editor.floatOneLabel.transform.parent);
+            editor.FloatTwoInput = Add<TMP_InputField>("Input", editor.floatTwoLabel.transform.parent);
+            editor.FloatThreeInput = Add<TMP_InputField>("Input", editor.floatThreeLabel.transform.parent);
+            foreach (TMP_InputField input in new[] { editor.FloatOneInput, editor.FloatTwoInput, editor.FloatThreeInput })
+                input.onEndEdit.AddListener(text => editor.ChangedSerializedBooleanToggle());
+            editor.SerializedBooleanToggle = Toggle("Toggle", editor.booleanLabel.transform.parent, false, on => editor.ChangedSerializedBooleanToggle());
+            editor.SerializedColorButton = Go("Button", editor.colorLabel.transform.parent, typeof(Image), typeof(Button)).GetComponent<Button>();
+            editor.SerializedColorButton.onClick.AddListener(editor.DoOpenColorPicker);
+            editor.colorPickerCanvas = Panel("Colour picker", menu).AddComponent<Canvas>();
+            editor.hsvPicker = editor.colorPickerCanvas.gameObject.AddComponent<HSVPicker>();
+        }
+
+        /// <summary>A palette filter: on at the start, it filters the palette when changed.</summary>
+        static Toggle BrushToggle(string name, Transform parent, LevelEditor editor)
+        {
+            Toggle toggle = Toggle(name, parent, true, on => editor.ChangeToggleShowBrushes());
+            toggle.gameObject.AddComponent<Image>();
+            return toggle;
+        }
+
+        /// <summary>A dialog panel, hidden until opened.</summary>
+        static GameObject Panel(string name, Transform parent)
+        {
+            GameObject panel = Go(name, parent);
+            panel.SetActive(false);
+            return panel;
         }
     }
 }

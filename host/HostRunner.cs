@@ -8,6 +8,7 @@ using System.Threading;
 using Rewired;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
@@ -119,11 +120,12 @@ namespace Host
         static object Resolve(string path, out MemberInfo last, out object owner)
         {
             string[] names = path.Split('.');
-            Type type = FindType(names[0]);
+            int index;
+            Type type = FindType(Indexed(names[0], out index));
             object current = null;
             if (typeof(Component).IsAssignableFrom(type))
             {
-                current = Object.FindObjectOfType(type);
+                current = Object.FindObjectsOfType(type).ElementAtOrDefault(index);
                 if (current == null && names.Length > 1 && Member(type, names[1]) != null && !IsStatic(Member(type, names[1])))
                     throw new HostError("no active " + type.Name);
             }
@@ -132,6 +134,14 @@ namespace Host
             for (int i = 1; i < names.Length; i++)
             {
                 Type t = current != null ? current.GetType() : type;
+                int item;
+                if (current is IList && int.TryParse(names[i], out item))
+                {
+                    owner = current;
+                    last = null;
+                    current = item < ((IList)current).Count ? ((IList)current)[item] : null;
+                    continue;
+                }
                 MemberInfo m = Member(t, names[i]);
                 if (m == null) throw new HostError("no member " + t.Name + "." + names[i]);
                 owner = current;
@@ -140,6 +150,16 @@ namespace Host
                 if (current == null && i < names.Length - 1) throw new HostError(names[i] + " is null");
             }
             return current;
+        }
+
+        /// <summary>Type[N]: the name, and N (0 when not given), the place among the active objects of that type.</summary>
+        static string Indexed(string name, out int index)
+        {
+            index = 0;
+            int open = name.IndexOf('[');
+            if (open < 0 || !name.EndsWith("]")) return name;
+            index = int.Parse(name.Substring(open + 1, name.Length - open - 2), CultureInfo.InvariantCulture);
+            return name.Substring(0, open);
         }
 
         static MemberInfo Member(Type t, string name)
@@ -172,6 +192,8 @@ namespace Host
             if (t == typeof(string)) return text;
             if (t.IsEnum) return Enum.Parse(t, text, true);
             if (t == typeof(bool)) return text == "on" || text == "1" || text.ToLowerInvariant() == "true";
+            if (typeof(BaseEventData).IsAssignableFrom(t))
+                return new PointerEventData(null) { button = (PointerEventData.InputButton)Enum.Parse(typeof(PointerEventData.InputButton), text, true), clickCount = 1 };
             return System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
         }
 
@@ -200,7 +222,8 @@ namespace Host
             string[] parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             int dot = parts[0].LastIndexOf('.');
             if (dot < 0) throw new HostError("click needs Type.Method");
-            Type type = FindType(parts[0].Substring(0, dot));
+            int index;
+            Type type = FindType(Indexed(parts[0].Substring(0, dot), out index));
             string name = parts[0].Substring(dot + 1);
             string[] args = parts.Skip(1).ToArray();
             MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
@@ -209,7 +232,7 @@ namespace Host
             object target = null;
             if (!method.IsStatic)
             {
-                target = Object.FindObjectsOfType(type).FirstOrDefault(o => !(o is Behaviour) || ((Behaviour)o).enabled);
+                target = Object.FindObjectsOfType(type).Where(o => !(o is Behaviour) || ((Behaviour)o).enabled).ElementAtOrDefault(index);
                 if (target == null) throw new HostError("no active " + type.Name);
             }
             ParameterInfo[] ps = method.GetParameters();
