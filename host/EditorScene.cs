@@ -12,6 +12,9 @@ namespace Host
 {
     public static partial class Scenes
     {
+        /// <summary>The layer the editor shows and selects spawn areas on (LevelEditor.ToggleSpawnArea, HierarchyButton).</summary>
+        public const int EditorSpawnAreaLayer = 14;
+
         /// <summary>A placeable object's template: a primitive with an EditableObject.</summary>
         static EditableObject Editable(string name, ushort id, PrimitiveType shape, Vector3 scale, Action<GameObject> setup = null)
         {
@@ -36,10 +39,15 @@ namespace Host
         {
             return Editable(name, id, PrimitiveType.Sphere, Vector3.one * 0.5f, go =>
             {
-                go.AddComponent<Light>();
+                go.AddComponent<Light>().shadows = LightShadows.Soft;
                 EditableObject e = go.GetComponent<EditableObject>();
                 e.specialSerialization = serialization;
                 e.serializeColor = true;
+                e.GetDefaultsSpecialSerialization();
+                e.floatOneLabelText = "Intensity";
+                e.floatTwoLabelText = serialization == EditableSpecialSerialization.PointLight ? "Range" : "Shadow strength";
+                e.floatThreeLabelText = "Shadow strength";
+                e.booleanLabelText = "Soft shadows";
             });
         }
 
@@ -56,7 +64,7 @@ namespace Host
                 Entry(LevelEditorObject.ObjType.Util, Light("Point light", 4, EditableSpecialSerialization.PointLight)),
                 Entry(LevelEditorObject.ObjType.Util, Editable("Spawn area", 5, PrimitiveType.Cube, new Vector3(4f, 0.2f, 4f), go =>
                 {
-                    go.layer = SpawnAreaLayer;
+                    go.layer = EditorSpawnAreaLayer;
                     go.AddComponent<SpawnArea>();
                     go.GetComponent<EditableObject>().spawnArea = true;
                 })),
@@ -65,6 +73,14 @@ namespace Host
             return serializer.gameObject;
         }
     
+
+        const string TestPlayer = "EditorTestPlayer";
+
+        static void RegisterEditor()
+        {
+            Engine.RegisterScene("LevelEditor", LevelEditorScene);
+            Resources.Register(TestPlayer, EditorTestPlayer);
+        }
 
         /// <summary>The "LevelEditor" scene: the editor, its UI wired as the scene's inspector wires it, RTEditor's
         /// systems and the editor camera.</summary>
@@ -80,11 +96,13 @@ namespace Host
             Go("Undo", rtEditor.transform, typeof(EditorUndoRedoSystem));
             Go("Map min", null, typeof(MapMinMax)).GetComponent<MapMinMax>().isMin = true;
             Go("Map max", null, typeof(MapMinMax));
+            for (int i = 0; i < 4; i++) Add<SpawnPoint>("Spawn point " + i).EnvironmentLayer = 1;
 
             LevelEditor editor = Add<LevelEditor>("LevelEditor");
             editor.rtEditorApplication = rtEditor;
+            editor.playerPrefab = Resources.Load<CPlayerManager>(TestPlayer);
             editor.groundEnvLayerMask = 1;
-            editor.selectableLayerMask = 1;
+            editor.selectableLayerMask = 1 | 1 << EditorSpawnAreaLayer;
             editor.PaletteButtonPrefab = Engine.BuildTemplate(() => Go("Palette slot", null, typeof(Button), typeof(ObjPaletteButton))).GetComponent<ObjPaletteButton>();
 
             Transform menu = Go("Menu", editor.transform).transform;
@@ -104,6 +122,7 @@ namespace Host
             editor.saveMapNameInput = Add<InputField>("Map name", editor.SaveSceneDialogPanel.transform);
             editor.SteamWorkshopChoicePanel = Panel("Workshop choice", menu);
             editor.WorkshopUploaderCanvas = Panel("Workshop uploader", menu).AddComponent<SteamWorkshopUploader>();
+            editor.WorkshopUploaderCanvas.visibilityDropdown = Dropdown("Visibility", editor.WorkshopUploaderCanvas.transform, new[] { "Public", "Friends only", "Private" });
 
             TMP_InputField[] boxes = new TMP_InputField[9];
             editor.TransformPanel = Go("Transform", menu).transform;
@@ -130,10 +149,26 @@ namespace Host
             foreach (TMP_InputField input in new[] { editor.FloatOneInput, editor.FloatTwoInput, editor.FloatThreeInput })
                 input.onEndEdit.AddListener(text => editor.ChangedSerializedBooleanToggle());
             editor.SerializedBooleanToggle = Toggle("Toggle", editor.booleanLabel.transform.parent, false, on => editor.ChangedSerializedBooleanToggle());
-            editor.SerializedColorButton = Go("Button", editor.colorLabel.transform.parent, typeof(Image), typeof(Button)).GetComponent<Button>();
+            editor.SerializedColorButton = Add<Button>("Button", editor.colorLabel.transform.parent);
+            editor.SerializedColorButton.targetGraphic = editor.SerializedColorButton.gameObject.AddComponent<Image>();
             editor.SerializedColorButton.onClick.AddListener(editor.DoOpenColorPicker);
             editor.colorPickerCanvas = Panel("Colour picker", menu).AddComponent<Canvas>();
             editor.hsvPicker = editor.colorPickerCanvas.gameObject.AddComponent<HSVPicker>();
+        }
+
+        /// <summary>Test play's player, until the match's player prefab is at hand: a box with what CPlayerManager
+        /// reads when it wakes, starts and updates.</summary>
+        static GameObject EditorTestPlayer()
+        {
+            GameObject player = Go(TestPlayer, null, typeof(CharacterController), typeof(PhotonView), typeof(CPlayerManager), typeof(CameraManager), typeof(Shake));
+            player.layer = PlayerLayer;
+            CPlayerManager manager = player.GetComponent<CPlayerManager>();
+            manager.liveBox = Go("Live box", player.transform, typeof(Animator));
+            manager.enemyAI = player.AddComponent<EnemyAI>();
+            manager.enemyAI.enabled = false;
+            manager.groundLayers = 1;
+            manager.shootableLayers = 1 | 1 << PlayerLayer;
+            return player;
         }
 
         /// <summary>A palette filter: on at the start, it filters the palette when changed.</summary>

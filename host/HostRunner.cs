@@ -192,6 +192,7 @@ namespace Host
             if (t == typeof(string)) return text;
             if (t.IsEnum) return Enum.Parse(t, text, true);
             if (t == typeof(bool)) return text == "on" || text == "1" || text.ToLowerInvariant() == "true";
+            if (t == typeof(Color)) return global::Get.HexToColor(text);
             if (typeof(BaseEventData).IsAssignableFrom(t))
                 return new PointerEventData(null) { button = (PointerEventData.InputButton)Enum.Parse(typeof(PointerEventData.InputButton), text, true), clickCount = 1 };
             return System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);

@@ -18,7 +18,7 @@ namespace Host
             LayerMask.layerNames[PlayerLayer] = "Player";
             LayerMask.layerNames[SpawnAreaLayer] = "SpawnArea";
             Engine.RegisterScene("Loader", Loader);
-            Engine.RegisterScene("LevelEditor", LevelEditorScene);
+            RegisterEditor();
             RegisterPrefabs();
         }
 

@@ -697,11 +697,8 @@ public static class Get
     }
     public static float ParseToFloat(this string parseString, float ifCant)
     {
-        // TryParse sets its out value to 0 on failure, so this returns 0, not ifCant, when parsing
-        // fails.
-        float.TryParse(parseString, out ifCant);
-
-        return ifCant;
+        float parsed;
+        return float.TryParse(parseString, out parsed) ? parsed : ifCant;
     }
 
     public static Color HexToColor(this string hex)

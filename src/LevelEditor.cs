@@ -761,7 +761,7 @@ public class LevelEditor : Photon.PunBehaviour {
                         string json = sr.ReadToEnd();
                         sr.Close();
                         Level lvl = LevelSerializer.instance.DeserializeJson(json, false, false);
-                        mLevels.Add(lvl);
+                        if (lvl != null) mLevels.Add(lvl);
                     } catch (Exception) {
                         Debug.Log("Couldn't find file");
                     }
@@ -858,6 +858,10 @@ public class LevelEditor : Photon.PunBehaviour {
         }
         ActionRandomYRot actionRandomYRot = new ActionRandomYRot(goList);
         actionRandomYRot.Execute();
+    }
+    public void DoMirror() {
+        ActionTransformMirror actionMirror = new ActionTransformMirror(new List<GameObject>(RTEditor.EditorObjectSelection.Instance.SelectedGameObjects));
+        actionMirror.Execute();
     }
     /// <summary>
     /// clickType is set by the UI buttons: 0–3 pick a gizmo, and 4 and 5 flip the pivot and the
@@ -1338,6 +1342,7 @@ public class LevelEditor : Photon.PunBehaviour {
         
     }
     public void ConfirmNewFile() {
+        LevelSerializer.currentLevel = new Level();
         LevelSerializer.instance.ClearLevel();
         LevelSerializer.instance.mapName = string.Empty;
         // The new map starts with one ground piece at (0, 5, 0) and a fixed camera placement.

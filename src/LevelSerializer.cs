@@ -727,7 +727,7 @@ public class LevelSerializer : MonoBehaviour
     [EasyEditor.Inspector(group = "Load")]
     public void LoadJson()
     {
-        string fullFilePath = GetPath() + mapName.Trim() + mapFileExtension;
+        string fullFilePath = GetPath() + mapName.Trim() + "/" + mapName.Trim() + mapFileExtension;
 
         if (!IsInsideLevelsFolder(fullFilePath))
         {

@@ -2,7 +2,8 @@
 // replacement. The selection keeps the selected objects, asks the IRTEditorEventListener components of an
 // object before selecting it and tells them when it is selected or deselected. The undo system keeps undo
 // and redo stacks: Ctrl+Z undoes and Ctrl+Y redoes in its Update. The gizmo system holds the gizmo type,
-// pivot and space, and an active gizmo placed on the selection. Nothing is drawn; the mouse picks nothing.
+// pivot and space, and an active gizmo placed on the selection. Nothing is drawn; a left click in the view
+// selects what the mouse points at through the main camera and the physics stand-in.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -83,6 +84,22 @@ namespace RTEditor
         public void ClearSelection(bool allowUndoRedo)
         {
             foreach (GameObject go in selected.ToArray()) RemoveObjectFromSelection(go, allowUndoRedo);
+        }
+
+        /// <summary>A left click selects the object under the mouse (with Ctrl held, adds it or takes it out); a
+        /// click on nothing clears the selection (unless Ctrl is held).</summary>
+        void Update()
+        {
+            if (!Input.GetMouseButtonDown(0) || Camera.main == null) return;
+            bool ctrl = Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl);
+            RaycastHit hit;
+            GameObject picked = Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity, settings.SelectableLayers & ~(1 << 2)) ? hit.collider.gameObject : null;
+            if (ctrl && picked != null && selected.Contains(picked)) RemoveObjectFromSelection(picked, true);
+            else
+            {
+                if (!ctrl) ClearSelection(true);
+                AddObjectToSelection(picked, true);
+            }
         }
     }
 
