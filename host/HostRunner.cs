@@ -8,6 +8,7 @@ using System.Threading;
 using Rewired;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
@@ -126,11 +127,12 @@ namespace Host
         static object Resolve(string path, out MemberInfo last, out object owner)
         {
             string[] names = path.Split('.');
-            Type type = FindType(names[0]);
+            int index;
+            Type type = FindType(Indexed(names[0], out index));
             object current = null;
             if (typeof(Component).IsAssignableFrom(type))
             {
-                current = Object.FindObjectOfType(type);
+                current = Object.FindObjectsOfType(type).ElementAtOrDefault(index);
                 if (current == null && names.Length > 1 && Member(type, names[1]) != null && !IsStatic(Member(type, names[1])))
                     throw new HostError("no active " + type.Name);
             }
@@ -139,14 +141,14 @@ namespace Host
             for (int i = 1; i < names.Length; i++)
             {
                 Type t = current != null ? current.GetType() : type;
-                int index;
-                if (current is IList && int.TryParse(names[i], out index))
+                int item;
+                if (current is IList && int.TryParse(names[i], out item))
                 {
                     IList list = (IList)current;
-                    if (index < 0 || index >= list.Count) throw new HostError(names[i] + " is out of range: " + list.Count + " items");
+                    if (item < 0 || item >= list.Count) throw new HostError(names[i] + " is out of range: " + list.Count + " items");
                     owner = current;
                     last = null;
-                    current = list[index];
+                    current = list[item];
                     if (current == null && i < names.Length - 1) throw new HostError("item " + names[i] + " is null");
                     continue;
                 }
@@ -158,6 +160,16 @@ namespace Host
                 if (current == null && i < names.Length - 1) throw new HostError(names[i] + " is null");
             }
             return current;
+        }
+
+        /// <summary>Type[N]: the name, and N (0 when not given), the place among the active objects of that type.</summary>
+        static string Indexed(string name, out int index)
+        {
+            index = 0;
+            int open = name.IndexOf('[');
+            if (open < 0 || !name.EndsWith("]")) return name;
+            index = int.Parse(name.Substring(open + 1, name.Length - open - 2), CultureInfo.InvariantCulture);
+            return name.Substring(0, open);
         }
 
         static MemberInfo Member(Type t, string name)
@@ -190,6 +202,9 @@ namespace Host
             if (t == typeof(string)) return text;
             if (t.IsEnum) return Enum.Parse(t, text, true);
             if (t == typeof(bool)) return text == "on" || text == "1" || text.ToLowerInvariant() == "true";
+            if (t == typeof(Color)) return global::Get.HexToColor(text);
+            if (typeof(BaseEventData).IsAssignableFrom(t))
+                return new PointerEventData(null) { button = (PointerEventData.InputButton)Enum.Parse(typeof(PointerEventData.InputButton), text, true), clickCount = 1 };
             return System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
         }
 
@@ -219,7 +234,8 @@ namespace Host
             int dot = parts[0].LastIndexOf('.');
             if (dot < 0) throw new HostError("click needs Type.Method or Type.member.Method");
             string path = parts[0].Substring(0, dot);
-            Type type = path.IndexOf('.') < 0 || typeof(Engine).Assembly.GetTypes().Any(x => x.FullName == path) ? FindType(path) : null;
+            int index = 0;
+            Type type = path.IndexOf('.') < 0 || typeof(Engine).Assembly.GetTypes().Any(x => x.FullName == path) ? FindType(Indexed(path, out index)) : null;
             object target = null;
             if (type == null)
             {
@@ -236,7 +252,7 @@ namespace Host
             if (method == null) throw new HostError("no method " + type.Name + "." + name + " taking " + args.Length + " arguments");
             if (!method.IsStatic && target == null)
             {
-                target = Object.FindObjectsOfType(type).FirstOrDefault(o => !(o is Behaviour) || ((Behaviour)o).enabled);
+                target = Object.FindObjectsOfType(type).Where(o => !(o is Behaviour) || ((Behaviour)o).enabled).ElementAtOrDefault(index);
                 if (target == null) throw new HostError("no active " + type.Name);
             }
             ParameterInfo[] ps = method.GetParameters();

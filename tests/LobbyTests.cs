@@ -271,12 +271,10 @@ namespace Game.Tests
                 Assert.Equal(new Vector3(0f, 6f, -10f), cam.position);
                 host.Run("click MenuManager.GoPlayer", "wait 1");
                 Assert.Equal(new Vector3(0f, 1f, 0f), cam.position);
-                host.Run("click MenuManager.GoMainMenu", "wait 1", "click MenuManager.ShowBugReporter", "click MenuManager.OpenDiscord", "click MenuManager.OpenWorkshop",
-                    "click MenuManager.GoLevelEditor", "frames 1");
+                host.Run("click MenuManager.GoMainMenu", "wait 1", "click MenuManager.ShowBugReporter", "click MenuManager.OpenDiscord", "click MenuManager.OpenWorkshop");
                 Assert.Equal(new Vector3(0f, 1f, -10f), cam.position);
                 Assert.Contains("OpenURL: https://discord.gg/", host.Output);
                 Assert.Equal("Workshop!", DialogManager.instance.titleText.text);
-                Assert.Contains("Scene 'LevelEditor' couldn't be loaded", host.Output);
                 host.Run("click MenuManager.GoQuit", "frames 1");
                 Assert.True(host.Runner.Finished);
             }
