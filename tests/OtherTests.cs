@@ -55,5 +55,82 @@ namespace Game.Tests
                 Assert.Equal("ToggleUIVisibility", changed);
             }
         }
+
+        [Fact]
+        public void TestBoxPercentDrawsAHundredKillsAPressAndKeepsTheTotal()
+        {
+            using (TestHost host = new TestHost(null))
+            {
+                new GameObject("test").AddComponent<TestBoxPercent>().percentChance = 0.5f;
+                host.Run("frames 1", "key Space", "key Space");
+                System.Text.RegularExpressions.MatchCollection runs = System.Text.RegularExpressions.Regex.Matches(host.Output,
+                    @">(\d+)</color> obtained from 100 kills at .*Total so far: <color=#ffffff>(\d+)</color>");
+                Assert.Equal(2, runs.Count);
+                int first = int.Parse(runs[0].Groups[1].Value), second = int.Parse(runs[1].Groups[1].Value);
+                Assert.InRange(first, 30, 70);
+                Assert.Equal(first, int.Parse(runs[0].Groups[2].Value));
+                Assert.Equal(first + second, int.Parse(runs[1].Groups[2].Value));
+            }
+        }
+
+        [Fact]
+        public void TestVisiblePicksTheClearDirectionNearestForward()
+        {
+            using (TestHost host = new TestHost(null))
+            {
+                GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                wall.transform.position = new Vector3(0f, 0f, 3f);
+                wall.transform.localScale = new Vector3(3f, 3f, 1f);
+                TestVisible probe = new GameObject("probe").AddComponent<TestVisible>();
+                host.Run("frames 2");
+                Vector3 picked = (Vector3)typeof(TestVisible).GetField("idealDirectionDestination", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(probe);
+                Assert.Equal(0f, picked.y, 3);
+                Assert.True(picked.z > 0f && picked.z < 0.8f, "the clear ray next to the wall, not " + picked);
+            }
+        }
+
+        [Fact]
+        public void GetHelpersKeepTheirRulesForTheirCallers()
+        {
+            using (TestHost host = new TestHost(null))
+            {
+                host.Run("wait 2");
+                float twoSecondsAgo = Time.time - 2f;
+                Assert.True(twoSecondsAgo.IntervalElapsedSince(1.5f));
+                Assert.False(twoSecondsAgo.IntervalElapsedSince(2.5f));
+                Time.timeScale = 0f;
+                float paused = Time.realtimeSinceStartup;
+                host.Run("wait 1");
+                Assert.True(paused.PauseIndependentIntervalElapsedSince(0.9f));
+
+                Assert.Equal("<color=#ff0000>5</color>", 5.ColorString(Color.red));
+                Assert.Equal("<color=#00FF00FF>go</color>", "go".Colored(Color.green));
+                Assert.Equal("<size=20>3</size>", 3.Sized(20));
+                Assert.Equal("7f3300", Get.HexToColor("#7f3300").ColorToHex());
+                Assert.Equal("2:05", Get.timerToString(125.7f));
+                Assert.Equal(2.5f, "2.5".ParseToFloat(7f));
+                Assert.Equal(7f, "fast".ParseToFloat(7f));
+
+                Assert.Equal("Bob", "<color=#ff0000>Bob</color>".SanitizeString());
+                Assert.Equal("Al", "<b>Al</b>ice".SanitizeString());
+                Assert.Equal("Plain name", "Plain name".SanitizeString());
+            }
+        }
+
+        [Fact]
+        public void GroundIsFoundBelowAPointUnderTheMapsHighestPoint()
+        {
+            using (TestHost host = new TestHost(null))
+            {
+                GameObject ground = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                ground.transform.localScale = new Vector3(20f, 1f, 20f);
+                Vector3 found = new Vector3(2f, 30f, 2f).FindGroundPosition(-1);
+                Assert.Equal(new Vector3(2f, 3f, 2f), found);
+                Assert.Equal(new Vector3(50f, 5f, 50f), new Vector3(50f, 5f, 50f).FindGroundPosition(-1));
+                Assert.False(new Vector3(2f, 1f, 2f).TestHasGround(-1));
+                ground.tag = "Ground";
+                Assert.True(new Vector3(2f, 1f, 2f).TestHasGround(-1));
+            }
+        }
     }
 }
