@@ -252,6 +252,7 @@ public class LevelSerializer : MonoBehaviour
                 writer.Write(saveJson);
             }
         }
+        lastFolderLoadedOrSaved = Path.GetDirectoryName(savePath);
     }
 
     private static bool IsInsideLevelsFolder(string path)

@@ -588,7 +588,7 @@ namespace WhatTheBox{
 
 			if (string.IsNullOrEmpty(picPath)) {
 				//Regular directory path given
-				foreach (string f in Directory.GetFiles(LevelSerializer.GetPath() + levelFile.mapName)) {
+				foreach (string f in Directory.GetFiles(Path.GetDirectoryName(file))) {
 					if (f.EndsWith(".jpg")) {
 						getManualPicture = true;
 						picPath = f;

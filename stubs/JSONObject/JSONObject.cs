@@ -1,6 +1,6 @@
 // Stand-in for the JSONObject library (used by the level files and the version check): a small working JSON
-// reader and writer. Text that is not JSON gives a NULL object; numbers are read as doubles, i is their
-// whole part.
+// reader and writer. Text that is not JSON gives a NULL object; text after the first value is left unread, as
+// the library's parser stops there; numbers are read as doubles, i is their whole part.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -28,7 +28,8 @@ public class JSONObject
     {
         try
         {
-            using (JsonDocument doc = JsonDocument.Parse(text ?? "", new JsonDocumentOptions { AllowTrailingCommas = true })) Read(doc.RootElement);
+            Utf8JsonReader reader = new Utf8JsonReader(Encoding.UTF8.GetBytes(text ?? ""), new JsonReaderOptions { AllowTrailingCommas = true });
+            using (JsonDocument doc = JsonDocument.ParseValue(ref reader)) Read(doc.RootElement);
         }
         catch (JsonException) { type = Type.NULL; list.Clear(); keys.Clear(); }
     }
