@@ -31,6 +31,7 @@ namespace Host
             foreach (KeyValuePair<string, GameMode> map in BuiltInMaps)
                 launcher.possibleMaps.Add(new Map { mode = map.Value, mLevel = new Level { mapName = map.Key, mapPreview = new Texture2D(8, 8) } });
             launcher.customMapGameModes = (GameMode)63;
+            launcher.mapSelectionTogglePrefab = Engine.BuildTemplate(() => { MapSelectionToggle t = Add<MapSelectionToggle>("Map toggle"); t.mToggle = t.gameObject.AddComponent<Toggle>(); return t.gameObject; }).GetComponent<MapSelectionToggle>();
             launcher.serverToggles = new Toggle[8];
             for (int i = 0; i < 8; i++)
             {

@@ -18,7 +18,12 @@ namespace Host
             LayerMask.layerNames[PlayerLayer] = "Player";
             LayerMask.layerNames[SpawnAreaLayer] = "SpawnArea";
             Engine.RegisterScene("Loader", Loader);
+            Engine.RegisterScene("Factory", Factory);
+            Engine.RegisterScene("Cemetery", Cemetery);
+            Engine.RegisterScene("CustomLevel", CustomLevel);
+            Engine.RegisterScene("Reload", Reload);
             RegisterPrefabs();
+            RegisterMatchPrefabs();
         }
 
         // ---- building helpers ----
