@@ -74,12 +74,9 @@ namespace Host
         }
     
 
-        const string TestPlayer = "EditorTestPlayer";
-
         static void RegisterEditor()
         {
             Engine.RegisterScene("LevelEditor", LevelEditorScene);
-            Resources.Register(TestPlayer, EditorTestPlayer);
         }
 
         /// <summary>The "LevelEditor" scene: the editor, its UI wired as the scene's inspector wires it, RTEditor's
@@ -100,7 +97,7 @@ namespace Host
 
             LevelEditor editor = Add<LevelEditor>("LevelEditor");
             editor.rtEditorApplication = rtEditor;
-            editor.playerPrefab = Resources.Load<CPlayerManager>(TestPlayer);
+            editor.playerPrefab = Resources.Load<CPlayerManager>(PlayerPrefabName);
             editor.groundEnvLayerMask = 1;
             editor.selectableLayerMask = 1 | 1 << EditorSpawnAreaLayer;
             editor.PaletteButtonPrefab = Engine.BuildTemplate(() => Go("Palette slot", null, typeof(Button), typeof(ObjPaletteButton))).GetComponent<ObjPaletteButton>();
@@ -113,15 +110,15 @@ namespace Host
             editor.groundToggle = BrushToggle("Ground", menu, editor);
             editor.utilToggle = BrushToggle("Util", menu, editor);
             editor.decorToggle = BrushToggle("Decor", menu, editor);
-            editor.DialogPanel = Panel("All objects", menu);
+            editor.DialogPanel = HiddenPanel("All objects", menu);
             editor.allSelectGrid = Go("Grid", editor.DialogPanel.transform).transform;
-            editor.LoadSceneDialogPanel = Panel("Load level", menu);
+            editor.LoadSceneDialogPanel = HiddenPanel("Load level", menu);
             editor.LoadSceneGrid = Go("Grid", editor.LoadSceneDialogPanel.transform).transform;
-            editor.SaveSceneDialogPanel = Panel("Save level", menu);
+            editor.SaveSceneDialogPanel = HiddenPanel("Save level", menu);
             editor.SaveSceneGrid = Go("Grid", editor.SaveSceneDialogPanel.transform).transform;
             editor.saveMapNameInput = Add<InputField>("Map name", editor.SaveSceneDialogPanel.transform);
-            editor.SteamWorkshopChoicePanel = Panel("Workshop choice", menu);
-            editor.WorkshopUploaderCanvas = Panel("Workshop uploader", menu).AddComponent<SteamWorkshopUploader>();
+            editor.SteamWorkshopChoicePanel = HiddenPanel("Workshop choice", menu);
+            editor.WorkshopUploaderCanvas = HiddenPanel("Workshop uploader", menu).AddComponent<SteamWorkshopUploader>();
             editor.WorkshopUploaderCanvas.visibilityDropdown = Dropdown("Visibility", editor.WorkshopUploaderCanvas.transform, new[] { "Public", "Friends only", "Private" });
 
             TMP_InputField[] boxes = new TMP_InputField[9];
@@ -136,7 +133,7 @@ namespace Host
             editor.tmRotXInput = boxes[3]; editor.tmRotYInput = boxes[4]; editor.tmRotZInput = boxes[5];
             editor.tmScaleXInput = boxes[6]; editor.tmScaleYInput = boxes[7]; editor.tmScaleZInput = boxes[8];
 
-            GameObject inspector = Panel("Inspector", menu);
+            GameObject inspector = HiddenPanel("Inspector", menu);
             editor.ExtendedInspector = inspector;
             editor.floatOneLabel = Add<TextMeshProUGUI>("Label", Go("Float one", inspector.transform).transform);
             editor.floatTwoLabel = Add<TextMeshProUGUI>("Label", Go("Float two", inspector.transform).transform);
@@ -152,25 +149,12 @@ namespace Host
             editor.SerializedColorButton = Add<Button>("Button", editor.colorLabel.transform.parent);
             editor.SerializedColorButton.targetGraphic = editor.SerializedColorButton.gameObject.AddComponent<Image>();
             editor.SerializedColorButton.onClick.AddListener(editor.DoOpenColorPicker);
-            editor.colorPickerCanvas = Panel("Colour picker", menu).AddComponent<Canvas>();
+            editor.colorPickerCanvas = HiddenPanel("Colour picker", menu).AddComponent<Canvas>();
             editor.hsvPicker = editor.colorPickerCanvas.gameObject.AddComponent<HSVPicker>();
         }
 
         /// <summary>Test play's player, until the match's player prefab is at hand: a box with what CPlayerManager
         /// reads when it wakes, starts and updates.</summary>
-        static GameObject EditorTestPlayer()
-        {
-            GameObject player = Go(TestPlayer, null, typeof(CharacterController), typeof(PhotonView), typeof(CPlayerManager), typeof(CameraManager), typeof(Shake));
-            player.layer = PlayerLayer;
-            CPlayerManager manager = player.GetComponent<CPlayerManager>();
-            manager.liveBox = Go("Live box", player.transform, typeof(Animator));
-            manager.enemyAI = player.AddComponent<EnemyAI>();
-            manager.enemyAI.enabled = false;
-            manager.groundLayers = 1;
-            manager.shootableLayers = 1 | 1 << PlayerLayer;
-            return player;
-        }
-
         /// <summary>A palette filter: on at the start, it filters the palette when changed.</summary>
         static Toggle BrushToggle(string name, Transform parent, LevelEditor editor)
         {
@@ -180,7 +164,7 @@ namespace Host
         }
 
         /// <summary>A dialog panel, hidden until opened.</summary>
-        static GameObject Panel(string name, Transform parent)
+        static GameObject HiddenPanel(string name, Transform parent)
         {
             GameObject panel = Go(name, parent);
             panel.SetActive(false);

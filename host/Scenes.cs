@@ -19,7 +19,12 @@ namespace Host
             LayerMask.layerNames[SpawnAreaLayer] = "SpawnArea";
             Engine.RegisterScene("Loader", Loader);
             RegisterEditor();
+            Engine.RegisterScene("Factory", Factory);
+            Engine.RegisterScene("Cemetery", Cemetery);
+            Engine.RegisterScene("CustomLevel", CustomLevel);
+            Engine.RegisterScene("Reload", Reload);
             RegisterPrefabs();
+            RegisterMatchPrefabs();
         }
 
         // ---- building helpers ----

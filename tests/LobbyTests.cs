@@ -112,7 +112,7 @@ namespace Game.Tests
                 Assert.Equal("Cemetery", Room("maps"));
                 Assert.Equal("secret", Room("password"));
                 Assert.Equal("1.7.1cx", Room("version"));
-                Assert.Contains("Scene 'Cemetery' couldn't be loaded", host.Output);
+                Assert.Equal("Cemetery", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
                 // What CGameManager reads when the map starts.
                 Assert.Equal(GameMode.TeamDeathMatch, (GameMode)CustomPropertyHelper.GetCustomProperty("gamemode", 1));
                 Assert.Equal(480, CustomPropertyHelper.GetCustomProperty("duration", 5 * 60));
@@ -239,7 +239,7 @@ namespace Game.Tests
                 Assert.False(MapSelectionToggle.mapSelectionToggles[0].checkmarkImage.gameObject.activeSelf);
                 host.Run("set CxLauncher.GameModeDropdown 5", "click CxLauncher.DoCreateRoom", "wait 1");
                 Assert.Equal("Box Town.json", Room("maps"));
-                Assert.Contains("Scene 'CustomLevel' couldn't be loaded", host.Output);
+                Assert.Equal("CustomLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             }
         }
 

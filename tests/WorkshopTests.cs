@@ -139,9 +139,7 @@ namespace Game.Tests
                 Assert.Equal("Long bridge", map.toggle.GetComponent<MapSelectionToggle>().Label.text);
                 host.Run("click CxLauncher.DeselectAllMaps", "toggle CxLauncher.possibleMaps.2.toggle on", "click CxLauncher.DoCreateRoom", "wait 1");
                 Assert.Equal("Bridge.json", PhotonNetwork.room.customProperties["maps"]);
-                Assert.Contains("Scene 'CustomLevel' couldn't be loaded", host.Output);
-
-                host.Run("scene LevelEditor", "wait 0.5", "click LevelSerializer.FindAndLoad Bridge.json", "frames 1");
+                Assert.Equal("CustomLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
                 Assert.Equal(new[] { 23, 2 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
                 Assert.Equal(new PublishedFileId_t(2001), LevelSerializer.currentLevel.WorkshopFileId);
             }
