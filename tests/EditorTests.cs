@@ -386,5 +386,27 @@ namespace Game.Tests
                 Assert.Equal(new[] { 23, 2 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
             }
         }
+
+        [Fact]
+        public void ASavedLevelPlaysFromTheLobbyAndAMissingOneGoesBackToTheMenu()
+        {
+            using (TestHost host = Editor())
+            {
+                Place(host, 2);
+                Save(host, "Box Town");
+                host.Run("click LevelEditor.BackToMenu", "click DialogManager.Yes", "wait 16", "click CxLauncher.ShowCreateRoomMenu", "click CxLauncher.DeselectAllMaps",
+                    "toggle CxLauncher.possibleMaps.2.toggle on", "click CxLauncher.DoCreateRoom", "wait 2");
+                Assert.Equal("CustomLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                Assert.Equal(new[] { 23, 2 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
+                Assert.Equal("Box Town", LevelSerializer.currentLevel.mapName);
+
+                Directory.Delete(Path.GetDirectoryName(LevelFile(host, "Box Town")), true);
+                host.Run("scene CustomLevel", "wait 1");
+                Assert.Equal("Could not find custom map file", DialogManager.instance.bodyText.text);
+                host.Run("click DialogManager.Ok", "frames 1");
+                Assert.Equal("Loader", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+                Assert.False(PhotonNetwork.connected);
+            }
+        }
     }
 }

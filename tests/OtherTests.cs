@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using WhatTheBox;
 using Xunit;
@@ -130,6 +131,23 @@ namespace Game.Tests
                 Assert.False(new Vector3(2f, 1f, 2f).TestHasGround(-1));
                 ground.tag = "Ground";
                 Assert.True(new Vector3(2f, 1f, 2f).TestHasGround(-1));
+            }
+        }
+
+        [Fact]
+        public void MeshBatcherDemoLaysItsFloorGridAndCombinesIt()
+        {
+            using (TestHost host = new TestHost(null))
+            {
+                GameObject demo = new GameObject("demo", typeof(RuntimeMeshBatcherController), typeof(RuntimeMeshBatcherDemo));
+                host.Run("frames 1");
+                GameObject[] tiles = GameObject.FindObjectsOfType<GameObject>().Where(g => g.name == "StoneFloor(Clone)").ToArray();
+                Assert.Equal(10000, tiles.Length);
+                Assert.Contains(tiles, t => t.transform.position == new Vector3(-300f, 0f, 594f));
+                host.Run("click RuntimeMeshBatcherDemo.CombineMeshes");
+                Assert.True(RuntimeMeshBatcherController.instance.initCombined);
+                host.Run("click RuntimeMeshBatcherDemo.UncombineMeshes");
+                Assert.False(RuntimeMeshBatcherController.instance.initCombined);
             }
         }
     }
