@@ -61,6 +61,7 @@ namespace Host
                         string[] av = rest.Split(' ');
                         if (av.Length != 2) throw new HostError("axis needs an action and a value");
                         ReInput.SetAxis(av[0], float.Parse(av[1], CultureInfo.InvariantCulture));
+                        Input.SetAxis(av[0], float.Parse(av[1], CultureInfo.InvariantCulture));
                         break;
                     case "mouse":
                         string[] xy = rest.Split(' ');
@@ -75,6 +76,7 @@ namespace Host
                     case "player-joins":
                         if (PhotonServer.PlayerJoins(rest) == null) Console.WriteLine("no player can join: not in an online room, or it is full");
                         break;
+                    case "player-rpc": PlayerRpc(rest); break;
                     case "player-leaves":
                         if (!PhotonServer.PlayerLeaves(rest)) Console.WriteLine("no other player " + rest + " in the room");
                         break;
@@ -193,6 +195,24 @@ namespace Host
                 if (key == "max") max = i; else properties[key] = value;
             }
             if (!PhotonServer.AddRoom(parts[0], properties, max)) Console.WriteLine("room " + parts[0] + " exists already");
+        }
+
+        /// <summary>player-rpc NAME VIEWID METHOD [args]: another player's client calls an RPC on that view; arguments
+        /// are int, then float, then true/false, else text ("quoted" when it holds spaces).</summary>
+        static void PlayerRpc(string rest)
+        {
+            string[] parts = System.Text.RegularExpressions.Regex.Matches(rest, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToArray();
+            if (parts.Length < 3) throw new HostError("player-rpc needs NAME VIEWID METHOD [args]");
+            object[] args = parts.Skip(3).Select(text =>
+            {
+                int i;
+                float f;
+                bool b;
+                return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? i
+                    : float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : bool.TryParse(text, out b) ? (object)b : text;
+            }).ToArray();
+            if (!PhotonServer.PlayerSendsRpc(parts[0], int.Parse(parts[1], CultureInfo.InvariantCulture), parts[2], args))
+                Console.WriteLine("no other player " + parts[0] + " or no view " + parts[1] + " in the room");
         }
 
         void Click(string rest)

@@ -238,6 +238,7 @@ namespace Host
 
             CPlayerManager p = root.GetComponent<CPlayerManager>();
             p.MaxHealth = 3;
+            p.Health = 3;
             p.vel = 7f;
             p.canJump = true;
             p.groundLayers = GroundMask;

@@ -1828,7 +1828,7 @@ namespace WhatTheBox {
 								photonView.RPC("RPCAllMessage", PhotonTargets.All, Get.Colored(theGuy.photonView.owner.name + " delivered " + photonView.owner.name + " up!", Color.green), false, true);
 							
 							if (CGameManager.gameMode == GameMode.SuperBox && IsOnFire)
-								TransferFire(theGuy.photonView.viewID, true);
+								TransferFire(theGuy.photonView.ownerId, true);
 						}
 					}
 					Die();

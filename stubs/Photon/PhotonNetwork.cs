@@ -148,6 +148,7 @@ public static class PhotonNetwork
     public static int sendRate, sendRateOnSerialize;
 
     static Room currentRoom;
+    static readonly List<GameObject> spawned = new List<GameObject>();
     static bool isOffline;
     static PhotonRunner runner;
 
@@ -169,6 +170,8 @@ public static class PhotonNetwork
         runner = null;
         PhotonView.lastViewId = 0;
         PhotonServer.rooms.Clear();
+        PhotonServer.instantiated.Clear();
+        spawned.Clear();
     }
 
     internal static void EnsureRunner()
@@ -248,7 +251,7 @@ public static class PhotonNetwork
         if (isOffline)
         {
             isOffline = false;
-            currentRoom = null;
+            LeaveServerRoom();
             networkingPeer.State = ClientState.Disconnected;
             Engine.SendToAll("OnDisconnectedFromPhoton");
             return;
@@ -337,14 +340,14 @@ public static class PhotonNetwork
         }
         if (isOffline)
         {
-            currentRoom = null;
+            LeaveServerRoom();
             Engine.SendToAll("OnLeftRoom");
             return true;
         }
-        LeaveServerRoom();
         networkingPeer.State = ClientState.Leaving;
         networkingPeer.Later(() =>
         {
+            LeaveServerRoom();
             networkingPeer.State = ClientState.ConnectingToMasterserver;
             networkingPeer.Next(networkingPeer.ReachMaster);
             Engine.SendToAll("OnLeftRoom");
@@ -385,8 +388,13 @@ public static class PhotonNetwork
         if (automaticallySyncScene && !created && scene != null && scene != SceneManagerHelper.ActiveSceneName) SceneManager.LoadScene(scene);
     }
 
+    /// <summary>The local player leaves the server's room (when the server answers a leave, or on a disconnect), and
+    /// every object instantiated through the network in it is destroyed here, as PUN cleans up on leaving.</summary>
     static void LeaveServerRoom()
     {
+        PhotonServer.instantiated.Clear();
+        foreach (GameObject go in spawned) if (go != null) Object.Destroy(go);
+        spawned.Clear();
         if (currentRoom != null && currentRoom.Remove(player)) PhotonServer.rooms.Remove(currentRoom);
         currentRoom = null;
     }
@@ -395,7 +403,15 @@ public static class PhotonNetwork
 
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group)
     {
-        return Spawn(prefabName, position, rotation, player.id);
+        GameObject go = Spawn(prefabName, position, rotation, player.id);
+        if (go != null) PhotonServer.instantiated.Add(new PhotonServer.Instantiation { prefabName = prefabName, position = position, rotation = rotation, go = go });
+        return go;
+    }
+
+    /// <summary>Another player's client instantiates a networked object in the current room.</summary>
+    internal static GameObject InstantiateFor(PhotonPlayer owner, string prefabName, Vector3 position, Quaternion rotation)
+    {
+        return Spawn(prefabName, position, rotation, owner.id);
     }
 
     /// <summary>A scene object: it belongs to the room, and the master client controls it.</summary>
@@ -420,6 +436,7 @@ public static class PhotonNetwork
         foreach (PhotonView v in views) { v.ownerId = owner; v.viewID = owner * 1000 + ++PhotonView.lastViewId; }
         GameObject go = (GameObject)Object.Instantiate(prefab, position, rotation);
         foreach (PhotonView v in views) { v.ownerId = 0; v.viewID = 0; }
+        spawned.Add(go);
         return go;
     }
 

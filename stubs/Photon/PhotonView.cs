@@ -76,7 +76,7 @@ public class PhotonView : UnityEngine.MonoBehaviour
 
     /// <summary>Calls the [PunRPC] method of that name taking these arguments (and a PhotonMessageInfo last, if it
     /// has one) on each component of this object; logs an error when none has it.</summary>
-    void Execute(string methodName, object[] args)
+    internal void Execute(string methodName, object[] args)
     {
         args = args ?? new object[0];
         bool found = false;

@@ -114,8 +114,10 @@ public static class TurnExtensions
         room.SetCustomProperties(turnProperties);
     }
 
+    /// <summary>0 when there is no room (as while leaving one) or no turn started.</summary>
     public static int GetTurnStart(this Room room)
     {
+        if (room == null) return 0;
         object start = room.customProperties["TurnStart"];
         return start is int ? (int)start : 0;
     }
@@ -126,6 +128,17 @@ public static class TurnExtensions
 public static class PhotonServer
 {
     internal static readonly List<Room> rooms = new List<Room>();
+
+    internal class Instantiation
+    {
+        public string prefabName;
+        public Vector3 position;
+        public Quaternion rotation;
+        public GameObject go;
+    }
+
+    /// <summary>What the local client instantiated (PhotonNetwork.Instantiate) in the current room.</summary>
+    internal static readonly List<Instantiation> instantiated = new List<Instantiation>();
 
     internal static Room Find(string name) { return rooms.FirstOrDefault(r => r.name == name); }
 
@@ -139,8 +152,9 @@ public static class PhotonServer
         return true;
     }
 
-    /// <summary>Another player enters the current room: OnPhotonPlayerConnected. Null when not in an online room
-    /// or it is full.</summary>
+    /// <summary>Another player enters the current room: OnPhotonPlayerConnected. Its client runs the same game, so it
+    /// then instantiates, owned by it, the objects the local client instantiated that still exist (the player), where
+    /// the local client made them, and logs their view ids. Null when not in an online room or it is full.</summary>
     public static PhotonPlayer PlayerJoins(string name)
     {
         Room r = PhotonNetwork.room;
@@ -148,16 +162,37 @@ public static class PhotonServer
         PhotonPlayer p = new PhotonPlayer(name);
         r.Add(p);
         Engine.SendToAll("OnPhotonPlayerConnected", p);
+        instantiated.RemoveAll(i => i.go == null);
+        foreach (Instantiation i in instantiated.ToArray())
+        {
+            GameObject go = PhotonNetwork.InstantiateFor(p, i.prefabName, i.position, i.rotation);
+            if (go != null) Debug.Log(name + "'s client instantiated " + i.prefabName + " (view " + go.GetComponent<PhotonView>().viewID + ")");
+        }
         return p;
     }
 
-    /// <summary>Another player leaves the current room: OnPhotonPlayerDisconnected. False when there is no such player.</summary>
+    /// <summary>Another player's client calls an RPC on a view (for all players, the master client or this client):
+    /// the [PunRPC] method runs here on that view. False when there is no such player or view.</summary>
+    public static bool PlayerSendsRpc(string name, int viewId, string methodName, object[] args)
+    {
+        Room r = PhotonNetwork.room;
+        PhotonPlayer p = r == null ? null : r.players.FirstOrDefault(x => x.name == name && x != PhotonNetwork.player);
+        PhotonView view = Object.FindObjectsOfType<PhotonView>().FirstOrDefault(v => v.viewID == viewId);
+        if (p == null || view == null) return false;
+        view.Execute(methodName, args);
+        return true;
+    }
+
+    /// <summary>Another player leaves the current room: OnPhotonPlayerDisconnected, and the objects it instantiated
+    /// are destroyed, as PUN cleans up after a player who leaves. False when there is no such player.</summary>
     public static bool PlayerLeaves(string name)
     {
         Room r = PhotonNetwork.room;
         PhotonPlayer p = r == null ? null : r.players.FirstOrDefault(x => x.name == name && x != PhotonNetwork.player);
         if (p == null) return false;
         r.Remove(p);
+        foreach (PhotonView v in Object.FindObjectsOfType<PhotonView>())
+            if (v.ownerId == p.id) Object.Destroy(v.gameObject);
         Engine.SendToAll("OnPhotonPlayerDisconnected", p);
         return true;
     }
