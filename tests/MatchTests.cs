@@ -76,7 +76,7 @@ namespace Game.Tests
             {
                 Vector3 d = target - me.position;
                 d.y = 0f;
-                if (d.magnitude < reach) break;
+                if (d.magnitude < reach || CPlayerManager.myPlayer.state != PlayerState.Live) break;
                 if (i % 10 == 0)
                 {
                     host.Run("axis Vertical 0");
@@ -183,6 +183,7 @@ namespace Game.Tests
                 Spawn(host);
                 host.Run(F("player-rpc Bob {0} RPCTakeDamage 1 {1}", MyView, bob), "wait 0.1", "show HealthUI.tmpText");
                 Assert.Contains("HealthUI.tmpText = \"Health: 2\"", host.Output);
+                Assert.NotEqual(Vector3.zero, CPlayerManager.myPlayer.liveBox.transform.localPosition);
                 host.Run("wait 6", "show HealthUI.tmpText");
                 Assert.Contains("HealthUI.tmpText = \"Health: 3\"", host.Output);
                 host.Run(F("player-rpc Bob {0} RPCTakeDamage 5 {1}", MyView, bob), "wait 0.1", "show AlertManager.middle");
@@ -307,6 +308,340 @@ namespace Game.Tests
                 host.Run("wait 0.5");
                 Assert.Equal("Red Tape was returned to sender!", AlertManager.instance.bottom.text);
                 Assert.True(red.IsInBase);
+            }
+        }
+
+        [Fact]
+        public void KingOfTheBoxesScoresTheSoleOccupantAndMovesEveryMinute()
+        {
+            using (TestHost host = InMatch("set CxLauncher.GameModeDropdown 3"))
+            {
+                Join(host, "Bob");
+                float shown = Time.time;
+                Spawn(host);
+                Transform sphere = CGameManager.Instance.kingOfBoxSphere.transform;
+                Assert.True(sphere.gameObject.activeSelf);
+                Assert.Contains(KingOfBoxPossiblePoint.points, p => p.transform.position == sphere.position);
+                WalkTo(host, sphere.position, 2f);
+                int score = CPlayerManager.myPlayer.Score;
+                host.Run("wait 4");
+                Assert.Equal(score + 1, (int)CPlayerManager.myPlayer.Score);
+                WalkTo(host, sphere.position + (sphere.position.x > 5f ? Vector3.left : Vector3.right) * 12f, 1f);
+                score = CPlayerManager.myPlayer.Score;
+                host.Run("wait 4");
+                Assert.Equal(score, (int)CPlayerManager.myPlayer.Score);
+                host.Run(F("wait {0}", shown + 60.5f - Time.time));
+                Assert.True(sphere.localScale.x < 15f);
+                host.Run("wait 2");
+                Assert.Equal(15f, sphere.localScale.x, 2);
+            }
+        }
+
+        [Fact]
+        public void JuggerboxFirePassesToTheKiller()
+        {
+            using (TestHost host = InMatch("set CxLauncher.GameModeDropdown 2"))
+            {
+                int bob = Join(host, "Bob");
+                Spawn(host);
+                host.Run("wait 8");
+                Assert.True(CPlayerManager.myPlayer.IsOnFire);
+                Assert.Equal("You're the Juggerbox!", AlertManager.instance.top.text);
+                Assert.Equal(5, (int)CPlayerManager.myPlayer.MaxHealth);
+                host.Run(F("player-rpc Bob {0} RPCTakeDamage 5 {1}", MyView, bob), "wait 0.1");
+                Assert.Equal(PlayerState.Dead, CPlayerManager.myPlayer.state);
+                Assert.False(CPlayerManager.myPlayer.IsOnFire);
+                Assert.True(CPlayerManager.playersList.Find(p => p.photonView.viewID == bob).IsOnFire);
+                Assert.Contains("Bob</color> is now the Juggerbox!", AlertManager.instance.top.text);
+            }
+        }
+
+        [Fact]
+        public void OneShotKillsWithOneBulletAndAKillReloads()
+        {
+            using (TestHost host = InMatch("set CxLauncher.GameModeDropdown 1"))
+            {
+                int bob = Join(host, "Bob");
+                Spawn(host);
+                Assert.Equal(1, (int)CPlayerManager.myPlayer.MaxHealth);
+                Assert.Equal("1<size=7>/1</size>", AmmoUI.instance.tmpText.text);
+                host.Run("action Fire", "wait 3");
+                Assert.Equal("<color=red>0</color><size=7>/1</size>", AmmoUI.instance.tmpText.text);
+                host.Run(F("player-rpc Bob {0} KillMessage {1}", MyView, bob), "wait 0.1");
+                Assert.Equal("1<size=7>/1</size>", AmmoUI.instance.tmpText.text);
+                host.Run(F("player-rpc Bob {0} RPCTakeDamage 1 {1}", MyView, bob), "wait 0.1");
+                Assert.Equal(PlayerState.Dead, CPlayerManager.myPlayer.state);
+            }
+        }
+
+        [Fact]
+        public void BotsPlayAloneWithThePlayerAndGoWhenAnotherJoins()
+        {
+            using (TestHost host = new TestHost())
+            {
+                host.Run("wait 5", "toggle MapSelectionToggle.mToggle on", "click CxLauncher.DoCreateRoom", "wait 0.5");
+                Assert.Single(BoxBot.bots);
+                host.Run("wait 1.5");
+                Assert.Empty(BoxBot.bots);
+                Assert.Equal(3, EnemyAI.enemyAIList.Count);
+                Spawn(host);
+                Transform me = CPlayerManager.myPlayer.transform;
+                for (int i = 0; i < 30 && !EnemyAI.enemyAIList.Exists(ai => ai.target == me); i++)
+                    host.Run("axis Horizontal " + (i % 10 < 5 ? 1 : -1), "wait 0.1");
+                host.Run("axis Horizontal 0");
+                Assert.Contains(EnemyAI.enemyAIList, ai => ai.CurrentlyInView.Contains(me) && ai.target == me);
+                for (int i = 0; i < 50 && CPlayerManager.myPlayer.state == PlayerState.Live; i++) host.Run("wait 0.2");
+                Assert.Equal(PlayerState.Dead, CPlayerManager.myPlayer.state);
+                CPlayerManager local = CPlayerManager.myPlayer;
+                host.Run("wait 10");
+                Assert.Contains("Wandering!", host.Output);
+                Assert.Contains("Respawning enemy AI", host.Output);
+                Assert.Same(local, CPlayerManager.myPlayer);
+                host.Run("player-joins Bob", "wait 0.5");
+                Assert.Empty(EnemyAI.enemyAIList);
+                Assert.Equal(2, CPlayerManager.playersList.Count);
+            }
+        }
+
+        [Fact]
+        public void FactoryPropsCratesVariantsAndTheGate()
+        {
+            using (TestHost host = InMatch())
+            {
+                Join(host, "Bob");
+                Spawn(host);
+                Assert.True(TVScreenController.TVScreens[0].screen[0].activeSelf);
+                Assert.True(DisableLightIfLow.lightsToDisable[0].light.enabled);
+                host.Run("action Fire", "frames 2");
+                Transform flash = CPlayerManager.myPlayer.muzzleFlashPoint.GetChild(0);
+                Assert.True(flash.gameObject.activeSelf);
+                host.Run("wait 0.3");
+                Assert.False(flash.gameObject.activeSelf);
+                BoxRandomizer crates = BoxRandomizer.randomizers[0];
+                int option = (int)PhotonNetwork.room.customProperties["box" + crates.ID];
+                Assert.Equal(new[] { option == 0, option == 1 }, Array.ConvertAll(crates.Options, o => o.activeSelf));
+                ProximityGate gate = UnityEngine.Object.FindObjectOfType<ProximityGate>();
+                WalkTo(host, gate.transform.position, 1.5f);
+                Assert.True(gate.Open);
+                host.Run("wait 1");
+                Assert.Equal(gate.OpenY, gate.GateObject.position.y, 2);
+                WalkTo(host, Vector3.zero, 2f);
+                host.Run("wait 5");
+                Assert.False(gate.Open);
+                host.Run("wait 6");
+                EnvFallingBox crate = Assert.Single(EnvFallingBox.dynBoxes);
+                host.Run("wait 4");
+                Assert.Equal(0.5f, crate.transform.position.y, 1);
+            }
+        }
+
+        [Fact]
+        public void CemeteryGraveKillsAndTheGhostFloats()
+        {
+            using (TestHost host = InMatch())
+            {
+                Join(host, "Bob");
+                host.Run("scene Cemetery", "wait 1");
+                Spawn(host);
+                Transform ghost = UnityEngine.Object.FindObjectOfType<AnimateBasedOnServerTime>().transform;
+                float y = ghost.position.y;
+                WalkTo(host, UnityEngine.Object.FindObjectOfType<KillOnTouch>().transform.position, 1f);
+                Assert.Equal(PlayerState.Dead, CPlayerManager.myPlayer.state);
+                Assert.True(ghost.position.y > y);
+            }
+        }
+
+        /// <summary>Opens the chat with Enter, types the line and sends it with Enter.</summary>
+        static void Say(TestHost host, string line) { host.Run("action Enter", "type CChat.ChatInput " + line, "action Enter", "frames 1"); }
+
+        static string Chat { get { return CChat.instance.actualChat.text; } }
+
+        [Fact]
+        public void ChatTeamChatBadWordsAndTheSpamLimit()
+        {
+            using (TestHost host = InMatch("set CxLauncher.GameModeDropdown 4"))
+            {
+                int bob = Join(host, "Bob");
+                host.Run("click CGameManager.SelectTeam 1");
+                Spawn(host);
+                host.Run("action Enter");
+                Assert.True(CChat.TypingChat);
+                host.Run("type CChat.ChatInput hello there", "action Enter");
+                Assert.False(CChat.TypingChat);
+                Assert.EndsWith("</color>: hello there", Chat);
+                Say(host, "/t blue only");
+                Assert.Contains("[TEAM] </color>", Chat);
+                Assert.EndsWith(": blue only", Chat);
+                host.Run(F("player-rpc Bob {0} ReceiveChatMessage \"/t red only\" {0}", bob));
+                Assert.DoesNotContain("red only", Chat);
+                Say(host, "fuck this");
+                Assert.EndsWith(": #@#! this", Chat);
+                Say(host, "one more");
+                Say(host, "and one more");
+                Assert.EndsWith("You are sending messages too fast.</color><color=#ffeb04> ></color>", Chat);
+                host.Run("wait 2");
+                Say(host, "still silenced");
+                Assert.DoesNotContain("still silenced", Chat);
+                host.Run("wait 5.5");
+                Say(host, "back again");
+                Assert.EndsWith(": back again", Chat);
+            }
+        }
+
+        [Fact]
+        public void ChatCommands()
+        {
+            using (TestHost host = InMatch())
+            {
+                Join(host, "Bob");
+                Spawn(host);
+                Say(host, "/help");
+                Assert.Contains("</color>sensitivity <i><Single></i> amount <color", Chat);
+                Say(host, "/help nick");
+                Assert.Contains("<i>Set a new nickname</i>", Chat);
+                Say(host, "/foo");
+                Assert.Contains("Command <b>'foo'</b> was not found!", Chat);
+                Say(host, "/nick");
+                Assert.Contains("Incorrect amount of parameters!", Chat);
+                Say(host, "/nick ThisNameIsMuchTooLong");
+                Assert.Contains("Nicknames need to have between 1 and 16 characters", Chat);
+                Say(host, "/set gravity 10");
+                Assert.Contains("This room doesn't support customization", Chat);
+                Say(host, "/sensitivity 30");
+                Assert.Equal(30f, CameraManager.sensitivity);
+                Assert.Equal(30f, SaveManager.GetFloat("Sensitivity", 0f));
+                Say(host, "/toggletimer");
+                Assert.True(CGameManager.freezeTime);
+                host.Run("wait 3");
+                Assert.InRange(CGameManager.RemainingSeconds, 299f, 300f);
+                Say(host, "/debug");
+                host.Run("wait 0.1");
+                Assert.Contains("Grounded", CGameManager.Instance.debugText.text);
+                Say(host, "/rotatemap");
+                host.Run("wait 1");
+                Assert.Contains("Loaded a new map... Factory", host.Output);
+                Say(host, "/quit");
+                host.Run("wait 3");
+                Assert.Equal("Loader", SceneManager.GetActiveScene().name);
+            }
+        }
+
+        [Fact]
+        public void NickOutlastsARestart()
+        {
+            string data;
+            using (TestHost host = InMatch())
+            {
+                Say(host, "/nick Boxy");
+                Assert.Equal("Boxy", PhotonNetwork.playerName);
+                data = host.DataDir + "-kept";
+                System.IO.Directory.Move(host.DataDir, data);
+            }
+            using (TestHost host = new TestHost(null))
+            {
+                if (System.IO.Directory.Exists(host.DataDir)) System.IO.Directory.Delete(host.DataDir, true);
+                System.IO.Directory.Move(data, host.DataDir);
+                host.Run("scene Loader", "wait 1");
+                Assert.Equal("Boxy", PhotonNetwork.playerName);
+                Assert.Equal("Boxy", PlayerNameInputField.instance._inputField.text);
+            }
+        }
+
+        [Fact]
+        public void KillsAndTheMatchEndReportToGameSparksAndTheLevelFollows()
+        {
+            using (TestHost host = InMatch("set CxLauncher.matchDurationSlider 1"))
+            {
+                string account = System.IO.Path.Combine(host.DataDir, "GameSparks", "account.txt");
+                System.IO.File.AppendAllText(account, "Currency3=1\n");
+                int bob = Join(host, "Bob");
+                Spawn(host);
+                host.Run(F("player-rpc Bob {0} KillMessage {1}", MyView, bob), "wait 0.2");
+                string events = System.IO.Path.Combine(host.DataDir, "GameSparks", "events.txt");
+                Assert.Equal("killed", System.IO.File.ReadAllLines(events)[0]);
+                Assert.Equal("<sprite=3> obtained", AlertManager.instance.bottom.text);
+                System.IO.File.AppendAllText(account, "Currency1=150\n");
+                host.Run(F("wait {0}", CGameManager.RemainingSeconds + 2f));
+                Assert.Equal("EndMatch kills=1 deaths=0 placement=0 score=0 win=0", System.IO.File.ReadAllLines(events)[1]);
+                Assert.StartsWith("Gained <color=#00ff00>150</color>", CGameManager.Instance.modeExplainDescriptionInStats.text);
+                Assert.Equal(150L, (long)ExpManager.currentExp);
+                Assert.Equal(2, ExpManager.currentExp.GetLevel());
+                Assert.Equal("2", CGameManager.Instance.statsLevelSlider.levelText.text);
+                Assert.Equal("150/225", CGameManager.Instance.statsLevelSlider.expText.text);
+            }
+        }
+
+        [Fact]
+        public void MasterCustomizesTheRoomForEveryone()
+        {
+            using (TestHost host = InMatch("set CxLauncher.GameModeDropdown 6"))
+            {
+                int bob = Join(host, "Bob");
+                Spawn(host);
+                CPlayerManager other = CPlayerManager.playersList.Find(p => p.photonView.viewID == bob);
+                Say(host, "/set playerspeed 12");
+                host.Run("wait 1.1");
+                Assert.Equal(12f, (float)CPlayerManager.myPlayer.vel);
+                Assert.Equal(7f, (float)other.vel);
+                Say(host, "/customize");
+                Assert.Contains("Customization on!", Chat);
+                Say(host, "/set gravity 5000");
+                Say(host, "/set luck 3");
+                Assert.Contains("Could not find variable luck", Chat);
+                host.Run("wait 1.1");
+                Assert.Equal(12f, (float)other.vel);
+                Assert.Equal(1000f, (float)other.gravity);
+                Assert.Contains("PlayerSpeed </color>: 12", CGameManager.Instance.cheatingText.text);
+            }
+        }
+
+        [Fact]
+        public void CustomLevelGoesToAJoiningPlayer()
+        {
+            using (TestHost host = new TestHost())
+            {
+                string folder = System.IO.Path.Combine(host.DataDir, "Resources", "Levels", "Arena");
+                System.IO.Directory.CreateDirectory(folder);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "Arena.json"), "{\"name\":\"Arena\",\"img\":\"\",\"sky\":0,\"map\":["
+                    + "{\"uid\":23,\"x\":\"0\",\"y\":\"-0.5\",\"z\":\"0\",\"rx\":\"0\",\"ry\":\"0\",\"rz\":\"0\",\"sx\":\"30\",\"sy\":\"1\",\"sz\":\"30\"}]}");
+                host.Run("wait 5");
+                Array.Find(UnityEngine.Object.FindObjectsOfType<MapSelectionToggle>(), t => t.name == "Arena.json").mToggle.isOn = true;
+                host.Run("click CxLauncher.DoCreateRoom", "wait 2");
+                Assert.Equal("CustomLevel", SceneManager.GetActiveScene().name);
+                Assert.Contains("Found file: ", host.Output);
+                Assert.Single(EditableObject.editableObjects);
+                int bob = Join(host, "Bob");
+                host.Run(F("player-rpc Bob {0} SendRequestForMap {0}", bob));
+                Assert.Contains("Sending custom map", host.Output);
+                Assert.Contains("RPC ReceiveNewMap sent to Bob", host.Output);
+                Assert.Contains("\"name\":\"Arena\"", LevelSerializer.currentMapJson);
+            }
+        }
+
+        [Fact]
+        public void SpectatorCameraFliesFreeAndBackToPlay()
+        {
+            using (TestHost host = InMatch())
+            {
+                Join(host, "Bob");
+                Spawn(host);
+                Say(host, "/spectate");
+                Assert.True(CPlayerManager.myPlayer.Spectating);
+                Assert.Equal(PlayerState.Unspawned, CPlayerManager.myPlayer.state);
+                Assert.False(CGameManager.Instance.mCanvas.enabled);
+                Vector3 box = CPlayerManager.myPlayer.transform.position, cam = Camera.main.transform.position;
+                host.Run("axis Vertical 1", "wait 1", "axis Vertical 0");
+                Assert.True(Camera.main.transform.position.z - cam.z > 5f);
+                Assert.Equal(box, CPlayerManager.myPlayer.transform.position);
+                host.Run("mouse 960 540", "hold Mouse0", "frames 1", "mouse 1260 540", "wait 0.5", "release Mouse0");
+                Assert.NotEqual(0f, Camera.main.transform.eulerAngles.y, 1);
+                host.Run("wait 12");
+                Assert.Equal(PlayerState.Unspawned, CPlayerManager.myPlayer.state);
+                Say(host, "/spectate");
+                Assert.False(CPlayerManager.myPlayer.Spectating);
+                Assert.True(CGameManager.Instance.mCanvas.enabled);
+                host.Run("action Fire", "wait 0.5");
+                Assert.Equal(PlayerState.Live, CPlayerManager.myPlayer.state);
             }
         }
     }

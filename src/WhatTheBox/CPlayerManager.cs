@@ -1526,7 +1526,7 @@ namespace WhatTheBox {
 			Ammo = maxAmmo;
 			Health = MaxHealth;
 			
-			if (photonView.isMine) {
+			if (photonView.isMine && !isEnemyAI) {
 				if (myPlayer != this) 
 					myPlayer = this;
 				AmmoUI.SetAmmoText(Ammo, true);

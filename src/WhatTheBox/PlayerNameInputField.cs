@@ -5,7 +5,8 @@ namespace WhatTheBox
 {
 	/// <summary>
 	/// The player's name field: it shows the saved name and, while updateWithChange is on, saves each
-	/// change in PlayerPrefs and makes it the network player's name.
+	/// change in the game's saved settings (SaveManager, where /nick saves it too) and makes it the
+	/// network player's name.
 	/// </summary>
 	public class PlayerNameInputField : MonoBehaviour
 	{
@@ -23,9 +24,9 @@ namespace WhatTheBox
 
 		void Start()
 		{
-			if (PlayerPrefs.HasKey(playerNamePrefKey))
+			string savedName = SaveManager.GetString(playerNamePrefKey, null);
+			if (savedName != null)
 			{
-				string savedName = PlayerPrefs.GetString(playerNamePrefKey);
 				_inputField.text = savedName;
 				PhotonNetwork.playerName = savedName;
 			}
@@ -37,7 +38,8 @@ namespace WhatTheBox
 			if (!updateWithChange)
 				return;
 			PhotonNetwork.playerName = value;
-			PlayerPrefs.SetString(playerNamePrefKey, value);
+			SaveManager.SetString(playerNamePrefKey, value);
+			SaveManager.Save();
 		}
 	}
 }

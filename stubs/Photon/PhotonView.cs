@@ -63,15 +63,18 @@ public class PhotonView : UnityEngine.MonoBehaviour
     }
 
     /// <summary>No other client is held in the process: the call runs at once here for All, for MasterClient when
-    /// the local player is master, and for a local target; Others get it elsewhere.</summary>
+    /// the local player is master, and for a local target; Others get it elsewhere. A call that goes to one other
+    /// client only (another player, or the master client) is logged.</summary>
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
         if (target == PhotonTargets.All || target == PhotonTargets.MasterClient && PhotonNetwork.isMasterClient) Execute(methodName, parameters);
+        else if (target == PhotonTargets.MasterClient) Debug.Log("RPC " + methodName + " sent to the master client");
     }
 
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
         if (targetPlayer == PhotonNetwork.player) Execute(methodName, parameters);
+        else Debug.Log("RPC " + methodName + " sent to " + (targetPlayer == null ? "nobody" : targetPlayer.name));
     }
 
     /// <summary>Calls the [PunRPC] method of that name taking these arguments (and a PhotonMessageInfo last, if it
