@@ -436,6 +436,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void JoinersTakeTheMastersCrateVariantsAndAskForTheMastersLevel()
+        {
+            using (TestHost host = new TestHost())
+            {
+                host.Run("wait 5", "room Other scene=Factory box1=1 version=1.7.1cx password= maps=Factory",
+                    "room Arena scene=CustomLevel version=1.7.1cx password=secret maps=Arena.json", "click CxLauncher.Connect", "click DialogManager.Yes", "wait 3");
+                Assert.Equal("Factory", SceneManager.GetActiveScene().name);
+                Assert.False(PhotonNetwork.isMasterClient);
+                Assert.Contains("Player1's client instantiated BoxPlayer", host.Output);
+                Assert.Empty(EnemyAI.enemyAIList);
+                Assert.Equal(new[] { false, true }, Array.ConvertAll(BoxRandomizer.randomizers[0].Options, o => o.activeSelf));
+                host.Run("click CGameManager.LeaveRoom", "wait 3", "click CxLauncher.ReallyConnect Arena", "wait 3");
+                Assert.Equal("CustomLevel", SceneManager.GetActiveScene().name);
+                Assert.Contains("RPC SendRequestForMap sent to the master client", host.Output);
+            }
+        }
+
+        [Fact]
         public void CemeteryGraveKillsAndTheGhostFloats()
         {
             using (TestHost host = InMatch())
@@ -520,6 +538,10 @@ namespace Game.Tests
                 Say(host, "/rotatemap");
                 host.Run("wait 1");
                 Assert.Contains("Loaded a new map... Factory", host.Output);
+                Say(host, "/help nick");
+                string[] lines = Chat.Split('\n');
+                Assert.StartsWith("<i>Set a new nickname</i>", lines[lines.Length - 1]);
+                Assert.DoesNotContain("Set a new nickname", lines[lines.Length - 3]);
                 Say(host, "/quit");
                 host.Run("wait 3");
                 Assert.Equal("Loader", SceneManager.GetActiveScene().name);

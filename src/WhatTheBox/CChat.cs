@@ -50,6 +50,7 @@ namespace WhatTheBox
 
 		void Start()
 		{
+			commands.Clear();
 			foreach (MonoBehaviour script in commandsContainers)
 			{
 				MethodInfo[] methodInfos = script.GetType().GetMethods();

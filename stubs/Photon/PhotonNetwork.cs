@@ -404,7 +404,11 @@ public static class PhotonNetwork
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group)
     {
         GameObject go = Spawn(prefabName, position, rotation, player.id);
-        if (go != null) PhotonServer.instantiated.Add(new PhotonServer.Instantiation { prefabName = prefabName, position = position, rotation = rotation, go = go });
+        if (go == null) return null;
+        PhotonServer.Instantiation made = new PhotonServer.Instantiation { prefabName = prefabName, position = position, rotation = rotation, go = go };
+        PhotonServer.instantiated.Add(made);
+        foreach (PhotonPlayer other in currentRoom.players.ToArray())
+            if (other != player) PhotonServer.MakeFor(other, made);
         return go;
     }
 

@@ -137,7 +137,8 @@ public static class PhotonServer
         public GameObject go;
     }
 
-    /// <summary>What the local client instantiated (PhotonNetwork.Instantiate) in the current room.</summary>
+    /// <summary>What the local client instantiated (PhotonNetwork.Instantiate) in the current room. The other players'
+    /// clients run the same game, so each other player in the room (there before, or joining later) has its own copy.</summary>
     internal static readonly List<Instantiation> instantiated = new List<Instantiation>();
 
     internal static Room Find(string name) { return rooms.FirstOrDefault(r => r.name == name); }
@@ -163,12 +164,16 @@ public static class PhotonServer
         r.Add(p);
         Engine.SendToAll("OnPhotonPlayerConnected", p);
         instantiated.RemoveAll(i => i.go == null);
-        foreach (Instantiation i in instantiated.ToArray())
-        {
-            GameObject go = PhotonNetwork.InstantiateFor(p, i.prefabName, i.position, i.rotation);
-            if (go != null) Debug.Log(name + "'s client instantiated " + i.prefabName + " (view " + go.GetComponent<PhotonView>().viewID + ")");
-        }
+        foreach (Instantiation i in instantiated.ToArray()) MakeFor(p, i);
         return p;
+    }
+
+    /// <summary>Another player's copy of what the local client instantiated, as its client makes it; the view id is
+    /// logged.</summary>
+    internal static void MakeFor(PhotonPlayer p, Instantiation i)
+    {
+        GameObject go = PhotonNetwork.InstantiateFor(p, i.prefabName, i.position, i.rotation);
+        if (go != null) Debug.Log(p.name + "'s client instantiated " + i.prefabName + " (view " + go.GetComponent<PhotonView>().viewID + ")");
     }
 
     /// <summary>Another player's client calls an RPC on a view (for all players, the master client or this client):
