@@ -162,7 +162,7 @@ namespace Game.Tests
                 Assert.DoesNotContain("Guest name", host.Output);
                 Assert.Equal("Open", PhotonNetwork.room.name);
                 Assert.Equal("Bob", PhotonNetwork.playerName);
-                Assert.Equal("Bob", PlayerPrefs.GetString("PlayerName"));
+                Assert.Equal("Bob", SaveManager.GetString(PlayerNameInputField.playerNamePrefKey, ""));
             }
         }
 
