@@ -46,7 +46,7 @@ namespace Host
             Transform ui = launcher.transform;
             foreach (KeyValuePair<string, GameMode> map in BuiltInMaps)
                 launcher.possibleMaps.Add(new Map { mode = map.Value, mLevel = new Level { mapName = map.Key, mapPreview = new Texture2D(8, 8) } });
-            launcher.customMapGameModes = (GameMode)63;
+            launcher.customMapGameModes = (GameMode)63 & ~GameMode.KingOfTheBoxes;
             launcher.mapSelectionTogglePrefab = MapTogglePrefab();
             launcher.masterServerDropdown = Dropdown("Region", ui, new[] { "US East", "US West", "Canada East", "South America", "Asia", "Japan", "Australia", "Europe" },
                 launcher.ConnectMasterServerBasedDropdown);

@@ -30,14 +30,14 @@ public class PostProcessingEffectsMenu : MonoBehaviour
     /// </summary>
     void Start()
     {
-        AOToggle.isOn = SaveManager.GetInt("AO", 0) == 1;
-        BloomToggle.isOn = SaveManager.GetInt("BLOOM", 0) == 1;
-        SSToggle.isOn = SaveManager.GetInt("SS", 0) == 1;
+        AOToggle.isOn = SaveManager.GetInt("AO", 1) == 1;
+        BloomToggle.isOn = SaveManager.GetInt("BLOOM", 1) == 1;
+        SSToggle.isOn = SaveManager.GetInt("SS", 1) == 1;
         BadWordsToggle.isOn = SaveManager.GetInt("BadWords", 1) == 1;
         CGameManager.BadWordsFiltering = BadWordsToggle.isOn;
         TVToggle.isOn = SaveManager.GetInt("TV", 1) == 1;
 
-        sensitivitySlider.value = SaveManager.GetFloat("Sensitivity", 20);
+        sensitivitySlider.value = SaveManager.GetFloat("Sensitivity", 50);
         sfxVolumeSlider.value = SaveManager.GetInt("sfxvolume", 10);
         musicVolumeSlider.value = SaveManager.GetInt("mvolume", 10);
         // -1 means no quality was ever saved, so the engine's current level is shown instead.

@@ -237,6 +237,9 @@ namespace Game.Tests
                 Assert.True(MapSelectionToggle.mapSelectionToggles[2].checkmarkImage.gameObject.activeSelf);
                 host.Run("click CxLauncher.DeselectAllMaps", "toggle CxLauncher.possibleMaps.2.toggle on", "wait 0.5");
                 Assert.False(MapSelectionToggle.mapSelectionToggles[0].checkmarkImage.gameObject.activeSelf);
+                host.Run("set CxLauncher.GameModeDropdown 3");
+                Assert.False(custom.toggle.gameObject.activeSelf);
+                Assert.True(CxLauncher.instance.possibleMaps[0].toggle.gameObject.activeSelf);
                 host.Run("set CxLauncher.GameModeDropdown 5", "click CxLauncher.DoCreateRoom", "wait 1");
                 Assert.Equal("Box Town.json", Room("maps"));
                 Assert.Equal("CustomLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
@@ -281,9 +284,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void L8_AFirstStartShowsTheEffectsAndSensitivityTheGameApplies()
+        {
+            using (TestHost host = Lobby())
+            {
+                PostProcessingEffectsMenu menu = Object.FindObjectOfType<PostProcessingEffectsMenu>();
+                Assert.Equal(new object[] { true, true, true, 50f }, new object[] { menu.AOToggle.isOn, menu.BloomToggle.isOn, menu.SSToggle.isOn, menu.sensitivitySlider.value });
+                host.Run("toggle PostProcessingEffectsMenu.AOToggle off");
+                Assert.False(PostProcessingEffectsControl.instance.ppBehaviour.profile.ambientOcclusion.enabled);
+                Assert.True(PostProcessingEffectsControl.instance.ppBehaviour.profile.antialiasing.enabled);
+            }
+        }
+
+        [Fact]
+        public void L8_ASavedVeryLowQualityTurnsTheLampsOffAfterARestart()
+        {
+            using (TestHost host = Lobby("set PostProcessingEffectsMenu.qualityDropdown 0"))
+            {
+                host.Runner.Start();
+                host.Run("wait 5", "click CxLauncher.DoCreateRoom", "wait 2");
+                Assert.Equal(0, QualitySettings.GetQualityLevel());
+                Assert.NotEmpty(DisableLightIfLow.lightsToDisable);
+                Assert.All(DisableLightIfLow.lightsToDisable, lamp => Assert.False(lamp.light.enabled));
+            }
+        }
+
+        [Fact]
         public void L8_OptionsAreSavedAppliedAndThereAfterARestart()
         {
-            using (TestHost host = Lobby("toggle PostProcessingEffectsMenu.BloomToggle on", "toggle PostProcessingEffectsMenu.AOToggle on", "toggle PostProcessingEffectsMenu.AOToggle off",
+            using (TestHost host = Lobby("toggle PostProcessingEffectsMenu.BloomToggle off", "toggle PostProcessingEffectsMenu.BloomToggle on", "toggle PostProcessingEffectsMenu.AOToggle off",
                        "set PostProcessingEffectsMenu.sfxVolumeSlider 4", "set PostProcessingEffectsMenu.musicVolumeSlider 3", "set PostProcessingEffectsMenu.sensitivitySlider 55",
                        "set PostProcessingEffectsMenu.resolutionDropdown 1", "toggle PostProcessingEffectsMenu.fullscreenToggle off",
                        "toggle PostProcessingEffectsMenu.BadWordsToggle off", "set PostProcessingEffectsMenu.qualityDropdown 1"))
@@ -360,23 +389,50 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void L10_TheVersionShowsAndTheWebChecksEndWithoutTheNetwork()
+        public void L10_WithNoWebAnswerTheVersionShowsAndTheUpdateButtonStaysHidden()
         {
             using (TestHost host = new TestHost())
             {
-                // The web checks are real requests: without the network they end with an error, in real time.
-                System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-                while (!host.Output.Contains("Latest is") && clock.Elapsed.TotalSeconds < 20) { host.Frames(1); System.Threading.Thread.Sleep(5); }
+                host.Run("wait 1");
                 CheckNewVersion version = Object.FindObjectOfType<CheckNewVersion>();
                 Assert.Contains("Latest is 0", host.Output);
                 Assert.Equal("Version 1.7.1", version.versionText.text);
                 Assert.False(version.updateButton.activeSelf);
                 Assert.True(version.forumsButton.activeSelf);
                 Assert.False(version.livestreamButton.activeSelf);
+                Assert.Equal("<size=-8>0</size>", CxLauncher.instance.RoomAmountUS.text);
                 host.Run("click CheckNewVersion.OpenGreenlightURL", "click CheckNewVersion.OpenUpdateURL", "wait 1");
                 Assert.Contains("OpenURL: http://game.example/greenlight/", host.Output);
                 Assert.Contains("OpenURL: https://www.game.example", host.Output);
                 Assert.True(host.Runner.Finished);
+            }
+        }
+
+        static void WebFile(TestHost host, string path, string text)
+        {
+            string file = Path.Combine(host.DataDir, "Web", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+        }
+
+        [Fact]
+        public void L10_TheWebAnswersShowTheUpdateButtonTheStreamAndTheRoomCounts()
+        {
+            using (TestHost host = new TestHost())
+            {
+                WebFile(host, "itch.io/api/1/x/wharf/latest", "{\"latest\":\"1.8.0\"}");
+                WebFile(host, "stream.example/StreamOnline.php", "1");
+                WebFile(host, "rooms.example/i", "{\"ResultCode\":0,\"Data\":[\"US+1.7.1cx\",\"US+1.7.1cx\",\"EU+1.7.1cx\",\"EU+1.6\"]}");
+                host.Runner.Start();
+                host.Run("wait 1");
+                CheckNewVersion version = Object.FindObjectOfType<CheckNewVersion>();
+                Assert.Contains("Latest is 180", host.Output);
+                Assert.True(version.updateButton.activeSelf);
+                Assert.True(version.livestreamButton.activeSelf);
+                Assert.False(version.forumsButton.activeSelf);
+                Assert.Equal("2", CxLauncher.instance.RoomAmountUS.text);
+                Assert.Equal("1", CxLauncher.instance.RoomAmountEU.text);
+                Assert.Equal("<size=-8>0</size>", CxLauncher.instance.RoomAmountJP.text);
             }
         }
 

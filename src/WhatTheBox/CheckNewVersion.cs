@@ -20,7 +20,7 @@ namespace WhatTheBox
 			// The "cx" marker is stripped so only the number is shown.
 			string currentVersion = CxLauncher._gameVersion.Replace("cx", string.Empty);
 			versionText.text = "Version " + currentVersion;
-			// The update button starts hidden, and nothing in this method shows it again.
+			// The update button starts hidden; it shows when the latest version is newer.
 			updateButton.gameObject.SetActive(false);
 
 			WWW itchWww = new WWW("https://itch.io/api/1/x/wharf/latest?target=studiodev/what-the-box&channel_name=win");
@@ -43,6 +43,9 @@ namespace WhatTheBox
 			}
 
 			Debug.Log("Latest is " + latest);
+			int current;
+			int.TryParse(currentVersion.Replace(".", string.Empty), out current);
+			updateButton.SetActive(latest > current);
 
 
 			WWW twitchWww = new WWW(streamCheck);

@@ -116,16 +116,21 @@ namespace UnityEngine
         static void ResetState() { skybox = null; }
     }
 
-    /// <summary>Six quality levels (0 to 5) as in a new project; the highest is the default.</summary>
+    /// <summary>Six quality levels (0 to 5) as in a new project; the highest is the default. The level is kept in
+    /// PlayerPrefs for the next start, as the engine's player keeps it.</summary>
     public static class QualitySettings
     {
         static int level = 5;
 
         public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index) { level = Mathf.Clamp(index, 0, 5); }
+        public static void SetQualityLevel(int index)
+        {
+            level = Mathf.Clamp(index, 0, 5);
+            PlayerPrefs.SetInt("UnityGraphicsQuality", level);
+        }
 
         [RuntimeInitializeOnLoadMethod]
-        static void ResetState() { level = 5; }
+        static void ResetState() { level = PlayerPrefs.GetInt("UnityGraphicsQuality", 5); }
     }
 
     public struct Plane

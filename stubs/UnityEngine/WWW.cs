@@ -1,31 +1,26 @@
-// Stand-in for the engine (UnityEngine): WWW makes a real HTTP GET with HttpClient. A coroutine that yields it
-// waits until the answer (or the failure) comes; the text is the answer's body, or "" after an error (no
-// network, a bad status, ten seconds without answer), as in the engine.
+// Stand-in for the engine (UnityEngine): WWW, with the web servers as a small replacement held in the data
+// folder. A GET of http://HOST/PATH?QUERY answers, a frame later, with the text of the file Web/HOST/PATH in
+// persistentDataPath (the query left out); with no such file it fails as a request with no network does (text
+// ""). No request leaves the machine.
 using System;
-using System.Net.Http;
-using System.Threading.Tasks;
+using System.IO;
 
 namespace UnityEngine
 {
     public class WWW : CustomYieldInstruction
     {
-        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        readonly int readyFrame = Time.frameCount + 1;
+        readonly string answer = "";
 
-        readonly Task<string> request;
-
-        public WWW(string url) { request = Get(url); }
-
-        static async Task<string> Get(string url)
+        public WWW(string url)
         {
-            using (HttpResponseMessage answer = await client.GetAsync(url).ConfigureAwait(false))
-            {
-                answer.EnsureSuccessStatusCode();
-                return await answer.Content.ReadAsStringAsync().ConfigureAwait(false);
-            }
+            Uri uri = new Uri(url);
+            string file = Path.Combine(Application.persistentDataPath, "Web", uri.Host, uri.AbsolutePath.TrimStart('/'));
+            if (File.Exists(file)) answer = File.ReadAllText(file);
         }
 
-        public override bool keepWaiting { get { return !request.IsCompleted; } }
+        public override bool keepWaiting { get { return Time.frameCount < readyFrame; } }
 
-        public string text { get { return request.IsCompletedSuccessfully ? request.Result : ""; } }
+        public string text { get { return Time.frameCount < readyFrame ? "" : answer; } }
     }
 }
