@@ -23,7 +23,9 @@ namespace Host
                 GameObject go = GameObject.CreatePrimitive(shape);
                 go.name = name;
                 go.transform.localScale = scale;
-                go.AddComponent<EditableObject>().uniqueID = id;
+                EditableObject editable = go.AddComponent<EditableObject>();
+                editable.uniqueID = id;
+                editable.col = go.GetComponent<Collider>();
                 if (setup != null) setup(go);
                 return go;
             });
@@ -57,8 +59,8 @@ namespace Host
             LevelSerializer serializer = Add<LevelSerializer>("LevelSerializer");
             serializer.levelEditorObjects = new List<LevelEditorObject>
             {
-                Entry(LevelEditorObject.ObjType.Ground, Editable("Ground", 23, PrimitiveType.Cube, new Vector3(40f, 1f, 40f))),
-                Entry(LevelEditorObject.ObjType.Wall, Editable("Wall", 1, PrimitiveType.Cube, new Vector3(4f, 3f, 0.5f))),
+                Entry(LevelEditorObject.ObjType.Ground, Editable("Ground", 23, PrimitiveType.Cube, new Vector3(40f, 1f, 40f), go => go.tag = "Ground")),
+                Entry(LevelEditorObject.ObjType.Wall, Editable("Wall", 1, PrimitiveType.Cube, new Vector3(4f, 3f, 0.5f), go => go.tag = "EnvBox")),
                 Entry(LevelEditorObject.ObjType.Decor, Editable("Crate", 2, PrimitiveType.Cube, Vector3.one)),
                 Entry(LevelEditorObject.ObjType.Util, Light("Directional light", 3, EditableSpecialSerialization.DirectionalLight)),
                 Entry(LevelEditorObject.ObjType.Util, Light("Point light", 4, EditableSpecialSerialization.PointLight)),
@@ -153,8 +155,6 @@ namespace Host
             editor.hsvPicker = editor.colorPickerCanvas.gameObject.AddComponent<HSVPicker>();
         }
 
-        /// <summary>Test play's player, until the match's player prefab is at hand: a box with what CPlayerManager
-        /// reads when it wakes, starts and updates.</summary>
         /// <summary>A palette filter: on at the start, it filters the palette when changed.</summary>
         static Toggle BrushToggle(string name, Transform parent, LevelEditor editor)
         {

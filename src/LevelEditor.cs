@@ -281,7 +281,7 @@ public class LevelEditor : Photon.PunBehaviour {
                 for (int i = 0; i < CPlayerManager.playersList.Count; i++) {
                     if (CPlayerManager.playersList[i].state != WhatTheBox.PlayerState.Live) {
                         CPlayerManager.playersList[i].state = WhatTheBox.PlayerState.Live;
-                        CPlayerManager.playersList[i].transform.position = Get.FindGroundPosition(CPlayerManager.playersList[i].transform.position, 2, 2.5f);
+                        CPlayerManager.playersList[i].transform.position = Get.FindGroundPosition(CPlayerManager.playersList[i].transform.position, groundEnvLayerMask, 2.5f);
                     }
                 }
             }
@@ -697,12 +697,14 @@ public class LevelEditor : Photon.PunBehaviour {
         EditorObjectSelection.Instance.ClearSelection(true);
         // The object is placed 15 units ahead of the editor camera, keeping the prefab's own
         // rotation and scale. It goes through an action object.
-        ActionAddObject addAction = new ActionAddObject(addObject, addObject.uniqueID, EditorCamera.Instance.transform.position + EditorCamera.Instance.transform.forward * 15, addObject.transform.rotation, addObject.transform.localScale);
-        GameObject beingAdded = addAction.DoExecute();
-        // The spawn point can be below ground when the camera looks down; y is clamped to 0.
-        if (beingAdded.transform.position.y < 0) {
-            beingAdded.transform.SetWorldY(0);
+        Vector3 spawnPoint = EditorCamera.Instance.transform.position + EditorCamera.Instance.transform.forward * 15;
+        // The spawn point can be below ground when the camera looks down; y is clamped to 0
+        // before the action keeps it, so a redo puts the object back at the same place.
+        if (spawnPoint.y < 0) {
+            spawnPoint.y = 0;
         }
+        ActionAddObject addAction = new ActionAddObject(addObject, addObject.uniqueID, spawnPoint, addObject.transform.rotation, addObject.transform.localScale);
+        GameObject beingAdded = addAction.DoExecute();
         return beingAdded;
     }
     void OnDrawGizmos() {

@@ -115,6 +115,11 @@ namespace Game.Tests
         {
             using (TestHost host = Editor())
             {
+                Vector3 placed = Place(host, 1).transform.position;
+                Assert.Equal(0f, placed.y);
+                host.Run("hold LeftControl", "key Z", "key Y", "release LeftControl");
+                Assert.Equal(placed, EditableObject.editableObjects.Last().transform.position);
+
                 EditableObject crate = Place(host, 2);
                 Transform t = crate.transform;
                 host.Run("type LevelEditor.tmPosXInput 2");
@@ -148,11 +153,11 @@ namespace Game.Tests
                 Assert.Equal(4, lamp.uniqueID);
 
                 host.Run("click LevelEditor.DeleteSelected");
-                Assert.Equal(2, EditableObject.editableObjects.Count);
+                Assert.Equal(3, EditableObject.editableObjects.Count);
                 host.Run("hold LeftControl", "key Z");
                 Assert.Equal(4, EditableObject.editableObjects.Last().uniqueID);
                 host.Run("key Y", "release LeftControl");
-                Assert.Equal(2, EditableObject.editableObjects.Count);
+                Assert.Equal(3, EditableObject.editableObjects.Count);
             }
         }
 
@@ -294,12 +299,18 @@ namespace Game.Tests
         {
             using (TestHost host = Editor())
             {
+                host.Run("click LevelEditor.ToggleSpawnArea");
                 Place(host, 5);
-                host.Run("click LevelEditor.StartPlayer", "wait 1");
+                host.Run("type LevelEditor.tmPosYInput 6.8", "click LevelEditor.StartPlayer", "wait 1");
                 CPlayerManager player = CPlayerManager.myPlayer;
                 Assert.NotNull(player);
                 Assert.Equal(PlayerState.Live, player.state);
-                Assert.InRange(player.transform.position.y, 5.5f, 8f);
+                Assert.InRange(player.transform.position.y, 5.5f, 6.5f);
+                player.transform.position = new Vector3(3f, 20f, 3f);
+                player.state = PlayerState.Dead;
+                host.Run("frames 1");
+                Assert.Equal(PlayerState.Live, player.state);
+                Assert.InRange(player.transform.position.y, 5.5f, 8.5f);
                 Assert.False(LevelEditor.instance.levelEditorMenu.activeSelf);
                 host.Run("key Escape", "frames 1");
                 Assert.Empty(CPlayerManager.playersList);
@@ -393,12 +404,19 @@ namespace Game.Tests
             using (TestHost host = Editor())
             {
                 Place(host, 2);
+                host.Run("click LevelEditor.ToggleSpawnArea");
+                Place(host, 5);
+                host.Run("type LevelEditor.tmPosXInput -10", "type LevelEditor.tmPosYInput 6.8", "type LevelEditor.tmPosZInput -10");
                 Save(host, "Box Town");
                 host.Run("click LevelEditor.BackToMenu", "click DialogManager.Yes", "wait 16", "click CxLauncher.ShowCreateRoomMenu", "click CxLauncher.DeselectAllMaps",
                     "toggle CxLauncher.possibleMaps.2.toggle on", "click CxLauncher.DoCreateRoom", "wait 2");
                 Assert.Equal("CustomLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-                Assert.Equal(new[] { 23, 2 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
+                Assert.Equal(new[] { 23, 2, 5 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
                 Assert.Equal("Box Town", LevelSerializer.currentLevel.mapName);
+                host.Run("action Fire", "wait 1", "action Fire", "wait 2");
+                Vector3 spawned = CPlayerManager.myPlayer.transform.position;
+                Assert.True(spawned.x > -12f && spawned.x < -8f && spawned.z > -12f && spawned.z < -8f, spawned.ToString());
+                Assert.DoesNotContain("Wrong!", host.Output);
 
                 Directory.Delete(Path.GetDirectoryName(LevelFile(host, "Box Town")), true);
                 host.Run("scene CustomLevel", "wait 1");

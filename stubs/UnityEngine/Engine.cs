@@ -526,8 +526,8 @@ namespace UnityEngine
         /// <summary>Fills each serialized field left null: a string gets "", an array or list an empty one (their
         /// items stay as the builder left them), a [Serializable] class a new instance, a script the one of that
         /// type already in the scene, else (and always for engine components) a blank placeholder (a prefab
-        /// template where the field's name says "prefab"). Placeholders are filled the same way, three levels
-        /// deep at most.</summary>
+        /// template where the field's name says "prefab"; a collider disabled, taking no part in physics).
+        /// Placeholders are filled the same way, three levels deep at most.</summary>
         static void FillReferences(List<GameObject> objects, int depth)
         {
             int before = objects.Count;
@@ -583,6 +583,8 @@ namespace UnityEngine
                     blank = new GameObject(fieldName);
                     blank.transform.SetParent(owner.transform, false);
                     if (concrete != typeof(GameObject)) blank.AddComponent(concrete);
+                    Collider unset = blank.GetComponent<Collider>();
+                    if (unset != null) unset.enabled = false;
                 }
                 return concrete == typeof(GameObject) ? (Object)blank : blank.GetComponent(t);
             }
