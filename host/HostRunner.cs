@@ -93,7 +93,7 @@ namespace Host
                 }
             }
             catch (HostError e) { Console.WriteLine(e.Message); }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is InvalidCastException)
             {
                 Console.WriteLine("bad arguments in: " + line);
             }
@@ -207,6 +207,8 @@ namespace Host
             if (t == typeof(Color)) return global::Get.HexToColor(text);
             if (typeof(BaseEventData).IsAssignableFrom(t))
                 return new PointerEventData(null) { button = (PointerEventData.InputButton)Enum.Parse(typeof(PointerEventData.InputButton), text, true), clickCount = 1 };
+            MethodInfo own = t.GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == t);
+            if (own != null) return own.Invoke(null, new[] { Convert(text, own.GetParameters()[0].ParameterType) });
             return System.Convert.ChangeType(text, t, CultureInfo.InvariantCulture);
         }
 

@@ -39,7 +39,7 @@ namespace Host
             GameObject cam = Go("Main Camera", null, typeof(Camera), typeof(PostProcessingBehaviour), typeof(Frost), typeof(PostProcessingEffectsControl));
             cam.tag = "MainCamera";
             Add<EventSystem>("EventSystem");
-            Add<ConsoleGUILogger>("Console");
+            if (ConsoleGUILogger.instance == null) Add<ConsoleGUILogger>("Console"); // kept across scenes: made on the first load only
             Add<DialogManager>("Dialog");
 
             CxLauncher launcher = Add<CxLauncher>("Launcher");

@@ -1,6 +1,6 @@
-// The match scenes: the built-in maps ("Factory", "Cemetery"), "CustomLevel" (the map comes from a level file)
-// and "Reload" (between two matches), and the prefab templates a match loads from Resources: the player, the
-// bot player "BoxPlayerAI", the falling crate and the batcher demo's floor tile.
+// The match scenes: the built-in maps ("Factory", "Cemetery"), "CustomLevel" (the map comes from a level file),
+// "Reload" (between two matches) and "Tests" (the test and demo scripts), and the prefab templates a match loads
+// from Resources: the player, the bot player "BoxPlayerAI", the falling crate and the batcher demo's floor tile.
 using Devdog.LosPro;
 using TMPro;
 using UnityEngine;
@@ -100,6 +100,18 @@ namespace Host
         {
             Go("Main Camera", null, typeof(Camera)).tag = "MainCamera";
             Add<ReloadManager>("Reload");
+        }
+
+        /// <summary>"Tests": the test and demo scripts with what each reads: a ground, a wall ahead of TestVisible's
+        /// probe, a target for TestForTheKnife, and the mesh batcher's controller (the demo lays the floor tiles).</summary>
+        static void Tests()
+        {
+            Block("Ground", null, new Vector3(0f, -0.5f, 0f), new Vector3(20f, 1f, 20f), "Ground");
+            Block("Wall", null, new Vector3(0f, 1f, 3f), new Vector3(3f, 3f, 1f), "EnvBox");
+            Go("Probe", null, typeof(TestVisible)).transform.position = new Vector3(0f, 1f, 0f);
+            Add<TestBoxPercent>("Box percent");
+            Add<TestForTheKnife>("Knife target");
+            Go("Mesh batcher", null, typeof(RuntimeMeshBatcherController), typeof(RuntimeMeshBatcherDemo));
         }
 
         /// <summary>What every match holds: the camera, the game manager with its HUD, chat and dialogs.</summary>

@@ -23,6 +23,7 @@ namespace Host
             Engine.RegisterScene("Cemetery", Cemetery);
             Engine.RegisterScene("CustomLevel", CustomLevel);
             Engine.RegisterScene("Reload", Reload);
+            Engine.RegisterScene("Tests", Tests);
             RegisterPrefabs();
             RegisterMatchPrefabs();
         }

@@ -186,11 +186,13 @@ namespace Game.Tests
                 Assert.NotEqual(Vector3.zero, CPlayerManager.myPlayer.liveBox.transform.localPosition);
                 host.Run("wait 6", "show HealthUI.tmpText");
                 Assert.Contains("HealthUI.tmpText = \"Health: 3\"", host.Output);
-                host.Run(F("player-rpc Bob {0} RPCTakeDamage 5 {1}", MyView, bob), "wait 0.1", "show AlertManager.middle");
+                host.Run("set SROptions.Current.ToggleShowAlerts false", F("player-rpc Bob {0} RPCTakeDamage 5 {1}", MyView, bob), "wait 0.1");
                 Assert.Equal(PlayerState.Dead, CPlayerManager.myPlayer.state);
                 Assert.Equal(1, (int)CPlayerManager.myPlayer.Deaths);
-                Assert.Contains("AlertManager.middle = \"5\"", host.Output);
-                host.Run("wait 6");
+                Assert.False(AlertManager.instance.middle.gameObject.activeSelf);
+                host.Run("set SROptions.Current.ToggleShowAlerts true", "wait 1", "show AlertManager.middle");
+                Assert.Contains("AlertManager.middle = \"4\"", host.Output);
+                host.Run("wait 5");
                 Assert.Equal(PlayerState.Live, CPlayerManager.myPlayer.state);
                 Assert.Equal(3, (int)CPlayerManager.myPlayer.Health);
                 for (int i = 0; i < 3; i++) host.Run(F("player-rpc Bob {0} KillMessage {1}", MyView, bob));
@@ -243,6 +245,15 @@ namespace Game.Tests
                 Assert.Equal(1, CPlayerManager.BlueTeamScore);
                 Assert.Equal(0, CPlayerManager.RedTeamScore);
                 Assert.Contains("[ TEAM BLUE ]</color>\n<size=16><color=#00FFFFFF>", host.Output.Replace("\r", ""));
+
+                host.Run("set CPlayerManager.playersList.1.Team 1", "set CPlayerManager.playersList.1.state Live");
+                CPlayerManager other = CPlayerManager.playersList[1];
+                other.transform.position = CPlayerManager.myPlayer.transform.position + CPlayerManager.myPlayer.transform.forward * 5f;
+                AimAt(host, other.transform.position);
+                host.Run("action Fire", "wait 1");
+                Assert.Equal(-1, other.lastHitBy);
+                host.Run("set CPlayerManager.playersList.1.Team 2", "action Fire", "wait 0.5");
+                Assert.Equal(MyView, other.lastHitBy);
             }
         }
 
@@ -450,6 +461,8 @@ namespace Game.Tests
                 host.Run("click CGameManager.LeaveRoom", "wait 3", "click CxLauncher.ReallyConnect Arena", "wait 3");
                 Assert.Equal("CustomLevel", SceneManager.GetActiveScene().name);
                 Assert.Contains("RPC SendRequestForMap sent to the master client", host.Output);
+                host.Run(F("player-rpc Player1 {0} ReceiveNewMap {1}", MyView, "{\"name\":\"Arena\",\"img\":\"\",\"sky\":0,\"map\":[{\"uid\":2,\"x\":\"3\",\"y\":\"0.5\",\"z\":\"3\",\"sx\":\"1\",\"sy\":\"1\",\"sz\":\"1\"}]}"));
+                Assert.Equal(new[] { 2 }, EditableObject.editableObjects.ConvertAll(e => (int)e.uniqueID));
             }
         }
 

@@ -13,7 +13,8 @@ namespace Game.Tests
         {
             using (TestHost host = new TestHost())
             {
-                ConsoleGUILogger console = ConsoleGUILogger.instance;
+                host.Run("wait 1", "click MenuManager.GoLevelEditor", "wait 0.5", "click LevelEditor.BackToMenu", "click DialogManager.Yes", "wait 1");
+                ConsoleGUILogger console = Assert.Single(Object.FindObjectsOfType<ConsoleGUILogger>());
                 host.Run("key BackQuote");
                 Assert.True(console.show);
                 Assert.True(console.screenText.gameObject.activeSelf);
@@ -58,12 +59,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TestBoxPercentDrawsAHundredKillsAPressAndKeepsTheTotal()
+        public void TheTestsSceneRunsTheTestAndDemoScripts()
         {
-            using (TestHost host = new TestHost(null))
+            using (TestHost host = new TestHost("Tests"))
             {
-                new GameObject("test").AddComponent<TestBoxPercent>().percentChance = 0.5f;
-                host.Run("frames 1", "key Space", "key Space");
+                host.Run("set TestBoxPercent.percentChance 0.5", "key Space", "key Space");
                 System.Text.RegularExpressions.MatchCollection runs = System.Text.RegularExpressions.Regex.Matches(host.Output,
                     @">(\d+)</color> obtained from 100 kills at .*Total so far: <color=#ffffff>(\d+)</color>");
                 Assert.Equal(2, runs.Count);
@@ -71,22 +71,20 @@ namespace Game.Tests
                 Assert.InRange(first, 30, 70);
                 Assert.Equal(first, int.Parse(runs[0].Groups[2].Value));
                 Assert.Equal(first + second, int.Parse(runs[1].Groups[2].Value));
-            }
-        }
 
-        [Fact]
-        public void TestVisiblePicksTheClearDirectionNearestForward()
-        {
-            using (TestHost host = new TestHost(null))
-            {
-                GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                wall.transform.position = new Vector3(0f, 0f, 3f);
-                wall.transform.localScale = new Vector3(3f, 3f, 1f);
-                TestVisible probe = new GameObject("probe").AddComponent<TestVisible>();
-                host.Run("frames 2");
+                TestVisible probe = Object.FindObjectOfType<TestVisible>();
                 Vector3 picked = (Vector3)typeof(TestVisible).GetField("idealDirectionDestination", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(probe);
                 Assert.Equal(0f, picked.y, 3);
                 Assert.True(picked.z > 0f && picked.z < 0.8f, "the clear ray next to the wall, not " + picked);
+
+                Assert.Single(TestForTheKnife.testKnife);
+                GameObject[] tiles = GameObject.FindObjectsOfType<GameObject>().Where(g => g.name == "StoneFloor(Clone)").ToArray();
+                Assert.Equal(10000, tiles.Length);
+                Assert.Contains(tiles, t => t.transform.position == new Vector3(-300f, 0f, 594f));
+                host.Run("click RuntimeMeshBatcherDemo.CombineMeshes");
+                Assert.True(RuntimeMeshBatcherController.instance.initCombined);
+                host.Run("click RuntimeMeshBatcherDemo.UncombineMeshes");
+                Assert.False(RuntimeMeshBatcherController.instance.initCombined);
             }
         }
 
@@ -131,23 +129,6 @@ namespace Game.Tests
                 Assert.False(new Vector3(2f, 1f, 2f).TestHasGround(-1));
                 ground.tag = "Ground";
                 Assert.True(new Vector3(2f, 1f, 2f).TestHasGround(-1));
-            }
-        }
-
-        [Fact]
-        public void MeshBatcherDemoLaysItsFloorGridAndCombinesIt()
-        {
-            using (TestHost host = new TestHost(null))
-            {
-                GameObject demo = new GameObject("demo", typeof(RuntimeMeshBatcherController), typeof(RuntimeMeshBatcherDemo));
-                host.Run("frames 1");
-                GameObject[] tiles = GameObject.FindObjectsOfType<GameObject>().Where(g => g.name == "StoneFloor(Clone)").ToArray();
-                Assert.Equal(10000, tiles.Length);
-                Assert.Contains(tiles, t => t.transform.position == new Vector3(-300f, 0f, 594f));
-                host.Run("click RuntimeMeshBatcherDemo.CombineMeshes");
-                Assert.True(RuntimeMeshBatcherController.instance.initCombined);
-                host.Run("click RuntimeMeshBatcherDemo.UncombineMeshes");
-                Assert.False(RuntimeMeshBatcherController.instance.initCombined);
             }
         }
     }

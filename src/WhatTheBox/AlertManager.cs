@@ -12,7 +12,8 @@ namespace WhatTheBox
 	}
 
 	/// <summary>
-	/// Shows a message in one of the HUD's alert slots, in its colour and size, for a while.
+	/// Shows a message in one of the HUD's alert slots, in its colour and size, for a while; nothing
+	/// while alerts are turned off (CGameManager.showingAlerts).
 	/// </summary>
 	public class AlertManager : MonoBehaviour
 	{
@@ -32,7 +33,7 @@ namespace WhatTheBox
 
 		public static void Alert(string text, Color color, AlertType type, float duration = 2f, float scale = 1f)
 		{
-			if (instance == null)
+			if (instance == null || !CGameManager.showingAlerts)
 				return;
 
 			TextMeshProUGUI slot = instance.Slot(type);

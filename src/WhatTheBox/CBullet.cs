@@ -5,7 +5,8 @@ namespace WhatTheBox
 	/// <summary>
 	/// A pooled bullet. It flies straight at bulletSpeed from where it was fired, stops on the first
 	/// wall (WallMask) or box it meets, and is recycled. Only the shooter's own copy (ownerLocal) deals
-	/// the damage, so a hit counts once across the room.
+	/// the damage, so a hit counts once across the room. As with the knife, a teammate is spared in
+	/// team modes unless friendly fire is on.
 	/// </summary>
 	public class CBullet : MonoBehaviour
 	{
@@ -48,7 +49,7 @@ namespace WhatTheBox
 				BoxBot bot = hit.collider.GetComponentInParent<BoxBot>();
 				if (player != null)
 				{
-					if (ownerLocal && owner != null)
+					if (ownerLocal && owner != null && (!CGameManager.Instance || !CGameManager.Instance.TeamMode || CGameManager.Instance.FriendlyFire || player.Team != owner.Team))
 						player.TakeDamage(onFire ? damage * 2 : damage, owner.photonView.viewID);
 					Hit(string.Empty, true);
 				}

@@ -104,6 +104,8 @@ public class PhotonView : UnityEngine.MonoBehaviour
     {
         bool withInfo = ps.Length == args.Length + 1 && ps[args.Length].ParameterType == typeof(PhotonMessageInfo);
         if (ps.Length != args.Length && !withInfo) return null;
+        // A text given to a byte[] parameter (the host's player-rpc) goes as its bytes, as LevelSerializer.JsonToBytes makes them.
+        args = args.Select((a, i) => a is string && ps[i].ParameterType == typeof(byte[]) ? System.Text.Encoding.ASCII.GetBytes((string)a) : a).ToArray();
         for (int i = 0; i < args.Length; i++)
             if (args[i] == null ? ps[i].ParameterType.IsValueType : !ps[i].ParameterType.IsInstanceOfType(args[i])) return null;
         return withInfo ? args.Concat(new object[] { new PhotonMessageInfo(this) }).ToArray() : args;
