@@ -291,7 +291,6 @@ namespace Host
             object owner;
             object held = Resolve(parts[0], out member, out owner);
             if (held is InputField) { ((InputField)held).text = text; if (endEdit) ((InputField)held).onEndEdit.Invoke(text); }
-            else if (held is TMP_InputField) { ((TMP_InputField)held).text = text; if (endEdit) ((TMP_InputField)held).onEndEdit.Invoke(text); }
             else if (held is Toggle) ((Toggle)held).isOn = (bool)Convert(text, typeof(bool));
             else if (held is Slider) ((Slider)held).value = float.Parse(text, CultureInfo.InvariantCulture);
             else if (held is Dropdown) ((Dropdown)held).value = int.Parse(text, CultureInfo.InvariantCulture);
@@ -313,7 +312,6 @@ namespace Host
             if (v is Text) return "\"" + ((Text)v).text + "\"";
             if (v is TMP_Text) return "\"" + ((TMP_Text)v).text + "\"";
             if (v is InputField) return "\"" + ((InputField)v).text + "\"";
-            if (v is TMP_InputField) return "\"" + ((TMP_InputField)v).text + "\"";
             if (v is Toggle) return ((Toggle)v).isOn ? "on" : "off";
             if (v is Slider) return ((Slider)v).value.ToString(CultureInfo.InvariantCulture);
             if (v is Dropdown)

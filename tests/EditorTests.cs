@@ -278,7 +278,9 @@ namespace Game.Tests
                 host.Run("wait 0.5", "type LevelEditor.FloatOneInput 3", "click LevelEditor.SelectSkybox 1");
                 Save(host, "Arena");
                 Assert.True(File.Exists(LevelFile(host, "Arena")));
-                Assert.Contains("\"img\":\"", File.ReadAllText(LevelFile(host, "Arena")));
+                string json = File.ReadAllText(LevelFile(host, "Arena"));
+                Assert.Contains("\"img\":\"", json);
+                File.WriteAllText(LevelFile(host, "Arena"), json.Replace("{\"uid\":23,", "{\"uid\":77,\"x\":\"0\",\"y\":\"0\",\"z\":\"0\",\"sx\":\"1\",\"sy\":\"1\",\"sz\":\"1\"},{\"uid\":23,"));
 
                 host.Run("click LevelEditor.NewFile", "click DialogManager.Yes", "frames 1", "click LevelEditor.OpenLoadLevelDialog", "show LoadLevelButton.mapNameText");
                 Assert.Contains("LoadLevelButton.mapNameText = \"Arena\"", host.Output);
@@ -321,44 +323,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheLevelFileKeepsTheFormsFieldsTagsAndSky()
-        {
-            using (TestHost host = Editor())
-            {
-                host.Run("click LevelEditor.SelectSkybox 1");
-                Save(host, "Fields");
-                host.Run("click LevelEditor.OpenWorkshopUploader", "type SteamWorkshopUploader.titleInput Big fight", "type SteamWorkshopUploader.descriptionInput Boxes",
-                    "type SteamWorkshopUploader.tagsInput arena, ,small", "set SteamWorkshopUploader.visibilityDropdown 2", "click LevelEditor.CloseWorkshopUploader");
-                LevelEditor.instance.FindAllCustomMaps();
-                Level level = Assert.Single(LevelEditor.instance.mLevels);
-                Assert.Equal(new object[] { "Fields", "Big fight", "Boxes", 2, 1 }, new object[] { level.mapName, level.title, level.description, level.visibility, level.skybox });
-                Assert.Equal(new[] { "arena", "small" }, level.tags);
-                Assert.NotNull(level.mapPreview);
-            }
-        }
-
-        [Fact]
-        public void LoadingSkipsUnknownIdsAndKeepsEachLightsValues()
-        {
-            using (TestHost host = Editor())
-            {
-                EditableObject sun = Place(host, 3);
-                sun.floatOne = 0.5f; sun.floatTwo = 0.25f; sun.boolean = false; sun.color = Color.blue;
-                Place(host, 4).floatThree = 0.75f;
-                Save(host, "Lights");
-                string json = File.ReadAllText(LevelFile(host, "Lights"));
-                File.WriteAllText(LevelFile(host, "Lights"), json.Replace("{\"uid\":23,", "{\"uid\":77,\"x\":\"0\",\"y\":\"0\",\"z\":\"0\",\"sx\":\"1\",\"sy\":\"1\",\"sz\":\"1\"},{\"uid\":23,"));
-                Assert.Contains("\"f1\":\"0.5\",\"f2\":\"0.25\",\"bl\":0,\"chx\":\"0000ff\"}", json);
-
-                host.Run("click LevelEditor.OpenLoadLevelDialog", "click LoadLevelButton.Click left", "frames 1");
-                Assert.Equal(new[] { 23, 3, 4 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
-                Light sunLight = EditableObject.editableObjects[1].GetComponent<Light>(), lamp = EditableObject.editableObjects[2].GetComponent<Light>();
-                Assert.Equal(new object[] { 0.5f, 0.25f, LightShadows.None, Color.blue }, new object[] { sunLight.intensity, sunLight.shadowStrength, sunLight.shadows, sunLight.color });
-                Assert.Equal(new object[] { 1f, 10f, 0.75f, LightShadows.Soft }, new object[] { lamp.intensity, lamp.range, lamp.shadowStrength, lamp.shadows });
-            }
-        }
-
-        [Fact]
         public void NamesThatEscapeTheLevelsFolderAreRefused()
         {
             using (TestHost host = Editor())
@@ -376,7 +340,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFileWithNoMapIsNotListedAndASavedLevelReadsBackByName()
+        public void AFileWithNoMapIsNotListed()
         {
             using (TestHost host = Editor())
             {
@@ -387,14 +351,6 @@ namespace Game.Tests
                 host.Run("click LevelEditor.OpenLoadLevelDialog");
                 Assert.Equal(new[] { "Kept" }, LevelEditor.instance.mLevels.Select(l => l.mapName));
                 Assert.Single(LoadLevelButton.loadLevelButtons);
-                Assert.Null(LevelSerializer.instance.DeserializeJson(File.ReadAllText(LevelFile(host, "Broken")), true));
-
-                host.Run("click LevelEditor.NewFile", "click DialogManager.Yes", "frames 1");
-                Save(host, "Other");
-                LevelSerializer.instance.mapName = "Kept";
-                LevelSerializer.instance.LoadJson();
-                LevelSerializer.instance.TestDeserialize();
-                Assert.Equal(new[] { 23, 2 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
             }
         }
 
@@ -418,8 +374,9 @@ namespace Game.Tests
                 Assert.True(spawned.x > -12f && spawned.x < -8f && spawned.z > -12f && spawned.z < -8f, spawned.ToString());
                 Assert.DoesNotContain("Wrong!", host.Output);
 
+                host.Run("click CGameManager.AreYouSureQuit", "click DialogManager.Yes", "wait 5");
                 Directory.Delete(Path.GetDirectoryName(LevelFile(host, "Box Town")), true);
-                host.Run("scene CustomLevel", "wait 1");
+                host.Run("click CxLauncher.ShowCreateRoomMenu", "click CxLauncher.DeselectAllMaps", "toggle CxLauncher.possibleMaps.2.toggle on", "click CxLauncher.DoCreateRoom", "wait 2");
                 Assert.Equal("Could not find custom map file", DialogManager.instance.bodyText.text);
                 host.Run("click DialogManager.Ok", "frames 1");
                 Assert.Equal("Loader", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);

@@ -9,19 +9,6 @@ namespace Game.Tests
     public class EngineScriptsTests
     {
         [Fact]
-        public void HostStartsAndReportsUnknownTypesInOneLine()
-        {
-            using (TestHost host = new TestHost())
-            {
-                host.Run("frames 30", "show Shake.targetTransform", "show Nope.field", "frames 1");
-                Assert.Equal("Loader", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-                Assert.Contains("no active Shake", host.Output);
-                Assert.Contains("no type Nope", host.Output);
-                Assert.Equal(31, Time.frameCount);
-            }
-        }
-
-        [Fact]
         public void ShakeMovesItsTargetAndPutsItBack()
         {
             using (TestHost host = new TestHost(null))

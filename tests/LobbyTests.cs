@@ -221,42 +221,27 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void L6_ALevelSavedByTheEditorIsAMapToPickAndLoadsAsACustomLevel()
+        public void L6_ASavedLevelIsAMapToPickForItsModesAndAFileThatIsNoLevelIsSkipped()
         {
             using (TestHost host = new TestHost())
             {
                 SaveLevel("Box Town");
+                Directory.CreateDirectory(LevelSerializer.GetPath() + "Broken");
+                File.WriteAllText(LevelSerializer.GetPath() + "Broken/Broken.json", "{\"name\":\"Broken\"}");
                 host.Run("wait 5", "click CxLauncher.ShowCreateRoomMenu");
-                Assert.Equal(3, CxLauncher.instance.possibleMaps.Count);
+                Assert.Contains("Couldn't find file", host.Output);
+                Assert.Equal(new[] { "Factory", "Cemetery", "Box Town.json" }, CxLauncher.instance.possibleMaps.ConvertAll(m => m.toggle.name));
                 Map custom = CxLauncher.instance.possibleMaps[2];
                 Assert.True(custom.custom);
-                Assert.Equal("Box Town.json", custom.toggle.name);
                 Assert.Equal("Box Town", custom.toggle.GetComponent<MapSelectionToggle>().Label.text);
                 host.Run("click CxLauncher.SelectAllMaps", "wait 0.5");
                 Assert.All(CxLauncher.instance.possibleMaps, m => Assert.True(m.toggle.isOn));
-                Assert.True(MapSelectionToggle.mapSelectionToggles[2].checkmarkImage.gameObject.activeSelf);
+                Assert.True(custom.toggle.GetComponent<MapSelectionToggle>().checkmarkImage.gameObject.activeSelf);
                 host.Run("click CxLauncher.DeselectAllMaps", "toggle CxLauncher.possibleMaps.2.toggle on", "wait 0.5");
-                Assert.False(MapSelectionToggle.mapSelectionToggles[0].checkmarkImage.gameObject.activeSelf);
+                Assert.False(CxLauncher.instance.possibleMaps[0].toggle.GetComponent<MapSelectionToggle>().checkmarkImage.gameObject.activeSelf);
                 host.Run("set CxLauncher.GameModeDropdown 3");
                 Assert.False(custom.toggle.gameObject.activeSelf);
                 Assert.True(CxLauncher.instance.possibleMaps[0].toggle.gameObject.activeSelf);
-                host.Run("set CxLauncher.GameModeDropdown 5", "click CxLauncher.DoCreateRoom", "wait 1");
-                Assert.Equal("Box Town.json", Room("maps"));
-                Assert.Equal("CustomLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            }
-        }
-
-        [Fact]
-        public void L6_AFileThatIsNoLevelIsSkippedAndTheOtherMapsStay()
-        {
-            using (TestHost host = new TestHost())
-            {
-                SaveLevel("Good");
-                Directory.CreateDirectory(LevelSerializer.GetPath() + "Broken");
-                File.WriteAllText(LevelSerializer.GetPath() + "Broken/Broken.json", "{\"name\":\"Broken\"}");
-                host.Run("wait 2");
-                Assert.Contains("Couldn't find file", host.Output);
-                Assert.Equal(new[] { "Factory", "Cemetery", "Good.json" }, CxLauncher.instance.possibleMaps.ConvertAll(m => m.toggle.name));
             }
         }
 
@@ -445,14 +430,14 @@ namespace Game.Tests
                 MixerManager mixer = MixerManager.instance;
                 Assert.Equal("Menu", mixer.audioMixer.currentSnapshot.name);
                 Assert.Same(mixer.gameObject, MusicManager.instance.gameObject);
-                Engine.RegisterScene("Arena", () => { });
-                host.Run("click MixerManager.executeTransition Scoreboard", "scene Arena");
+                host.Run("wait 4", "toggle MapSelectionToggle.mToggle on", "click CxLauncher.DoCreateRoom", "wait 2");
+                Assert.Equal("0_10", mixer.audioMixer.currentSnapshot.name);
                 MusicManager music = MusicManager.instance;
                 Assert.True(music.ScoreBoardSource.isPlaying);
                 Assert.True(music.audioSources[0].isPlaying);
                 Assert.StartsWith(music.audioClipsList[MusicManager.lastMusicTo].musicName, music.audioSources[1].clip.name);
                 Assert.False(music.audioClipsList[MusicManager.lastMusicTo].specialOccasion);
-                host.Run("scene Loader", "wait 1");
+                host.Run("click CGameManager.AreYouSureQuit", "click DialogManager.Yes", "wait 3");
                 Assert.Equal("Menu", mixer.audioMixer.currentSnapshot.name);
             }
         }

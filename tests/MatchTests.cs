@@ -469,10 +469,10 @@ namespace Game.Tests
         [Fact]
         public void CemeteryGraveKillsAndTheGhostFloats()
         {
-            using (TestHost host = InMatch())
+            using (TestHost host = InMatch("toggle MapSelectionToggle.mToggle off", "toggle CxLauncher.possibleMaps.1.toggle on"))
             {
+                Assert.Equal("Cemetery", SceneManager.GetActiveScene().name);
                 Join(host, "Bob");
-                host.Run("scene Cemetery", "wait 1");
                 Spawn(host);
                 Transform ghost = UnityEngine.Object.FindObjectOfType<AnimateBasedOnServerTime>().transform;
                 float y = ghost.position.y;

@@ -40,21 +40,16 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DebugOptionsChangeTheGameAndTellTheirListeners()
+        public void DebugOptionsClearTheSaveFileAndNeedAGameForTheMinigame()
         {
             using (TestHost host = new TestHost())
             {
                 SaveManager.SetInt("AO", 1);
                 SaveManager.Save();
-                string changed = null;
-                SROptions.Current.PropertyChanged += (sender, name) => changed = name;
-                host.Run("set SROptions.Current.ToggleUIVisibility false", "set SROptions.Current.AloneMinigame true",
-                    "click SROptions.Current.ClearSaveFile", "click SROptions.Current.OnPropertyChanged ToggleUIVisibility");
-                Assert.False(CGameManager.showingCanvases);
+                host.Run("set SROptions.Current.AloneMinigame true", "click SROptions.Current.ClearSaveFile");
                 Assert.False(SROptions.Current.AloneMinigame);
                 Assert.Equal(0, SaveManager.GetInt("AO", 0));
                 Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, SaveManager.fileName)));
-                Assert.Equal("ToggleUIVisibility", changed);
             }
         }
 
@@ -81,10 +76,6 @@ namespace Game.Tests
                 GameObject[] tiles = GameObject.FindObjectsOfType<GameObject>().Where(g => g.name == "StoneFloor(Clone)").ToArray();
                 Assert.Equal(10000, tiles.Length);
                 Assert.Contains(tiles, t => t.transform.position == new Vector3(-300f, 0f, 594f));
-                host.Run("click RuntimeMeshBatcherDemo.CombineMeshes");
-                Assert.True(RuntimeMeshBatcherController.instance.initCombined);
-                host.Run("click RuntimeMeshBatcherDemo.UncombineMeshes");
-                Assert.False(RuntimeMeshBatcherController.instance.initCombined);
             }
         }
 

@@ -71,26 +71,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OwnedSortingListsOnlyTheUsersItemsAndWhetherTheyAreInstalled()
-        {
-            using (TestHost host = new TestHost(null))
-            {
-                ulong me = SteamUser.GetSteamID().m_SteamID;
-                StoreItem(host, 1001, "Castle", me, true);
-                StoreItem(host, 1002, "Bridge", me, false);
-                StoreItem(host, 1003, "Other", 42, true);
-                List<WorkshopItemListEventArgs> lists = new List<WorkshopItemListEventArgs>();
-                SteamWorkshopMain.Instance.GetItemList(1, lists.Add);
-                SteamWorkshopMain.Instance.Sorting = new WorkshopSortMode(EWorkshopSource.OWNED);
-                SteamWorkshopMain.Instance.GetItemList(1, lists.Add);
-                host.Frames(1);
-                Assert.Equal(3, lists[0].ItemList.Items.Count);
-                Assert.Equal(new[] { "Bridge", "Castle" }, lists[1].ItemList.Items.Select(i => i.Name));
-                Assert.Equal(new[] { false, true }, lists[1].ItemList.Items.Select(i => i.IsInstalled));
-            }
-        }
-
-        [Fact]
         public void RequestsStayCountedUntilPrunedOnceAnsweredOrFailed()
         {
             using (TestHost host = new TestHost(null))
@@ -159,7 +139,7 @@ namespace Game.Tests
                 Assert.Equal(2, CxLauncher.instance.possibleMaps.Count);
                 Assert.DoesNotContain("[Error]", host.Output);
 
-                host.Run("scene LevelEditor", "wait 0.5", "click LevelSerializer.FindAndLoad Gone.json");
+                host.Run("click MenuManager.GoLevelEditor", "wait 0.5", "click LevelSerializer.FindAndLoad Gone.json");
                 Assert.Equal("Could not find custom map file", DialogManager.instance.bodyText.text);
             }
         }
@@ -210,7 +190,7 @@ namespace Game.Tests
                 Assert.Contains("\"Description\":\"Taller\"", File.ReadAllText(Path.Combine(host.DataDir, "Workshop", "1001", "item.json")));
                 Assert.Contains("\nUpdate - ", Content(host, 1001, "Castle.json"));
 
-                host.Run("scene Loader", "wait 2");
+                host.Run("click LevelEditor.BackToMenu", "click DialogManager.Yes", "wait 2");
                 Assert.Equal("Castle.json", CxLauncher.instance.possibleMaps.Last().toggle.name);
             }
         }

@@ -14,7 +14,7 @@ namespace DG.Tweening
 
     public enum Ease { OutQuad, InOutQuad, InOutBack, OutBounce }
 
-    public enum LoopType { Restart, Yoyo }
+    public enum LoopType { Yoyo }
 
     public class Tween
     {

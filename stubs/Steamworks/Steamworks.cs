@@ -76,7 +76,7 @@ namespace Steamworks
     public enum EUserUGCList { k_EUserUGCList_Published, k_EUserUGCList_Subscribed }
     public enum EUGCMatchingUGCType { k_EUGCMatchingUGCType_Items }
     public enum EUserUGCListSortOrder { k_EUserUGCListSortOrder_CreationOrderDesc }
-    public enum EUGCQuery { k_EUGCQuery_RankedByVote }
+    public enum EUGCQuery { }
     public enum EWorkshopFileType { k_EWorkshopFileTypeCommunity }
 
     public struct SteamUGCQueryCompleted_t

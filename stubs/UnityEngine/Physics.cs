@@ -21,7 +21,6 @@ namespace UnityEngine
     public class Collision
     {
         internal Collider other;
-        public Collider collider { get { return other; } }
         public GameObject gameObject { get { return other.gameObject; } }
         public Transform transform { get { return other.transform; } }
     }
