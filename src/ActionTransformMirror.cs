@@ -33,17 +33,16 @@ public class ActionTransformMirror : RTEditor.IUndoableAndRedoableAction
 				_oldRotation.Add(editingObject[i].transform.rotation);
 				_oldScales.Add(editingObject[i].transform.localScale);
 
-				// Parents are recorded only for non-null objects, so _parents[i] lines up with the
-				// object list only while no entry was null when this was built.
 				_parents.Add(editingObject[i].transform.parent);
 			}
 			else
 			{
-				// A null entry still gets placeholder old values so the old lists keep the same
-				// indices as _editableObjects.
+				// A null entry still gets placeholder old values and parent so the lists keep the
+				// same indices as _editableObjects.
 				_oldPositions.Add(Vector3.one);
 				_oldRotation.Add(Quaternion.identity);
 				_oldScales.Add(Vector3.one);
+				_parents.Add(null);
 			}
 		}
 	}

@@ -54,8 +54,8 @@ public class ActionTransformSpecialSerializer : RTEditor.IUndoableAndRedoableAct
 				// onto the Light component.
 				EditableObject.editableDict[_editableObject.transform].ExecuteSpecialSerializers(); 
 
-				// Only Undo refreshes the inspector, so inspector fields show the restored values
-				// instead of the ones being undone.
+				// Undo and Redo refresh the inspector, so inspector fields show the restored values
+				// instead of the ones being undone or redone.
 				LevelEditor.instance.SetInspectorFor(EditableObject.editableDict[_editableObject.transform]); 
 			}
         }
@@ -75,6 +75,7 @@ public class ActionTransformSpecialSerializer : RTEditor.IUndoableAndRedoableAct
 			if (EditableObject.editableDict[_editableObject.transform].specialSerialization != EditableSpecialSerialization.None)
 			{
 				EditableObject.editableDict[_editableObject.transform].ExecuteSpecialSerializers();
+				LevelEditor.instance.SetInspectorFor(EditableObject.editableDict[_editableObject.transform]);
 			}
 		}
 	}

@@ -16,10 +16,9 @@ public class AimUI : MonoBehaviour
     {
         instance = this;
 
-        // Applies an amount set before this instance existed, then clears it.
+        // Applies an amount set before this instance existed; it stays the last amount shown.
         if(aimView != null) {
             aimView.fillAmount = lastAimAmount;
-            lastAimAmount = 0;
         }
     }
 

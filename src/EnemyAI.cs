@@ -227,7 +227,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
         {
             if ( charControl != null )
             {
-                charControl.SimpleMove( _desiredDirection * Time.deltaTime * speed );
+                charControl.SimpleMove( _desiredDirection * speed );
                 amountToForce -= Time.deltaTime;
             }
             yield return 0;
@@ -475,10 +475,11 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
             {
                 removeFromMoving.Clear();
             }
+            ViewedMoving.RemoveWhere( m => m == null );
             foreach ( CPlayerManager manager  in ViewedMoving )
             {
-                // Movers are dropped when they leave view or are no longer assembled; null entries
-                // are left in place.
+                // Movers are dropped when they leave view or are no longer assembled; destroyed
+                // ones were dropped just above.
                 if ( ( manager != null && !CurrentlyInView.Contains( manager.transform ) ) || manager != null && manager.state != PlayerState.Live )
                 {
                     removeFromMoving.Add( manager );
@@ -503,10 +504,10 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
             }
         }
 
-        // lastTimeDecidedToShoot is never updated here, so once 3 seconds have passed this is
-        // rolled every frame with a 40% chance.
+        // Every 3 seconds the bot decides, with a 40% chance, to toggle firing.
         if ( Get.IntervalElapsedSince( lastTimeDecidedToShoot, 3f ) )
         {
+            lastTimeDecidedToShoot = Time.time;
             if ( UnityEngine.Random.value < 0.4f )
             {
                 AttempShootAtTarget();
@@ -648,10 +649,9 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
             addDegree = i * 36;
 
             Vector3 directionD = new Vector3();
-            // Mathf.Cos and Mathf.Sin take radians, so i*36 gives angles of 0, 36, 72 and so on,
-            // read as radians rather than degrees.
-            directionD.x = Mathf.Cos(addDegree);
-            directionD.z = Mathf.Sin(addDegree);
+            // Mathf.Cos and Mathf.Sin take radians, so i*36 degrees is converted first.
+            directionD.x = Mathf.Cos(addDegree * Mathf.Deg2Rad);
+            directionD.z = Mathf.Sin(addDegree * Mathf.Deg2Rad);
 
             directionD.y = 0f;
 

@@ -936,9 +936,9 @@ public static class Get
             if (inFrust)
             {
                 Vector3 dir = camera.transform.position - renderer.transform.position;
-                // The ray has no length and no mask, so any collider along that direction blocks
-                // it, including colliders behind the camera or on the renderer itself.
-                return (!Physics.Raycast(renderer.transform.position, dir));
+                // The ray ends at the camera and has no mask, so any collider between the two
+                // blocks it, including one on the renderer itself.
+                return (!Physics.Raycast(renderer.transform.position, dir, dir.magnitude));
             }
         }
         return inFrust;

@@ -534,9 +534,10 @@ public class LevelEditor : Photon.PunBehaviour {
             }
         }
 
-        // Delete/Backspace must not delete objects while any numeric box has focus, because those
-        // keys edit the text there.
-        if (!tmPosXInput.isFocused
+        // Delete/Backspace must not delete objects while any numeric box or the map name has
+        // focus, because those keys edit the text there.
+        if (!saveMapNameInput.isFocused
+            && !tmPosXInput.isFocused
             && !tmPosZInput.isFocused
             && !tmPosYInput.isFocused
             && !tmRotXInput.isFocused
@@ -619,14 +620,14 @@ public class LevelEditor : Photon.PunBehaviour {
             float soPos_z = objSel.transform.position.z;
             // Only the field named by tbt is read from its input box; the rest keep the object's
             // current value. So editing one box on a multi-selection changes just that axis and
-            // leaves the others per object. If the text does not parse, float.TryParse writes 0
-            // into the out value.
+            // leaves the others per object. If the text does not parse (a blank box of a
+            // multi-selection), each object keeps its own value.
             if (tbt == transformBoxType.PosX)
-                float.TryParse(tmPosXInput.text, out soPos_x);
+                soPos_x = tmPosXInput.text.ParseToFloat(soPos_x);
             if (tbt == transformBoxType.PosY)
-                float.TryParse(tmPosYInput.text, out soPos_y);
+                soPos_y = tmPosYInput.text.ParseToFloat(soPos_y);
             if (tbt == transformBoxType.PosZ)
-                float.TryParse(tmPosZInput.text, out soPos_z);
+                soPos_z = tmPosZInput.text.ParseToFloat(soPos_z);
             // Snaps to the nearest half unit. For example 1.26 * 2 = 2.52, rounded to 3, then / 2
             // = 1.5. On an exact midpoint, 1.25 * 2 = 2.5 rounds away from zero to 3, so 1.25
             // gives 1.5 and -1.25 gives -1.5.
@@ -640,11 +641,11 @@ public class LevelEditor : Photon.PunBehaviour {
             float soRot_y = objSel.transform.rotation.eulerAngles.y;
             float soRot_z = objSel.transform.rotation.eulerAngles.z;
             if (tbt == transformBoxType.RotX)
-                float.TryParse(tmRotXInput.text, out soRot_x);
+                soRot_x = tmRotXInput.text.ParseToFloat(soRot_x);
             if (tbt == transformBoxType.RotY)
-                float.TryParse(tmRotYInput.text, out soRot_y);
+                soRot_y = tmRotYInput.text.ParseToFloat(soRot_y);
             if (tbt == transformBoxType.RotZ)
-                float.TryParse(tmRotZInput.text, out soRot_z);
+                soRot_z = tmRotZInput.text.ParseToFloat(soRot_z);
             // Snaps each Euler angle to a whole degree, so 44.6 becomes 45.
             if (tbt == transformBoxType.SnapRot) {
                 soRot_x = Mathf.Round(soRot_x);
@@ -656,11 +657,11 @@ public class LevelEditor : Photon.PunBehaviour {
             float soScale_y = objSel.transform.localScale.y;
             float soScale_z = objSel.transform.localScale.z;
             if (tbt == transformBoxType.ScaleX)
-                float.TryParse(tmScaleXInput.text, out soScale_x);
+                soScale_x = tmScaleXInput.text.ParseToFloat(soScale_x);
             if (tbt == transformBoxType.ScaleY)
-                float.TryParse(tmScaleYInput.text, out soScale_y);
+                soScale_y = tmScaleYInput.text.ParseToFloat(soScale_y);
             if (tbt == transformBoxType.ScaleZ)
-                float.TryParse(tmScaleZInput.text, out soScale_z);
+                soScale_z = tmScaleZInput.text.ParseToFloat(soScale_z);
             // Snaps scale to whole numbers. A component below 0.5 rounds to 0.
             if (tbt == transformBoxType.SnapScale) {
                 soScale_x = Mathf.Round(soScale_x);
@@ -1068,15 +1069,23 @@ public class LevelEditor : Photon.PunBehaviour {
     }
     [Inspector]
     public void TryBounds() {
+        // Bounds start again from the first renderer, so neither the origin nor objects gone since
+        // an earlier play stay inside the total.
+        totalBounds = new Bounds();
+        bool started = false;
         for(int i = 0; i < EditableObject.editableObjects.Count; i++) {
             for (int j = 0; j < EditableObject.editableObjects[i].mRenderers.Length; j++) {
+                if (!started) {
+                    totalBounds = EditableObject.editableObjects[i].mRenderers[j].bounds;
+                    started = true;
+                }
                 totalBounds.Encapsulate(EditableObject.editableObjects[i].mRenderers[j].bounds.min);
                 totalBounds.Encapsulate(EditableObject.editableObjects[i].mRenderers[j].bounds.max);
             }
         }
 
-        MapMinMax.max.position = totalBounds.min;
-        MapMinMax.min.position = totalBounds.max;
+        MapMinMax.max.position = totalBounds.max;
+        MapMinMax.min.position = totalBounds.min;
 
         if (HighestPoint.instance != null) {
             HighestPoint.instance.transform.SetWorldY(totalBounds.max.y);

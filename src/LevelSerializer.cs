@@ -10,6 +10,7 @@ using TorsaNex.Steam.Data.Internal;
 using System.Linq;
 using TorsaNex.Steam.Data;
 using System.IO;
+using System.Globalization;
 using System.Diagnostics;
 using RTEditor;
 using Debug = UnityEngine.Debug;
@@ -137,6 +138,7 @@ public class LevelSerializer : MonoBehaviour
                 }
             }
         }
+        SteamUGC.ReleaseQueryUGCRequest(p_callback.m_handle);
     }
 
     public void Execute<T>(SteamAPICall_t p_steamCall, CallResult<T>.APIDispatchDelegate p_onCompleted)
@@ -315,9 +317,9 @@ public class LevelSerializer : MonoBehaviour
         {
             if (!Directory.Exists(Application.persistentDataPath + mapDirectoryBuild)) { Directory.CreateDirectory(Application.persistentDataPath + mapDirectoryBuild); }
             savePath = Application.persistentDataPath + mapDirectoryBuild + "/";
-
-            OpenFolder(savePath);
         }
+
+        OpenFolder(savePath);
     }
 
     public static bool IsInMacOS
@@ -472,17 +474,17 @@ public class LevelSerializer : MonoBehaviour
 
                 Debug.Log("Serializing object with name [" + Get.ColorString(editable.name, Color.cyan) + "] with UDID [" + Get.ColorString(editable.uniqueID, Color.yellow) + "]");
 
-                data.SetField("x", AmountOfDecimals(editable.transform.position.x) <= 3 ? editable.transform.position.x.ToString() : editable.transform.position.x.ToString("N3"));
-                data.SetField("y", AmountOfDecimals(editable.transform.position.y) <= 3 ? editable.transform.position.y.ToString() : editable.transform.position.y.ToString("N3"));
-                data.SetField("z", AmountOfDecimals(editable.transform.position.z) <= 3 ? editable.transform.position.z.ToString() : editable.transform.position.z.ToString("N3"));
+                data.SetField("x", AmountOfDecimals(editable.transform.position.x) <= 3 ? editable.transform.position.x.ToString(CultureInfo.InvariantCulture) : editable.transform.position.x.ToString("N3", CultureInfo.InvariantCulture));
+                data.SetField("y", AmountOfDecimals(editable.transform.position.y) <= 3 ? editable.transform.position.y.ToString(CultureInfo.InvariantCulture) : editable.transform.position.y.ToString("N3", CultureInfo.InvariantCulture));
+                data.SetField("z", AmountOfDecimals(editable.transform.position.z) <= 3 ? editable.transform.position.z.ToString(CultureInfo.InvariantCulture) : editable.transform.position.z.ToString("N3", CultureInfo.InvariantCulture));
 
-                data.SetField("rx", AmountOfDecimals(editable.transform.rotation.eulerAngles.x) <= 3 ? editable.transform.rotation.eulerAngles.x.ToString() : editable.transform.rotation.eulerAngles.x.ToString("N3"));
-                data.SetField("ry", AmountOfDecimals(editable.transform.rotation.eulerAngles.y) <= 3 ? editable.transform.rotation.eulerAngles.y.ToString() : editable.transform.rotation.eulerAngles.y.ToString("N3"));
-                data.SetField("rz", AmountOfDecimals(editable.transform.rotation.eulerAngles.z) <= 3 ? editable.transform.rotation.eulerAngles.z.ToString() : editable.transform.rotation.eulerAngles.z.ToString("N3"));
+                data.SetField("rx", AmountOfDecimals(editable.transform.rotation.eulerAngles.x) <= 3 ? editable.transform.rotation.eulerAngles.x.ToString(CultureInfo.InvariantCulture) : editable.transform.rotation.eulerAngles.x.ToString("N3", CultureInfo.InvariantCulture));
+                data.SetField("ry", AmountOfDecimals(editable.transform.rotation.eulerAngles.y) <= 3 ? editable.transform.rotation.eulerAngles.y.ToString(CultureInfo.InvariantCulture) : editable.transform.rotation.eulerAngles.y.ToString("N3", CultureInfo.InvariantCulture));
+                data.SetField("rz", AmountOfDecimals(editable.transform.rotation.eulerAngles.z) <= 3 ? editable.transform.rotation.eulerAngles.z.ToString(CultureInfo.InvariantCulture) : editable.transform.rotation.eulerAngles.z.ToString("N3", CultureInfo.InvariantCulture));
 
-                data.SetField("sx", AmountOfDecimals(editable.transform.localScale.x) <= 3 ? editable.transform.localScale.x.ToString() : editable.transform.localScale.x.ToString("N3"));
-                data.SetField("sy", AmountOfDecimals(editable.transform.localScale.y) <= 3 ? editable.transform.localScale.y.ToString() : editable.transform.localScale.y.ToString("N3"));
-                data.SetField("sz", AmountOfDecimals(editable.transform.localScale.z) <= 3 ? editable.transform.localScale.z.ToString() : editable.transform.localScale.z.ToString("N3"));
+                data.SetField("sx", AmountOfDecimals(editable.transform.localScale.x) <= 3 ? editable.transform.localScale.x.ToString(CultureInfo.InvariantCulture) : editable.transform.localScale.x.ToString("N3", CultureInfo.InvariantCulture));
+                data.SetField("sy", AmountOfDecimals(editable.transform.localScale.y) <= 3 ? editable.transform.localScale.y.ToString(CultureInfo.InvariantCulture) : editable.transform.localScale.y.ToString("N3", CultureInfo.InvariantCulture));
+                data.SetField("sz", AmountOfDecimals(editable.transform.localScale.z) <= 3 ? editable.transform.localScale.z.ToString(CultureInfo.InvariantCulture) : editable.transform.localScale.z.ToString("N3", CultureInfo.InvariantCulture));
 
                 bool serializeFloatOne = false;
                 bool serializeFloatTwo = false;
@@ -512,15 +514,15 @@ public class LevelSerializer : MonoBehaviour
 
                 if (serializeFloatOne)
                 {
-                    data.SetField("f1", AmountOfDecimals(editable.floatOne) <= 3 ? editable.floatOne.ToString() : editable.floatOne.ToString("N3"));
+                    data.SetField("f1", AmountOfDecimals(editable.floatOne) <= 3 ? editable.floatOne.ToString(CultureInfo.InvariantCulture) : editable.floatOne.ToString("N3", CultureInfo.InvariantCulture));
                 }
                 if (serializeFloatTwo)
                 {
-                    data.SetField("f2", AmountOfDecimals(editable.floatTwo) <= 3 ? editable.floatTwo.ToString() : editable.floatTwo.ToString("N3"));
+                    data.SetField("f2", AmountOfDecimals(editable.floatTwo) <= 3 ? editable.floatTwo.ToString(CultureInfo.InvariantCulture) : editable.floatTwo.ToString("N3", CultureInfo.InvariantCulture));
                 }
                 if (serializeFloatThree)
                 {
-                    data.SetField("f3", AmountOfDecimals(editable.floatThree) <= 3 ? editable.floatThree.ToString() : editable.floatThree.ToString("N3"));
+                    data.SetField("f3", AmountOfDecimals(editable.floatThree) <= 3 ? editable.floatThree.ToString(CultureInfo.InvariantCulture) : editable.floatThree.ToString("N3", CultureInfo.InvariantCulture));
                 }
 
                 if (serializeBoolean)
@@ -665,7 +667,7 @@ public class LevelSerializer : MonoBehaviour
 
                     if (prefab)
                     {
-                        EditableObject newObject = ObjectPoolExtensions.Spawn(prefab, new Vector3(float.Parse(json2["x"].str), float.Parse(json2["y"].str), float.Parse(json2["z"].str)));
+                        EditableObject newObject = ObjectPoolExtensions.Spawn(prefab, new Vector3(float.Parse(json2["x"].str, CultureInfo.InvariantCulture), float.Parse(json2["y"].str, CultureInfo.InvariantCulture), float.Parse(json2["z"].str, CultureInfo.InvariantCulture)));
 
                         if (additive) { EditorObjectSelection.Instance.AddObjectToSelection(newObject.gameObject, false); }
 
@@ -673,14 +675,14 @@ public class LevelSerializer : MonoBehaviour
 
                         if (json2["rx"].str != null && json2["ry"].str != null && json2["rz"].str != null)
                         {
-                            newObject.transform.rotation = Quaternion.Euler(new Vector3(float.Parse(json2["rx"].str), float.Parse(json2["ry"].str), float.Parse(json2["rz"].str)));
+                            newObject.transform.rotation = Quaternion.Euler(new Vector3(float.Parse(json2["rx"].str, CultureInfo.InvariantCulture), float.Parse(json2["ry"].str, CultureInfo.InvariantCulture), float.Parse(json2["rz"].str, CultureInfo.InvariantCulture)));
                         }
-                        newObject.transform.localScale = new Vector3(float.Parse(json2["sx"].str), float.Parse(json2["sy"].str), float.Parse(json2["sz"].str));
+                        newObject.transform.localScale = new Vector3(float.Parse(json2["sx"].str, CultureInfo.InvariantCulture), float.Parse(json2["sy"].str, CultureInfo.InvariantCulture), float.Parse(json2["sz"].str, CultureInfo.InvariantCulture));
 
                         newObject.uniqueID = (ushort)json2["uid"].i;
-                        if (json2.HasField("f1")) { newObject.floatOne = float.Parse(json2["f1"].str); }
-                        if (json2.HasField("f2")) { newObject.floatTwo = float.Parse(json2["f2"].str); }
-                        if (json2.HasField("f3")) { newObject.floatThree = float.Parse(json2["f3"].str); }
+                        if (json2.HasField("f1")) { newObject.floatOne = float.Parse(json2["f1"].str, CultureInfo.InvariantCulture); }
+                        if (json2.HasField("f2")) { newObject.floatTwo = float.Parse(json2["f2"].str, CultureInfo.InvariantCulture); }
+                        if (json2.HasField("f3")) { newObject.floatThree = float.Parse(json2["f3"].str, CultureInfo.InvariantCulture); }
                         if (json2.HasField("bl")) { newObject.boolean = json2["bl"].i == 1 ? true : false; }
                         if (prefab.serializeColor && json2.HasField("chx")) { newObject.color = Get.HexToColor(json2["chx"].str); Debug.Log(newObject.gameObject.name + " " + Get.ColorString(json2["chx"].str, Get.HexToColor(json2["chx"].str)) + " Color found is " + Get.ColorString(newObject.color.ToString(), newObject.color)); }
 
@@ -823,7 +825,7 @@ public class LevelSerializer : MonoBehaviour
     {
         if (LevelEditor.instance != null)
         {
-            mapName = LevelEditor.instance.saveMapNameInput.text;
+            mapName = LevelEditor.instance.saveMapNameInput.text.Trim();
 
             bool isAlreadyOnList = false;
 

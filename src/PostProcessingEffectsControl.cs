@@ -23,10 +23,14 @@ public class PostProcessingEffectsControl : MonoBehaviour
         frost = GetComponent<BlackfireStudio.Frost>();
 
         // On Android with all three effects off, the whole behaviour is disabled so no
-        // post-processing pass runs.
+        // post-processing pass runs; turning one back on enables it again.
         if (ppBehaviour.profile.ambientOcclusion.enabled == false && ppBehaviour.profile.bloom.enabled == false && ppBehaviour.profile.antialiasing.enabled == false && Application.platform == RuntimePlatform.Android)
         {
             ppBehaviour.enabled = false;
+        }
+        else
+        {
+            ppBehaviour.enabled = true;
         }
     }
 }

@@ -112,6 +112,7 @@ public class ProfileUIHelper : MonoBehaviour
 		byte[] voucher = new byte[1024];
 
 		Steamworks.HAuthTicket auth = Steamworks.SteamUser.GetAuthSessionTicket(voucher, voucher.Length, out ticketLength);
+		System.Array.Resize(ref voucher, (int)ticketLength);
 
 		SteamConnectRequest request = new SteamConnectRequest()
 			.SetDoNotLinkToCurrentPlayer(false)

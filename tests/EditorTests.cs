@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using RTEditor;
@@ -103,6 +104,9 @@ namespace Game.Tests
                 Vector3 v = Camera.main.WorldToViewportPoint(crate.transform.position);
                 host.Run("mouse " + (int)(v.x * Screen.width) + " " + (int)(v.y * Screen.height), "key Mouse0");
                 Assert.Equal(new[] { crate.gameObject }, Selected);
+                // Backspace while typing the map's name edits the name only.
+                host.Run("click LevelEditor.saveMapNameInput.ActivateInputField", "key Backspace", "frames 1", "click LevelEditor.saveMapNameInput.DeactivateInputField");
+                Assert.Equal(2, EditableObject.editableObjects.Count);
                 host.Run("key Delete", "frames 1");
                 Assert.Equal(new[] { ground }, EditableObject.editableObjects);
                 Assert.Single(HierarchyButton.hierarchyButtons);
@@ -201,6 +205,9 @@ namespace Game.Tests
 
                 host.Run("click LevelEditor.ClickToggleIcons 0", "type LevelEditor.tmRotYInput 0", "hold LeftControl", "click HierarchyButton[0].ClickButton", "release LeftControl", "frames 1");
                 Assert.Equal(new[] { crate.gameObject, ground.gameObject }, Selected);
+                // The X box is blank for the two different X values: leaving it blank moves neither.
+                host.Run("frames 20", "type LevelEditor.tmPosXInput");
+                Assert.Equal(2.5f, t.position.x);
                 host.Run("click LevelEditor.DoMirror");
                 Assert.Equal(new Vector3(-2.5f, 0f, -1.5f), t.position);
                 Assert.Equal(new Vector3(-1f, 1f, 1f), t.localScale);
@@ -273,10 +280,14 @@ namespace Game.Tests
             using (TestHost host = Editor())
             {
                 Place(host, 2);
-                host.Run("type LevelEditor.tmPosXInput 2");
+                host.Run("type LevelEditor.tmPosXInput 2.5");
                 Place(host, 4);
                 host.Run("wait 0.5", "type LevelEditor.FloatOneInput 3", "click LevelEditor.SelectSkybox 1");
-                Save(host, "Arena");
+                // Saved where a comma is the decimal mark, the file still reads the same everywhere.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try { Save(host, "Arena"); }
+                finally { CultureInfo.CurrentCulture = culture; }
                 Assert.True(File.Exists(LevelFile(host, "Arena")));
                 string json = File.ReadAllText(LevelFile(host, "Arena"));
                 Assert.Contains("\"img\":\"", json);
@@ -286,7 +297,7 @@ namespace Game.Tests
                 Assert.Contains("LoadLevelButton.mapNameText = \"Arena\"", host.Output);
                 host.Run("click LoadLevelButton.Click left", "frames 1");
                 Assert.Equal(new[] { 23, 2, 4 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
-                Assert.Equal(2f, EditableObject.editableObjects[1].transform.position.x);
+                Assert.Equal(2.5f, EditableObject.editableObjects[1].transform.position.x);
                 Assert.Equal(3f, EditableObject.editableObjects[2].GetComponent<Light>().intensity);
                 Assert.Equal("Night", RenderSettings.skybox.name);
                 Assert.False(LevelEditor.instance.LoadSceneDialogPanel.activeSelf);
@@ -308,6 +319,9 @@ namespace Game.Tests
                 Assert.NotNull(player);
                 Assert.Equal(PlayerState.Live, player.state);
                 Assert.InRange(player.transform.position.y, 5.5f, 6.5f);
+                // The map's extents: from the ground's bottom (4.5) to the spawn area's top, not down to the origin.
+                Assert.Equal(4.5f, MapMinMax.min.position.y, 2);
+                Assert.InRange(MapMinMax.max.position.y, 6.8f, 7f);
                 player.transform.position = new Vector3(3f, 20f, 3f);
                 player.state = PlayerState.Dead;
                 host.Run("frames 1");
@@ -363,7 +377,7 @@ namespace Game.Tests
                 host.Run("click LevelEditor.ToggleSpawnArea");
                 Place(host, 5);
                 host.Run("type LevelEditor.tmPosXInput -10", "type LevelEditor.tmPosYInput 6.8", "type LevelEditor.tmPosZInput -10");
-                Save(host, "Box Town");
+                Save(host, " Box Town");
                 host.Run("click LevelEditor.BackToMenu", "click DialogManager.Yes", "wait 16", "click CxLauncher.ShowCreateRoomMenu", "click CxLauncher.DeselectAllMaps",
                     "toggle CxLauncher.possibleMaps.2.toggle on", "click CxLauncher.DoCreateRoom", "wait 2");
                 Assert.Equal("CustomLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);

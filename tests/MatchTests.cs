@@ -401,7 +401,17 @@ namespace Game.Tests
                     host.Run("axis Horizontal " + (i % 10 < 5 ? 1 : -1), "wait 0.1");
                 host.Run("axis Horizontal 0");
                 Assert.Contains(EnemyAI.enemyAIList, ai => ai.CurrentlyInView.Contains(me) && ai.target == me);
-                for (int i = 0; i < 50 && CPlayerManager.myPlayer.state == PlayerState.Live; i++) host.Run("wait 0.2");
+                // Firing is decided every 3 seconds, not rolled again every frame.
+                CPlayerManager hunter = EnemyAI.enemyAIList.Find(ai => ai.target == me).GetComponent<CPlayerManager>();
+                int toggles = 0;
+                for (int i = 0; i < 120; i++)
+                {
+                    bool firing = hunter.IsFiring;
+                    host.Frames(1);
+                    if (hunter.IsFiring != firing) toggles++;
+                }
+                Assert.InRange(toggles, 0, 3);
+                for (int i = 0; i < 150 && CPlayerManager.myPlayer.state == PlayerState.Live; i++) host.Run("wait 0.2");
                 Assert.Equal(PlayerState.Dead, CPlayerManager.myPlayer.state);
                 CPlayerManager local = CPlayerManager.myPlayer;
                 host.Run("wait 10");

@@ -101,6 +101,12 @@ namespace Game.Tests
                 Assert.Equal(2.5f, "2.5".ParseToFloat(7f));
                 Assert.Equal(7f, "fast".ParseToFloat(7f));
 
+                Camera camera = new GameObject("camera").AddComponent<Camera>();
+                GameObject seen = GameObject.CreatePrimitive(PrimitiveType.Cube), behind = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                seen.transform.position = new Vector3(0f, 0f, 10f);
+                behind.transform.position = new Vector3(0f, 0f, -5f);
+                Assert.True(seen.GetComponent<Renderer>().IsVisibleFrom(camera, true));
+
                 Assert.Equal("Bob", "<color=#ff0000>Bob</color>".SanitizeString());
                 Assert.Equal("Al", "<b>Al</b>ice".SanitizeString());
                 Assert.Equal("Plain name", "Plain name".SanitizeString());

@@ -16,7 +16,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RandomYRotSkipsANullEntryAndTurnsOnlyTheYaw()
+        public void RandomYRotAndMirrorSkipANullEntry()
         {
             using (TestHost host = new TestHost(null))
             {
@@ -26,6 +26,13 @@ namespace Game.Tests
                 new ActionRandomYRot(new List<GameObject> { box, null }).Execute();
                 Assert.Equal(10f, box.transform.eulerAngles.x, 2);
                 Assert.Equal(0f, box.transform.eulerAngles.z, 2);
+
+                Transform parent = new GameObject("parent").transform;
+                box.transform.SetParent(parent);
+                box.transform.position = new Vector3(3f, 0f, 0f);
+                new ActionTransformMirror(new List<GameObject> { null, box }).Execute();
+                Assert.Same(parent, box.transform.parent);
+                Assert.Equal(-3f, box.transform.position.x, 3);
             }
         }
 

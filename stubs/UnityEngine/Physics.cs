@@ -194,10 +194,10 @@ namespace UnityEngine
             return hit.collider != null;
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction)
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity)
         {
             RaycastHit hit;
-            return Raycast(origin, direction, out hit);
+            return Raycast(origin, direction, out hit, maxDistance);
         }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo)
         {
