@@ -227,6 +227,8 @@ namespace Host
                 if (eq < 1) throw new HostError("room property needs key=value: " + pair);
                 string key = pair.Substring(0, eq), text = pair.Substring(eq + 1);
                 object value = int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? (object)i : bool.TryParse(text, out b) ? (object)b : text;
+                // The other player's game publishes a password as its salted hash, as this one does.
+                if (key == "password" && text.Length > 0) value = WhatTheBox.CxLauncher.PasswordHash(text, null);
                 if (key == "max") max = i; else properties[key] = value;
             }
             if (!PhotonServer.AddRoom(parts[0], properties, max)) Console.WriteLine("room " + parts[0] + " exists already");

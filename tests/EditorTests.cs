@@ -383,11 +383,18 @@ namespace Game.Tests
                 Assert.Equal("CustomLevel", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
                 Assert.Equal(new[] { 23, 2, 5 }, EditableObject.editableObjects.Select(e => (int)e.uniqueID));
                 Assert.Equal("Box Town", LevelSerializer.currentLevel.mapName);
+                Assert.True(MapMinMax.max.position.x > MapMinMax.min.position.x && MapMinMax.max.position.y > MapMinMax.min.position.y);
                 host.Run("action Fire", "wait 1", "action Fire", "wait 2");
                 Vector3 spawned = CPlayerManager.myPlayer.transform.position;
                 Assert.True(spawned.x > -12f && spawned.x < -8f && spawned.z > -12f && spawned.z < -8f, spawned.ToString());
                 Assert.DoesNotContain("Wrong!", host.Output);
 
+                host.Run("click CGameManager.AreYouSureQuit", "click DialogManager.Yes", "wait 5");
+                // Capture the flag keeps team 0 spawn areas out of the teams' lists: a team with none spawns all the same.
+                host.Run("click CxLauncher.ShowCreateRoomMenu", "set CxLauncher.GameModeDropdown 5", "click CxLauncher.DeselectAllMaps", "toggle CxLauncher.possibleMaps.2.toggle on",
+                    "click CxLauncher.DoCreateRoom", "wait 2", "click CGameManager.SelectTeam 1", "action Fire", "wait 1", "action Fire", "wait 2");
+                Assert.Equal(PlayerState.Live, CPlayerManager.myPlayer.state);
+                Assert.DoesNotContain("ArgumentOutOfRange", host.Output);
                 host.Run("click CGameManager.AreYouSureQuit", "click DialogManager.Yes", "wait 5");
                 Directory.Delete(Path.GetDirectoryName(LevelFile(host, "Box Town")), true);
                 host.Run("click CxLauncher.ShowCreateRoomMenu", "click CxLauncher.DeselectAllMaps", "toggle CxLauncher.possibleMaps.2.toggle on", "click CxLauncher.DoCreateRoom", "wait 2");

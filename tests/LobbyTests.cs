@@ -41,6 +41,11 @@ namespace Game.Tests
                 host.Run("set CxLauncher.masterServerDropdown 4", "wait 3");
                 Assert.Contains("Status: Cardboard Connected <color=#00ffff>asia</color>", CxLauncher.instance.masterConnectionFeedback.text);
                 Assert.Equal(ClientState.JoinedLobby, PhotonNetwork.connectionStateDetailed);
+                // Quick play just before the launcher's 14 s reconnect check: the room is made, in that region.
+                int from = host.Output.Length;
+                host.Run("wait 10.9", "click CxLauncher.Connect", "frames 30");
+                Assert.NotNull(PhotonNetwork.room);
+                Assert.DoesNotContain("mastersever", host.Output.Substring(from));
             }
         }
 
@@ -110,7 +115,9 @@ namespace Game.Tests
                 Assert.Equal(true, Room("penalties"));
                 Assert.Equal(false, Room("customized"));
                 Assert.Equal("Cemetery", Room("maps"));
-                Assert.Equal("secret", Room("password"));
+                // Lobby clients get the password only as a salted hash.
+                Assert.DoesNotContain("secret", (string)Room("password"));
+                Assert.Equal(Room("password"), CxLauncher.PasswordHash("secret", (string)Room("password")));
                 Assert.Equal("1.7.1cx", Room("version"));
                 Assert.Equal("Cemetery", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
                 // What CGameManager reads when the map starts.

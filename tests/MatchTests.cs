@@ -354,6 +354,8 @@ namespace Game.Tests
             using (TestHost host = InMatch("set CxLauncher.GameModeDropdown 2"))
             {
                 int bob = Join(host, "Bob");
+                host.Run("wait 11");
+                Assert.DoesNotContain("ArgumentOutOfRange", host.Output);
                 Spawn(host);
                 host.Run("wait 8");
                 Assert.True(CPlayerManager.myPlayer.IsOnFire);
@@ -515,6 +517,8 @@ namespace Game.Tests
                 Assert.EndsWith(": blue only", Chat);
                 host.Run(F("player-rpc Bob {0} ReceiveChatMessage \"/t red only\" {0}", bob));
                 Assert.DoesNotContain("red only", Chat);
+                host.Run(F("player-rpc Bob {0} ReceiveChatMessage \"sent before leaving\" 4242", bob));
+                Assert.EndsWith("4242: sent before leaving", Chat);
                 Say(host, "fuck this");
                 Assert.EndsWith(": #@#! this", Chat);
                 Say(host, "one more");
@@ -568,6 +572,11 @@ namespace Game.Tests
                 Say(host, "/quit");
                 host.Run("wait 3");
                 Assert.Equal("Loader", SceneManager.GetActiveScene().name);
+                // The timer this client froze as master does not freeze another player's room.
+                host.Run("room Other version=1.7.1cx scene=Factory", "wait 2.5", "click ServerListing.JoinRoom", "wait 3");
+                float remaining = CGameManager.RemainingSeconds;
+                host.Run("wait 3");
+                Assert.InRange(CGameManager.RemainingSeconds, remaining - 3.5f, remaining - 2.5f);
             }
         }
 
@@ -607,7 +616,7 @@ namespace Game.Tests
                 Assert.Equal("<sprite=3> obtained", AlertManager.instance.bottom.text);
                 System.IO.File.AppendAllText(account, "Currency1=150\n");
                 host.Run(F("wait {0}", CGameManager.RemainingSeconds + 2f));
-                Assert.Equal("EndMatch kills=1 deaths=0 placement=0 score=0 win=0", System.IO.File.ReadAllLines(events)[1]);
+                Assert.Equal("EndMatch kills=1 deaths=0 placement=0 score=0 win=1", System.IO.File.ReadAllLines(events)[1]);
                 Assert.StartsWith("Gained <color=#00ff00>150</color>", CGameManager.Instance.modeExplainDescriptionInStats.text);
                 Assert.Equal(150L, (long)ExpManager.currentExp);
                 Assert.Equal(2, ExpManager.currentExp.GetLevel());

@@ -71,6 +71,8 @@ namespace WhatTheBox
                     instance.imageIndicator.DOKill();
 
                     if(instance.imageIndicator != null && CPlayerManager.myPlayer != null) {
+                        // A max of zero earlier disabled the indicator.
+                        instance.imageIndicator.enabled = true;
                         if(amount == 0) {
                         instance.imageIndicator.DOFillAmount(0f, 0.25f);
                         }

@@ -252,7 +252,7 @@ namespace WhatTheBox
 		{
 			CPlayerManager sender = Get.GetPlayer(senderID);
 
-			byte senderTeam = (byte)sender.Team;
+			byte senderTeam = sender != null ? (byte)sender.Team : (byte)CGameMode.Teams.NONE;
 			byte myTeam     = (byte)CPlayerManager.myPlayer.Team;
 
 			bool isTeamMessage = false;
@@ -380,7 +380,17 @@ namespace WhatTheBox
 							}
 						}
 						else
-							parameterObjects.Add(parseMethod.Invoke(null, new object[] { splitInput[j + 1] }));
+						{
+							try
+							{
+								parameterObjects.Add(parseMethod.Invoke(null, new object[] { splitInput[j + 1] }));
+							}
+							catch (TargetInvocationException)
+							{
+								ReceiveServerMessage(Get.Colored("Could not read <b>'" + splitInput[j + 1] + "'</b> as <b>'" + t.Name + "'</b>", Color.red));
+								return;
+							}
+						}
 					}
 					commandFound[cc].method.Invoke(commandFound[cc].script, parameterObjects.ToArray());
 					break;

@@ -213,19 +213,26 @@ namespace WhatTheBox
 
 		public void TryBounds()
 		{
+			// Bounds start again from the first renderer, so neither the origin nor objects
+			// gone since an earlier call stay inside the total.
+			totalBounds = default(Bounds);
+			bool started = false;
 			for (int k = 0; k < EditableObject.editableObjects.Count; k++)
 			{
 				for (int v = 0; v < EditableObject.editableObjects[k].mRenderers.Length; v++)
 				{
-					// Bounds start as a zero-size box at the origin, so the origin always stays
-					// inside the total.
+					if (!started)
+					{
+						totalBounds = EditableObject.editableObjects[k].mRenderers[v].bounds;
+						started = true;
+					}
 					totalBounds.Encapsulate(EditableObject.editableObjects[k].mRenderers[v].bounds.min);
 					totalBounds.Encapsulate(EditableObject.editableObjects[k].mRenderers[v].bounds.max);
 				}
 			}
 
-			MapMinMax.max.position = totalBounds.min;
-			MapMinMax.min.position = totalBounds.max;
+			MapMinMax.max.position = totalBounds.max;
+			MapMinMax.min.position = totalBounds.min;
 			
 			if (HighestPoint.instance != null)
 			{
@@ -1198,8 +1205,8 @@ namespace WhatTheBox
 				}
 
 				// freezeTime pins the clock the same way, by restarting the turn on every timer
-				// tick.
-				if (freezeTime && PhotonNetwork.room != null)
+				// tick, on the master that set it.
+				if (freezeTime && PhotonNetwork.isMasterClient && PhotonNetwork.room != null)
 				{
 					PhotonNetwork.room.SetTurn(0, true);
 				}
@@ -1223,9 +1230,12 @@ namespace WhatTheBox
 
 					// A random live player is chosen, and the fire transfer is sent through the
 					// local player's manager. This only runs on the master in SuperBox when no one
-					// is on fire and 10 seconds have passed.
-					CPlayerManager.myPlayer.TransferFire(livePlayers[UnityEngine.Random.Range(0, livePlayers.Count)].photonView.ownerId, false);
-					lastTimeSetOnFire = Time.time;
+					// is on fire and 10 seconds have passed, and waits while no player is live.
+					if (livePlayers.Count > 0)
+					{
+						CPlayerManager.myPlayer.TransferFire(livePlayers[UnityEngine.Random.Range(0, livePlayers.Count)].photonView.ownerId, false);
+						lastTimeSetOnFire = Time.time;
+					}
 				}
 			}
 		}
@@ -1733,6 +1743,13 @@ namespace WhatTheBox
 				if(i > 0)
 				{
 					Instance.scorePingsBuilder.Append(Environment.NewLine);
+				}
+
+				if (copyPlayersList[i] == CPlayerManager.myPlayer)
+				{
+					// The placement is the index in the sorted list; the top player wins.
+					Instance.playerWinning = i == 0;
+					Instance.playerPlacement = i;
 				}
 
 				string pingText = copyPlayersList[i].ping.ToString();

@@ -216,8 +216,8 @@ namespace WhatTheBox {
 			cameraTransform = Camera.main.transform;
 			isFollowing = true;
 			Vector3 angles = transform.eulerAngles;
-			xDeg = angles.x;
-			yDeg = angles.y;
+			xDeg = angles.y;
+			yDeg = angles.x;
 			
 			currentDistance = distance;
 			desiredDistance = distance;

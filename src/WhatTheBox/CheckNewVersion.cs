@@ -40,6 +40,7 @@ namespace WhatTheBox
 					int.TryParse(latestString, out latest);
 
 				}
+				itchWww.Dispose();
 			}
 
 			Debug.Log("Latest is " + latest);
@@ -61,6 +62,7 @@ namespace WhatTheBox
 					forumsButton.SetActive(false);
 					livestreamButton.SetActive(true);
 				}
+				twitchWww.Dispose();
 			}
 		}
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using DG.Tweening;
 using ExitGames.Client.Photon;
 using ExitGames.Demos.DemoAnimator;
@@ -251,6 +252,7 @@ namespace WhatTheBox{
 		}
 
 		private void OnSubscribedQueryCompleted(SteamUGCQueryCompleted_t pCallback, bool bIOFailure) {
+			Steamworks.SteamUGC.ReleaseQueryUGCRequest(subscribedQueryHandle);
 		}
 
 		private void OnSteamUGCQueryCompleted(SteamUGCQueryCompleted_t pCallback, bool bIOFailure) {
@@ -389,6 +391,7 @@ namespace WhatTheBox{
 			WWW www = new WWW("http://rooms.example/i");
 			yield return www;
 			JSONObject jsonServerInfo = new JSONObject(www.text);
+			www.Dispose();
 			int _US						= 0;
 			int _USW					= 0;
 			int _CAE					= 0;
@@ -402,7 +405,6 @@ namespace WhatTheBox{
 				long resultCode = jsonServerInfo["ResultCode"].i;
 				if (resultCode == 1) {
 					Debug.Log(Get.ColorString("NO ROOMS AVAILABLE ANYWHERE :(", Color.red));
-					yield break;
 				}
 
 				if (jsonServerInfo.HasField("Data")) {
@@ -523,7 +525,7 @@ namespace WhatTheBox{
 			}
 			string path = LevelSerializer.GetPath();
 			
-			Debug.Log((Get.ColorString("Finding custom maps ", Color.white)) + path + " amount: " + Directory.GetFiles(path));
+			Debug.Log((Get.ColorString("Finding custom maps ", Color.white)) + path + " amount: " + Directory.GetFiles(path).Length);
 
 			LevelSerializer.instance.FindWorkshopItems();
 			
@@ -893,10 +895,10 @@ namespace WhatTheBox{
 				{ "customized", custom },
 				{ "maps", mapsString() },
 				{ "version" , _gameVersion },
-				{ "password", useCreatePassword.isOn ? passwordCreationInputField.text : string.Empty },
+				{ "password", useCreatePassword.isOn && passwordCreationInputField.text.Length > 0 ? PasswordHash(passwordCreationInputField.text, null) : string.Empty },
 			};
 			options.CustomRoomProperties								= customvar; // we set custom room properties to the room that we've set up prior.
-			options.customRoomPropertiesForLobby						= new[] { "gamemode","customized","duration","penalties","version","password" }; // we choose which variables from custom room properties should show up in the lobby.
+			options.customRoomPropertiesForLobby						= new[] { "gamemode","customized","duration","penalties","version","password" }; // we choose which variables from custom room properties should show up in the lobby; the password only as its salted hash.
 			#endregion
 
 			feedbackText.text											= string.Empty;
@@ -944,8 +946,8 @@ namespace WhatTheBox{
 			//This is an unfixed stupid problem, retry
 			if (Get.IntervalElapsedSince(lastTimeTriedJoinedLobby, 14)) {
 				lastTimeTriedJoinedLobby = Time.time;
-				if (PhotonNetwork.connectionStateDetailed != ClientState.JoinedLobby) {
-					ConnectMasterServerBasedDropdown(0);
+				if (PhotonNetwork.connectionStateDetailed != ClientState.JoinedLobby && !isConnecting) {
+					ConnectMasterServerBasedDropdown(lastTriedConnectServer);
 				}
 			}
 			
@@ -961,7 +963,7 @@ namespace WhatTheBox{
 				lastTimeUpdatedRooms = Time.time;
 				if (PhotonNetwork.connectionStateDetailed == ClientState.Authenticating) {
 					PhotonNetwork.LeaveLobby();
-					PhotonNetwork.ConnectToRegion(CloudRegionCode.us, _gameVersion);
+					PhotonNetwork.ConnectToRegion(getCloudRegion(lastTriedConnectServer), _gameVersion);
 				}
 
 				Get.RemoveNullEntries(rooms);
@@ -1187,6 +1189,15 @@ namespace WhatTheBox{
 		private string storeTestPassword = string.Empty;
 		private string storeDesiredJoinRoom = string.Empty;
 
+		/// <summary>
+		/// A room's password reaches the lobby only as "salt:hash" in hex, the hash a PBKDF2 of the trimmed,
+		/// lower-case text. saltOf is such a value whose salt is used again, or null for a new salt.
+		/// </summary>
+		public static string PasswordHash(string password, string saltOf) {
+			byte[] salt = saltOf == null ? RandomNumberGenerator.GetBytes(16) : Convert.FromHexString(saltOf.Split(':')[0]);
+			return Convert.ToHexString(salt) + ":" + Convert.ToHexString(Rfc2898DeriveBytes.Pbkdf2(password.Trim().ToLower(), salt, 100000, HashAlgorithmName.SHA256, 32));
+		}
+
 		public static void AskForPassword(string roomName, string password) {
 			instance.storeDesiredJoinRoom = roomName;
 			instance.storeTestPassword = password;
@@ -1209,7 +1220,7 @@ namespace WhatTheBox{
 		}
 
 		public void ValidatePassword() {
-			if (passwordJoiningInputField.text.Trim().ToLower() == storeTestPassword.Trim().ToLower()) {
+			if (PasswordHash(passwordJoiningInputField.text, storeTestPassword) == storeTestPassword) {
 				DismissEnterPasswordWindow();
 
 				// we check if we are connected or not, we join if we are , else we initiate the connection to the server.

@@ -124,13 +124,13 @@ namespace WhatTheBox
 
         /// <summary>
         /// Team 0 draws from all areas, 1 from the blue list and 2 from the red list. Vector3.zero
-        /// comes back only when all three lists are empty.
+        /// comes back when the team's list is empty.
         /// </summary>
         public static Vector3 GetRandomPointInAreas(int _Team = 0)
         {
             int i = Random.Range(0, points.Count);
             
-            if (points.Count == 0 && pointsBlue.Count == 0 && pointsRed.Count == 0)
+            if ((_Team == 1 ? pointsBlue : _Team == 2 ? pointsRed : points).Count == 0)
             {
                 return Vector3.zero;
             }

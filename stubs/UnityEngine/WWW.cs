@@ -7,7 +7,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly int readyFrame = Time.frameCount + 1;
         readonly string answer = "";
@@ -22,5 +22,8 @@ namespace UnityEngine
         public override bool keepWaiting { get { return Time.frameCount < readyFrame; } }
 
         public string text { get { return Time.frameCount < readyFrame ? "" : answer; } }
+
+        /// <summary>Holds nothing to release here.</summary>
+        public void Dispose() { }
     }
 }
