@@ -16,7 +16,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RandomYRotAndMirrorSkipANullEntry()
+        public void RandomYRotSkipsANullEntryAndTurnsOnlyTheYawAndMirrorKeepsTheParents()
         {
             using (TestHost host = new TestHost(null))
             {
