@@ -322,9 +322,9 @@ namespace WhatTheBox
 			TypingChat = false;
 		}
 
-		void DoInput(string i)
+		void DoInput(string input)
 		{
-			if (string.IsNullOrEmpty(i))
+			if (string.IsNullOrEmpty(input))
 			{
 				return;
 			}
@@ -332,37 +332,37 @@ namespace WhatTheBox
 			if (ChatInput)
 				ChatInput.text = string.Empty;
 
-			string[] splitInput = i.Split(' ');
+			string[] splitInput = input.Split(' ');
 
 			string commandName = splitInput[0];
 
-			List<Command> commandFound = GetCommand(commandName);
+			List<Command> matchingCommands = GetCommand(commandName);
 
-			if (commandFound == null || commandFound.Count == 0)
+			if (matchingCommands == null || matchingCommands.Count == 0)
 			{
 				ReceiveServerMessage(Get.Colored("Command <b>'" + splitInput[0] + "'</b> was not found! Type <b>'/help'</b> for more info", Color.red));
 				return;
 			}
 
-			for (int cc = 0; cc < commandFound.Count; cc++)
+			for (int cc = 0; cc < matchingCommands.Count; cc++)
 			{
-				if (commandFound[cc].Params.Count == 0 && splitInput.Length - 1 == 0)
+				if (matchingCommands[cc].Params.Count == 0 && splitInput.Length - 1 == 0)
 				{
-					commandFound[cc].method.Invoke(commandFound[cc].script, new object[] { });
+					matchingCommands[cc].method.Invoke(matchingCommands[cc].script, new object[] { });
 					break;
 				}
-				else if (splitInput.Length - 1 != commandFound[cc].Params.Count)
+				else if (splitInput.Length - 1 != matchingCommands[cc].Params.Count)
 				{
-					if(cc >= commandFound.Count - 1)
+					if(cc >= matchingCommands.Count - 1)
 						ReceiveServerMessage(Get.Colored("Incorrect amount of parameters! Type <b>'/help'</b> for more info", Color.red));
 					continue;
 				}
 				else
 				{
 					List<object> parameterObjects = new List<object>();
-					for (int j = 0; j < commandFound[cc].Params.Count; j++)
+					for (int j = 0; j < matchingCommands[cc].Params.Count; j++)
 					{
-						Type t = commandFound[cc].Params[j].ParameterType;
+						Type t = matchingCommands[cc].Params[j].ParameterType;
 						MethodInfo parseMethod = t.GetMethod("Parse", new[] { typeof(string) });
 						if (parseMethod == null)
 						{
@@ -392,7 +392,7 @@ namespace WhatTheBox
 							}
 						}
 					}
-					commandFound[cc].method.Invoke(commandFound[cc].script, parameterObjects.ToArray());
+					matchingCommands[cc].method.Invoke(matchingCommands[cc].script, parameterObjects.ToArray());
 					break;
 				}
 			}

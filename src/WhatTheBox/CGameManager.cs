@@ -200,7 +200,7 @@ namespace WhatTheBox
 				int toReturn = 0;
 				for (int i = 0; i < CPlayerManager.playersList.Count; i++)
 				{
-					// Only players in the NORMAL state count as live.
+					// Only players in the Live state count as live.
 					if (CPlayerManager.playersList[i].state == PlayerState.Live)
 					{
 						toReturn++;
@@ -267,10 +267,10 @@ namespace WhatTheBox
 				AloneMinigame = false;
 			}
 
-			Canvas rtc = GetComponentInChildren<Canvas>();
-			if (rtc != null)
+			Canvas canvas = GetComponentInChildren<Canvas>();
+			if (canvas != null)
 			{
-				canvasRectTransform = rtc.GetComponent<RectTransform>();
+				canvasRectTransform = canvas.GetComponent<RectTransform>();
 			}
 
 
@@ -539,8 +539,6 @@ namespace WhatTheBox
 					break;
 			}
 
-			long earnedExp = ExpManager.currentExp;
-
 			new GameSparks.Api.Requests.LogEventRequest().SetEventKey("EndMatch")
 				.SetEventAttribute("kills", (int)CPlayerManager.myPlayer.Kills)
 				.SetEventAttribute("deaths", (int)CPlayerManager.myPlayer.Deaths)
@@ -635,13 +633,13 @@ namespace WhatTheBox
 
 			for (int i = 0; i < BoxRandomizer.randomizers.Count; i++)
 			{
-				int finalJobChoice = Random.Range(0, BoxRandomizer.randomizers[i].Options.Length);
+				int option = Random.Range(0, BoxRandomizer.randomizers[i].Options.Length);
 
 				// Each randomizer's choice is stored under the key "box" plus its ID, as an option
 				// index, so clients can apply the same layout.
-				propsToSet["box" + BoxRandomizer.randomizers[i].ID] = finalJobChoice;
+				propsToSet["box" + BoxRandomizer.randomizers[i].ID] = option;
 
-				BoxRandomizer.randomizers[i].SetOption(finalJobChoice);
+				BoxRandomizer.randomizers[i].SetOption(option);
 			}
 
 			PhotonNetwork.room.SetCustomProperties(propsToSet);
@@ -1040,9 +1038,9 @@ namespace WhatTheBox
 					{
 						// Only the button for the current weapon is interactable. Each button is
 						// written only when its state changes.
-						if (weaponButtons[i].interactable != (i == (int)CPlayerManager.myPlayer.CurrentWeapon))
+						if (weaponButtons[i].interactable != (i == CPlayerManager.myPlayer.CurrentWeapon))
 						{
-							weaponButtons[i].interactable = (i == (int)CPlayerManager.myPlayer.CurrentWeapon);
+							weaponButtons[i].interactable = (i == CPlayerManager.myPlayer.CurrentWeapon);
 						}
 					}
 				}
@@ -1066,7 +1064,7 @@ namespace WhatTheBox
 						CPlayerManager.playersList[i].IsFiring = false;
 					}
 
-					if ((bool)CPlayerManager.playersList[i].isMoving)
+					if (CPlayerManager.playersList[i].isMoving)
 					{
 						CPlayerManager.playersList[i].isMoving = false;
 					}
@@ -1925,15 +1923,15 @@ namespace WhatTheBox
 			Pathfinder.Instance.DynamicRaycastUpdate(mapBounds);
 		}
 
-		public void SelectTeam(int i)
+		public void SelectTeam(int team)
 		{
-			if (i == 1 && CPlayerManager.BluePlayers >= Mathf.CeilToInt(PhotonNetwork.room.maxPlayers * 0.5f))
+			if (team == 1 && CPlayerManager.BluePlayers >= Mathf.CeilToInt(PhotonNetwork.room.maxPlayers * 0.5f))
 			{
 				DialogManager.PopUpDialog("Team full", "The selected team is full", DialogManager.DialogType.OkDialog);
 				return;
 			}
 
-			if (i == 2 && CPlayerManager.RedPlayers >= Mathf.CeilToInt(PhotonNetwork.room.maxPlayers * 0.5f))
+			if (team == 2 && CPlayerManager.RedPlayers >= Mathf.CeilToInt(PhotonNetwork.room.maxPlayers * 0.5f))
 			{
 				DialogManager.PopUpDialog("Team full", "The selected team is full", DialogManager.DialogType.OkDialog);
 				return;
@@ -1941,14 +1939,14 @@ namespace WhatTheBox
 
 			if (CPlayerManager.myPlayer != null)
 			{
-				CPlayerManager.myPlayer.Team = (byte)i;
+				CPlayerManager.myPlayer.Team = (byte)team;
 
 				if (this.UseTeamSpawns)
 				{
 					// With team spawns, the player is moved to a spawn point of the chosen team
 					// right away.
-					CPlayerManager.myPlayer.transform.position = SpawnPoint.GetRandomSpawnPoint(i).GetGroundPosition(2.5f);
-					HealthUI.SetHealthText((int)CPlayerManager.myPlayer.Health, true);
+					CPlayerManager.myPlayer.transform.position = SpawnPoint.GetRandomSpawnPoint(team).GetGroundPosition(2.5f);
+					HealthUI.SetHealthText(CPlayerManager.myPlayer.Health, true);
 				}
 			}
 

@@ -173,7 +173,7 @@ namespace WhatTheBox {
 		float lastTimePlayedCountdownSound = 0f;
 		protected Timing _timing;
 		private CameraManager cameraWork;
-		float lastTimeCameraRotY = 0f;
+		float lastCameraRotY = 0f;
 		private string[] AINames = new string[]{"[AI] Cardboard", "[AI] Boxer", "[AI] Boxxy", "[AI] Boxbot", "[AI] Boxent", "[AI] Cardboarder", "[AI] Boxlet", "[AI] Boxominom", "[AI] Boxal", "[AI] Boxhue", "[AI] Sir Boxalot"};
 		int randomAIName;
 
@@ -710,9 +710,9 @@ namespace WhatTheBox {
 
 			if (!CGameManager.Restarting && state == PlayerState.Live && Get.IntervalElapsedSince(lastCheckedStickers, 0.5f)) {
 				lastCheckedStickers = Time.time;
-				if (Mathf.Abs(lastTimeCameraRotY - transform.rotation.eulerAngles.y) > 5f)
+				if (Mathf.Abs(lastCameraRotY - transform.rotation.eulerAngles.y) > 5f)
 					lastTimeInput = Time.time;
-				lastTimeCameraRotY = transform.rotation.eulerAngles.y;
+				lastCameraRotY = transform.rotation.eulerAngles.y;
 				if (campingPenalties)
 					HandleStickers();
 
@@ -1195,17 +1195,17 @@ namespace WhatTheBox {
 
 		public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info) {
 			if (stream.isWriting) {
-				bool shouldQuickly = false;
+				bool sendFullInfo = false;
 				if (Get.IntervalElapsedSince(lastTimeSentFullInfo, 0.33f)) {
-					shouldQuickly = true;
+					sendFullInfo = true;
 					lastTimeSentFullInfo = Time.time;
 				}
 				
 				stream.SendNext((int) Health);
 				stream.SendNext(state);
-				stream.SendNext(shouldQuickly);
+				stream.SendNext(sendFullInfo);
 				
-				if (shouldQuickly) {
+				if (sendFullInfo) {
 					stream.SendNext(HasSteamId);
 					if (HasSteamId)
 						stream.SendNext((long)playerSteamID);
@@ -1250,8 +1250,8 @@ namespace WhatTheBox {
 					}
 				}
 					
-				var shouldQuickly = (bool) stream.ReceiveNext();
-				if (shouldQuickly) {
+				var hasFullInfo = (bool) stream.ReceiveNext();
+				if (hasFullInfo) {
 					var hasSteamID = (bool) stream.ReceiveNext();
 					if (hasSteamID)
 						playerSteamID = (ulong)(long) stream.ReceiveNext();
@@ -1304,14 +1304,14 @@ namespace WhatTheBox {
 						CPlayerManager player = foundPlayers[i].transform.gameObject.GetComponent<CPlayerManager>();
 						if (player != null){
 							affectedPlayers.Add(foundPlayers[i].transform);
-							bool sameTeam = false;
+							bool canHurt = false;
 							if (!CGameManager.Instance || !CGameManager.Instance.TeamMode || CGameManager.Instance.FriendlyFire) 
-								sameTeam = true;
+								canHurt = true;
 							else {
 								if (player.Team != Team)
-									sameTeam = true;
+									canHurt = true;
 							}
-							if(sameTeam) {
+							if(canHurt) {
 								player.TakeDamage((Get.IntervalElapsedSince(lastTimeHeldFlag, 0.2f)) ? 1 : 3, photonView.viewID);
 								SoundManagerExtensionMethods.PlaySound("KnifeImpact", BoxCutterAnim.transform.position);
 							}

@@ -288,7 +288,7 @@ namespace WhatTheBox {
 			RaycastHit collisionHit;
 			Vector3 trueTargetPosition = new Vector3(this.transform.position.x, this.transform.position.y + this.targetHeight, this.transform.position.z);
 			bool isCorrected = false;
-			if (Physics.Linecast(trueTargetPosition, position, out collisionHit, (int)this.collisionLayers))
+			if (Physics.Linecast(trueTargetPosition, position, out collisionHit, this.collisionLayers))
 			{
 				// The camera is pulled in to just short of the hit point. For example, a wall hit
 				// 3.0 units from the pivot with offsetFromWall 0.1 gives 2.9.

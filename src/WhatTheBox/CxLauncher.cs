@@ -531,8 +531,8 @@ namespace WhatTheBox{
 			
 			//Local ones
 			List<string> alreadyImportedFiles = new List<string>();
-			foreach (string maps in Directory.GetDirectories(path)) {
-				foreach (string file in Directory.GetFiles(maps)) {
+			foreach (string mapFolder in Directory.GetDirectories(path)) {
+				foreach (string file in Directory.GetFiles(mapFolder)) {
 					if (file.EndsWith(".json")) {
 						try {
 							CreateCustomMapToggleFromJson(file);

@@ -46,7 +46,7 @@ namespace WhatTheBox
         }
 		private CharacterController _charControl;
 
-		Vector3 gravity;
+		Vector3 velocity;
 
 		Vector3 down;
 
@@ -64,7 +64,7 @@ namespace WhatTheBox
         {
             grounded = false;
             lastTimeGroundedCheck = Time.time;
-			gravity = Vector3.zero;
+			velocity = Vector3.zero;
 			down = (Vector3.up * -1f);
 			if ( !dynBoxes.Contains(this) )
             {
@@ -119,7 +119,7 @@ namespace WhatTheBox
                 lastTimeGroundedCheck = Time.time;
                 if ( grounded )
                 {
-                    gravity.y = 0f;
+                    velocity.y = 0f;
                 }
 
                 // A player standing within 1.1 units below the box gets it nudged above them and
@@ -129,7 +129,7 @@ namespace WhatTheBox
                     if ( playerHit.transform.tag == "Player" )
                     {
                         transform.position = Get.Above(transform.position);
-                        gravity.y = 10f;
+                        velocity.y = 10f;
                     }
                 }
             }
@@ -142,9 +142,9 @@ namespace WhatTheBox
             {
                 if ( CPlayerManager.myPlayer )
                 {
-                    gravity.y -= CPlayerManager.myPlayer.gravity * Time.deltaTime;
+                    velocity.y -= CPlayerManager.myPlayer.gravity * Time.deltaTime;
                 }
-                charControl.Move( gravity * Time.deltaTime );
+                charControl.Move( velocity * Time.deltaTime );
             }
         }
 

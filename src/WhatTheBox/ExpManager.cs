@@ -94,22 +94,22 @@ namespace WhatTheBox
 
 	static public class ExpGet
 	{
-		static public int GetLevel(this ObscuredLong testexp)
+		static public int GetLevel(this ObscuredLong exp)
 		{
-			long testLong = testexp;
-			return GetLevel(testLong);
+			long plainExp = exp;
+			return GetLevel(plainExp);
 		}
-		static public int GetLevel(this long testexp)
+		static public int GetLevel(this long exp)
 		{
-			return Mathf.FloorToInt(Mathf.Sqrt(testexp / ExpManager.FirstLevelExp));
+			return Mathf.FloorToInt(Mathf.Sqrt(exp / ExpManager.FirstLevelExp));
 		}
-		static public long GetExpForLevel(this int testLevel)
+		static public long GetExpForLevel(this int level)
 		{
-			return (testLevel * testLevel) * ExpManager.FirstLevelExp;
+			return (level * level) * ExpManager.FirstLevelExp;
 		}
-		static public long GetExpForNextLevel(this int testLevel)
+		static public long GetExpForNextLevel(this int level)
 		{
-			return ((testLevel + 1) * (testLevel + 1)) * ExpManager.FirstLevelExp;
+			return ((level + 1) * (level + 1)) * ExpManager.FirstLevelExp;
 		}
 	}
 }

@@ -97,7 +97,7 @@ namespace WhatTheBox
                 // Maps team 1 to 2 and any other value to 1, so the delivery spot always belongs
                 // to the opposing side.
                 if (_shippingTo == null || (byte)_shippingTo.Team != (this.TeamSide != 1 ? 1 : 2))
-                    _shippingTo = FlagBase.GetDeliverySpot((byte)(this.TeamSide != 1 ? 1 : 2));
+                    _shippingTo = FlagBase.GetDeliverySpot(this.TeamSide != 1 ? 1 : 2);
                 return _shippingTo;
             }
         }
@@ -210,7 +210,7 @@ namespace WhatTheBox
                         if (Get.IntervalElapsedSince(lastTimeCheckedScore, 0.25f))
                         {
                             lastTimeCheckedScore = Time.time;
-                            FlagBase _base = FlagBase.GetBase((byte)(this.TeamSide != 1 ? 1 : 2));
+                            FlagBase _base = FlagBase.GetBase(this.TeamSide != 1 ? 1 : 2);
                             if (this.photonView.isMine && _base != null && Get.IsInRange(_base.transform, this.transform.position, 2.5f) && otherFlag.IsInBase)
                             {
                                 // The point is awarded before the reset, so the holder is still

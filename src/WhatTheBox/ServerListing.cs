@@ -45,14 +45,14 @@ namespace WhatTheBox
 			roomPlayerAmount.text = roomInfo.playerCount + "/" + roomInfo.maxPlayers;
 			object campingPenalty = null;
 			object customMode     = null;
-			bool allowCamping = true;
+			bool campingPenaltiesOn = true;
 			customized = false;
 			version = string.Empty;
 			if (roomInfo.customProperties.ContainsKey("version"))
 				version = (string)roomInfo.customProperties["version"];
 			roomInfo.customProperties.TryGetValue("penalties", out campingPenalty);
 			if (campingPenalty != null)
-				allowCamping = (bool)campingPenalty;
+				campingPenaltiesOn = (bool)campingPenalty;
 			roomInfo.customProperties.TryGetValue("customized", out customMode);
 			if (customMode != null)
 				customized = (bool)customMode;
@@ -96,7 +96,7 @@ namespace WhatTheBox
 			if (joinRoomButton.interactable != !(roomInfo.maxPlayers == roomInfo.playerCount))
 				joinRoomButton.interactable = !(roomInfo.maxPlayers == roomInfo.playerCount);
 
-			roomCustomInfo.text = Get.ColorStringBool(allowCamping, "Camping Penalties: ON", "Camping Penalties: OFF");
+			roomCustomInfo.text = Get.ColorStringBool(campingPenaltiesOn, "Camping Penalties: ON", "Camping Penalties: OFF");
 		}
 	}
 }

@@ -163,15 +163,15 @@ namespace WhatTheBox
 
             Vector3 scale = box.transform.localScale;
 
-            Vector3 extents = box.transform.position;
-            // extents ends up as the world-space centre of the box: the position plus the scaled
+            Vector3 center = box.transform.position;
+            // center ends up as the world-space centre of the box: the position plus the scaled
             // mesh-bounds centre.
-            extents += new Vector3(scale.x * box.mesh.bounds.center.x, scale.y * box.mesh.bounds.center.y, scale.z * box.mesh.bounds.center.z);
+            center += new Vector3(scale.x * box.mesh.bounds.center.x, scale.y * box.mesh.bounds.center.y, scale.z * box.mesh.bounds.center.z);
             Vector3 size = new Vector3(scale.x * box.mesh.bounds.size.x, scale.y * box.mesh.bounds.size.y, scale.z * box.mesh.bounds.size.z);
 
-            Vector3 point = new Vector3(Random.Range(extents.x - size.x / 2f, extents.x + size.x / 2f),
-                                        Random.Range(extents.y - size.y / 2f, extents.y + size.y / 2f),
-                                        Random.Range(extents.z - size.z / 2f, extents.z + size.z / 2f));
+            Vector3 point = new Vector3(Random.Range(center.x - size.x / 2f, center.x + size.x / 2f),
+                                        Random.Range(center.y - size.y / 2f, center.y + size.y / 2f),
+                                        Random.Range(center.z - size.z / 2f, center.z + size.z / 2f));
             return point;
         }
     }
