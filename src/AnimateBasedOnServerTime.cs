@@ -31,25 +31,25 @@ public class AnimateBasedOnServerTime : MonoBehaviour {
 	void FixedUpdate () {
 		
 			
-		float animSpeed = Time.time;
+		float curveTime = Time.time;
         
         // With several real players online, the shared turn clock drives the curve so every client
         // shows the same pose; otherwise local time is used.
         if(PhotonNetwork.connected &&  CPlayerManager.realPlayersList.Count > 1)
         {
-            animSpeed = (float)CGameManager.ElapsedTimeInTurn;
+            curveTime = CGameManager.ElapsedTimeInTurn;
         }
 
             // For example, 2 seconds at speed 30 evaluates the curve at 60.
-            animSpeed *= animationSpeed;
+            curveTime *= animationSpeed;
 
 			if(animateMovement)
 			{
 				// A curve value of 0 gives the original pose.
 				Vector3 desiredPos = new Vector3(originalPos.x + movementAmount.x  *
-                    curve.Evaluate(animSpeed),
-					originalPos.y + movementAmount.y * curve.Evaluate(animSpeed),
-					originalPos.z + movementAmount.z * curve.Evaluate(animSpeed));
+                    curve.Evaluate(curveTime),
+					originalPos.y + movementAmount.y * curve.Evaluate(curveTime),
+					originalPos.z + movementAmount.z * curve.Evaluate(curveTime));
 			
 				// In FixedUpdate deltaTime is the fixed step, so 0.02 moves 40% toward the target
 				// each step.
@@ -60,9 +60,9 @@ public class AnimateBasedOnServerTime : MonoBehaviour {
 			{
 				Quaternion desiredRotation =
 					Quaternion.Euler(originalRotation.eulerAngles.x +
-					rotationAmount.x * curve.Evaluate(animSpeed),
-					originalRotation.eulerAngles.y + rotationAmount.y * curve.Evaluate(animSpeed),
-					originalRotation.eulerAngles.z + rotationAmount.z * curve.Evaluate(animSpeed));
+					rotationAmount.x * curve.Evaluate(curveTime),
+					originalRotation.eulerAngles.y + rotationAmount.y * curve.Evaluate(curveTime),
+					originalRotation.eulerAngles.z + rotationAmount.z * curve.Evaluate(curveTime));
 				
 				this.transform.localRotation = Quaternion.Slerp(this.transform.localRotation, desiredRotation, Time.deltaTime * 20);
 			}

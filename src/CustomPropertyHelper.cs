@@ -10,13 +10,13 @@ public class CustomPropertyHelper
 		
 	}
 
-	public static void SetCustomMapList(string mapListPropertyName)
+	public static void SetCustomMapList(string mapListString)
 	{
-		Debug.Log(mapListPropertyName);
+		Debug.Log(mapListString);
 		// Rebuilds the shared list from scratch each call, so earlier maps never linger.
 		CGameManager.mapList.Clear();
 
-        if(string.IsNullOrEmpty(mapListPropertyName))
+        if(string.IsNullOrEmpty(mapListString))
         {
             CGameManager.mapList.Add("Factory");
             
@@ -24,7 +24,7 @@ public class CustomPropertyHelper
         else
         {
             // Empty entries are kept, so "A%%B" gives three maps, one of them empty.
-            string[] mapListFromString = mapListPropertyName.Split('%');
+            string[] mapListFromString = mapListString.Split('%');
             for(int i=0;i<mapListFromString.Length;i++)
             {
                 CGameManager.mapList.Add(mapListFromString[i]);

@@ -25,7 +25,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
 	/// </summary>
 	public HashSet<Transform> CurrentlyInView = new HashSet<Transform> ();
     /// <summary>
-    /// Players seen moving recently; Update drops any that leave view or stop being assembled,
+    /// Players seen moving recently; Update drops any that leave view or stop being live,
     /// clearing the target if it was one of them.
     /// </summary>
     public HashSet<CPlayerManager> ViewedMoving = new HashSet<CPlayerManager>();
@@ -162,7 +162,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
 
     /// <summary>
     /// Stuck means the bot moved less than 0.65 horizontally since the sample taken at most 3
-    /// seconds ago; not assembled, or a clear line to the target, never counts.
+    /// seconds ago; not live, or a clear line to the target, never counts.
     /// </summary>
     private bool isStuck
     {
@@ -207,7 +207,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
             }
             else
             {
-                // The target is dropped as soon as it is no longer assembled.
+                // The target is dropped as soon as it is no longer live.
                 target = null;
                 myPlayerManager.IsFiring = false;
             }
@@ -478,7 +478,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
             ViewedMoving.RemoveWhere( m => m == null );
             foreach ( CPlayerManager manager  in ViewedMoving )
             {
-                // Movers are dropped when they leave view or are no longer assembled; destroyed
+                // Movers are dropped when they leave view or are no longer live; destroyed
                 // ones were dropped just above.
                 if ( ( manager != null && !CurrentlyInView.Contains( manager.transform ) ) || manager != null && manager.state != PlayerState.Live )
                 {
@@ -623,7 +623,7 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
     /// </summary>
     private Vector3 FindIdealDirection(Vector3 desiredDestination)
     {
-        float addDegree = 0;
+        float angle = 0;
         idealDirectionDestination = desiredDestination;
         forwardDirectionDestination = transform.position + desiredDestination;
 
@@ -646,12 +646,12 @@ public class EnemyAI : MonoBehaviour, IObserverCallbacks
         // Eleven probes, from i = 0 to 10 inclusive.
         for (int i = 0; i <= 10; ++i)
         {
-            addDegree = i * 36;
+            angle = i * 36;
 
             Vector3 directionD = new Vector3();
             // Mathf.Cos and Mathf.Sin take radians, so i*36 degrees is converted first.
-            directionD.x = Mathf.Cos(addDegree * Mathf.Deg2Rad);
-            directionD.z = Mathf.Sin(addDegree * Mathf.Deg2Rad);
+            directionD.x = Mathf.Cos(angle * Mathf.Deg2Rad);
+            directionD.z = Mathf.Sin(angle * Mathf.Deg2Rad);
 
             directionD.y = 0f;
 

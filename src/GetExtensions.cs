@@ -728,10 +728,10 @@ public static class Get
         return "<color=#" + c.ColorToHex() + ">" + _str.ToString() + "</color>";
     }
 
-    public static string ColorStringBool(this bool _str, string truevalue = "TRUE", string falsevalue = "FALSE")
+    public static string ColorStringBool(this bool value, string truevalue = "TRUE", string falsevalue = "FALSE")
     {
-        Color t = _str == true ? Color.green : Color.red;
-        return "<color=#" + t.ColorToHex() + ">" + (_str == true ? truevalue : falsevalue) + "</color>";
+        Color t = value == true ? Color.green : Color.red;
+        return "<color=#" + t.ColorToHex() + ">" + (value == true ? truevalue : falsevalue) + "</color>";
     }
 
     public static string timerToString(this float t)

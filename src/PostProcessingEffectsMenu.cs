@@ -92,7 +92,7 @@ public class PostProcessingEffectsMenu : MonoBehaviour
     /// The bool argument is ignored and the toggle is read directly; rerunning Start reapplies all
     /// three effects.
     /// </summary>
-    public void ChangeAO(bool toggleint)
+    public void ChangeAO(bool isOn)
     {
         SaveManager.SetInt("AO", AOToggle.isOn == true ? 1 : 0);
         SaveManager.Save();
@@ -102,7 +102,7 @@ public class PostProcessingEffectsMenu : MonoBehaviour
         }
     }
 
-    public void ChangeBloom(bool toggleint)
+    public void ChangeBloom(bool isOn)
     {
         SaveManager.SetInt("BLOOM", BloomToggle.isOn == true ? 1 : 0);
         SaveManager.Save();
@@ -112,7 +112,7 @@ public class PostProcessingEffectsMenu : MonoBehaviour
         }
     }
 
-    public void ChangeSS(bool toggleint)
+    public void ChangeSS(bool isOn)
     {
         SaveManager.SetInt("SS", SSToggle.isOn == true ? 1 : 0);
         SaveManager.Save();
@@ -164,13 +164,13 @@ public class PostProcessingEffectsMenu : MonoBehaviour
         DisableLightIfLow.UpdateAllLights();
     }
 
-    public void ChangeRes(int quality)
+    public void ChangeRes(int index)
     {
         // Indexes the array captured in Start, which the dropdown options mirror one to one.
         Screen.SetResolution(resolutions[resolutionDropdown.value].width, resolutions[resolutionDropdown.value].height, fullscreenToggle.isOn);
     }
 
-    public void ChangeFullscreen(int quality)
+    public void ChangeFullscreen(int value)
     {
         Screen.fullScreen = fullscreenToggle.isOn;
     }

@@ -109,15 +109,15 @@ public class ProfileUIHelper : MonoBehaviour
 	public void SteamConnect()
 	{
 		uint ticketLength;
-		byte[] voucher = new byte[1024];
+		byte[] ticket = new byte[1024];
 
-		Steamworks.HAuthTicket auth = Steamworks.SteamUser.GetAuthSessionTicket(voucher, voucher.Length, out ticketLength);
-		System.Array.Resize(ref voucher, (int)ticketLength);
+		Steamworks.HAuthTicket auth = Steamworks.SteamUser.GetAuthSessionTicket(ticket, ticket.Length, out ticketLength);
+		System.Array.Resize(ref ticket, (int)ticketLength);
 
 		SteamConnectRequest request = new SteamConnectRequest()
 			.SetDoNotLinkToCurrentPlayer(false)
 			.SetErrorOnSwitch(true)
-			.SetSessionTicket(Get.ByteArrayToString(voucher))
+			.SetSessionTicket(Get.ByteArrayToString(ticket))
 			.SetSwitchIfPossible(true)
 			.SetSyncDisplayName(true);
 

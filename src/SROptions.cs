@@ -209,7 +209,6 @@ public class SROptions
     public void DebugSpawnAreas()
     {
         SpawnArea.SetAllVisible(true);
-        var flag = Camera.main.cullingMask;
         Camera.main.cullingMask |= 1 << LayerMask.NameToLayer("SpawnArea");
     }
 

@@ -15,7 +15,7 @@ public class TestVisible : MonoBehaviour
     }
 
     private Vector3 FindIdealDirection(Vector3 desiredDestination) {
-        var angleIncrease = 0f;
+        var angle = 0f;
 
         pickedDirection = transform.forward;
         idealDirectionDestination = desiredDestination;
@@ -40,9 +40,9 @@ public class TestVisible : MonoBehaviour
         // This casts 11 rays at 36 degree steps on the world XZ plane, starting at +X. The last
         // ray, at 360 degrees, repeats the first.
         for(var i = 0; i <= 10; ++i) {
-            angleIncrease = (36 * i);
+            angle = (36 * i);
 
-            Vector3 testDirection = new Vector3(Mathf.Cos(angleIncrease * Mathf.Deg2Rad), 0, Mathf.Sin(angleIncrease * Mathf.Deg2Rad));
+            Vector3 testDirection = new Vector3(Mathf.Cos(angle * Mathf.Deg2Rad), 0, Mathf.Sin(angle * Mathf.Deg2Rad));
 
             if(Physics.Raycast(transform.position, testDirection, out hit)) {
                 Debug.DrawLine(transform.position, hit.point, Color.red);
