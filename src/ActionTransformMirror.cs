@@ -60,8 +60,8 @@ public class ActionTransformMirror : RTEditor.IUndoableAndRedoableAction
 			}
 		}
 
-		RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.EstablishActiveGizmoPosition();
-		RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.UpdateActiveGizmoRotation();
+		RTEditor.EditorGizmoSystem.Instance.EstablishActiveGizmoPosition();
+		RTEditor.EditorGizmoSystem.Instance.UpdateActiveGizmoRotation();
 	}
 
 
@@ -71,8 +71,8 @@ public class ActionTransformMirror : RTEditor.IUndoableAndRedoableAction
 	/// </summary>
 	public void Redo()
     {
-        var editableObject = new GameObject("TemporaryParent");
-        editableObject.transform.position = RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.ActiveGizmo.transform.position;
+        var temporaryParent = new GameObject("TemporaryParent");
+        temporaryParent.transform.position = RTEditor.EditorGizmoSystem.Instance.ActiveGizmo.transform.position;
 
         for (int i = 0; i < this._editableObjects.Count; i++)
         {
@@ -80,13 +80,13 @@ public class ActionTransformMirror : RTEditor.IUndoableAndRedoableAction
             {
                 // Parenting under a pivot at the gizmo makes the negative scale below reflect each
                 // object about that point instead of about the world origin.
-                _editableObjects[i].transform.SetParent(editableObject.transform);
+                _editableObjects[i].transform.SetParent(temporaryParent.transform);
             }
         }
 
         // Scale (-1, 1, 1) flips local X, so an object 2 units right of the gizmo ends up 2 units
         // left of it.
-        editableObject.transform.localScale = new Vector3(-1, 1, 1);
+        temporaryParent.transform.localScale = new Vector3(-1, 1, 1);
 
         _newPositions.Clear();
         _newRotation.Clear();
@@ -107,10 +107,10 @@ public class ActionTransformMirror : RTEditor.IUndoableAndRedoableAction
             }
         }
 
-        GameObject.Destroy(editableObject);
+        GameObject.Destroy(temporaryParent);
 
-        RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.EstablishActiveGizmoPosition();
-		RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.UpdateActiveGizmoRotation();
+        RTEditor.EditorGizmoSystem.Instance.EstablishActiveGizmoPosition();
+		RTEditor.EditorGizmoSystem.Instance.UpdateActiveGizmoRotation();
 	}
 
     /// <summary>
@@ -118,18 +118,18 @@ public class ActionTransformMirror : RTEditor.IUndoableAndRedoableAction
     /// </summary>
     public void Execute()
     {
-        var editableObject = new GameObject("TemporaryParent");
-        editableObject.transform.position = RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.ActiveGizmo.transform.position;
+        var temporaryParent = new GameObject("TemporaryParent");
+        temporaryParent.transform.position = RTEditor.EditorGizmoSystem.Instance.ActiveGizmo.transform.position;
 
         for (int i = 0; i < this._editableObjects.Count; i++)
         {
             if (_editableObjects[i] != null)
             {
-                _editableObjects[i].transform.SetParent(editableObject.transform);
+                _editableObjects[i].transform.SetParent(temporaryParent.transform);
             }
         }
 
-        editableObject.transform.localScale = new Vector3(-1, 1, 1);
+        temporaryParent.transform.localScale = new Vector3(-1, 1, 1);
 
         _newPositions.Clear();
         _newRotation.Clear();
@@ -148,11 +148,11 @@ public class ActionTransformMirror : RTEditor.IUndoableAndRedoableAction
             }
         }
 
-		GameObject.Destroy(editableObject);
+		GameObject.Destroy(temporaryParent);
 
-        RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.EstablishActiveGizmoPosition();
-        RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.UpdateActiveGizmoRotation();
-        RTEditor.MonoSingletonBase<RTEditor.EditorUndoRedoSystem>.Instance.RegisterAction(this);
+        RTEditor.EditorGizmoSystem.Instance.EstablishActiveGizmoPosition();
+        RTEditor.EditorGizmoSystem.Instance.UpdateActiveGizmoRotation();
+        RTEditor.EditorUndoRedoSystem.Instance.RegisterAction(this);
     }
 
 }

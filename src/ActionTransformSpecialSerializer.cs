@@ -99,6 +99,6 @@ public class ActionTransformSpecialSerializer : RTEditor.IUndoableAndRedoableAct
 			EditableObject.editableDict[_editableObject.transform].ExecuteSpecialSerializers();
 		}  
 
-		RTEditor.MonoSingletonBase<RTEditor.EditorUndoRedoSystem>.Instance.RegisterAction(this);
+		RTEditor.EditorUndoRedoSystem.Instance.RegisterAction(this);
     }
 }

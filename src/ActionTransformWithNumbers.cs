@@ -62,8 +62,8 @@ public class ActionTransformWithNumbers : RTEditor.IUndoableAndRedoableAction
 
 
 		// Move the gizmo to the restored objects so it does not stay where the transform left it.
-		RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.EstablishActiveGizmoPosition();
-		RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.UpdateActiveGizmoRotation();
+		RTEditor.EditorGizmoSystem.Instance.EstablishActiveGizmoPosition();
+		RTEditor.EditorGizmoSystem.Instance.UpdateActiveGizmoRotation();
 	}
 
 
@@ -78,8 +78,8 @@ public class ActionTransformWithNumbers : RTEditor.IUndoableAndRedoableAction
                 this._editableObjects[i].transform.localScale = this._newScales[i];
             }
         }
-		RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.EstablishActiveGizmoPosition();
-		RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.UpdateActiveGizmoRotation();
+		RTEditor.EditorGizmoSystem.Instance.EstablishActiveGizmoPosition();
+		RTEditor.EditorGizmoSystem.Instance.UpdateActiveGizmoRotation();
     }
 
 
@@ -95,9 +95,9 @@ public class ActionTransformWithNumbers : RTEditor.IUndoableAndRedoableAction
             }
         }
 
-        RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.EstablishActiveGizmoPosition();
-        RTEditor.MonoSingletonBase<RTEditor.EditorGizmoSystem>.Instance.UpdateActiveGizmoRotation();
-        RTEditor.MonoSingletonBase<RTEditor.EditorUndoRedoSystem>.Instance.RegisterAction(this);
+        RTEditor.EditorGizmoSystem.Instance.EstablishActiveGizmoPosition();
+        RTEditor.EditorGizmoSystem.Instance.UpdateActiveGizmoRotation();
+        RTEditor.EditorUndoRedoSystem.Instance.RegisterAction(this);
     }
 
 }

@@ -276,7 +276,7 @@ public class EditableObject : MonoBehaviour, IRTEditorEventListener
     {
         if(!editableDict.ContainsKey(gameObject.transform))
         {
-            EditorObjectSelection editorSelection = MonoSingletonBase<EditorObjectSelection>.Instance;
+            EditorObjectSelection editorSelection = EditorObjectSelection.Instance;
             // A click on a child without its own EditableObject passes the selection up to the
             // nearest EditableObject parent.
             GameObject editableObject = gameObject.GetFirstParentOfType<EditableObject>();
@@ -285,7 +285,7 @@ public class EditableObject : MonoBehaviour, IRTEditorEventListener
             editorSelection.AddObjectToSelection(editableObject, false);
         }
 
-        if(RTEditor.MonoSingletonBase<RTEditor.EditorObjectSelection>.Instance.NumberOfSelectedObjects < NUMBER_OF_SELECTED_OBJECT_THRESHOLD_FOR_PERFORMANCE)
+        if(RTEditor.EditorObjectSelection.Instance.NumberOfSelectedObjects < NUMBER_OF_SELECTED_OBJECT_THRESHOLD_FOR_PERFORMANCE)
         {
             HierarchyButton.UpdateSelectedColors();
             LevelEditor.instance.AddNewHierarchyButtons();
@@ -294,7 +294,7 @@ public class EditableObject : MonoBehaviour, IRTEditorEventListener
 
     public void OnDeselected(ObjectDeselectEventArgs deselectEventArgs)
     {
-        if(RTEditor.MonoSingletonBase<RTEditor.EditorObjectSelection>.Instance.NumberOfSelectedObjects < NUMBER_OF_SELECTED_OBJECT_THRESHOLD_FOR_PERFORMANCE)
+        if(RTEditor.EditorObjectSelection.Instance.NumberOfSelectedObjects < NUMBER_OF_SELECTED_OBJECT_THRESHOLD_FOR_PERFORMANCE)
         {
             HierarchyButton.UpdateSelectedColors();
             LevelEditor.instance.AddNewHierarchyButtons();

@@ -25,7 +25,7 @@ public class HierarchyButton : MonoBehaviour
     {
         for(int i = 0; i < hierarchyButtons.Count;i++)
         {
-            if(MonoSingletonBase<EditorObjectSelection>.Instance.SelectedGameObjects.Contains(hierarchyButtons[i].correspondentGameObject))
+            if(EditorObjectSelection.Instance.SelectedGameObjects.Contains(hierarchyButtons[i].correspondentGameObject))
             {
                 Color tmp = hierarchyButtons[i].backgroundImage.color;
 
@@ -125,26 +125,26 @@ public class HierarchyButton : MonoBehaviour
                 }
             }
 
-            if (MonoSingletonBase<EditorObjectSelection>.Instance.SelectedGameObjects.Contains(correspondentGameObject))
+            if (EditorObjectSelection.Instance.SelectedGameObjects.Contains(correspondentGameObject))
             {
                 // Left Control toggles membership in the selection, as in common multi-select
                 // lists.
                 if (Input.GetKey(KeyCode.LeftControl))
                 {
-                    MonoSingletonBase<EditorObjectSelection>.Instance.RemoveObjectFromSelection(correspondentGameObject, true);
+                    EditorObjectSelection.Instance.RemoveObjectFromSelection(correspondentGameObject, true);
                 }
                 else
                 {
                     // A plain click on an object that is already selected narrows a
                     // multi-selection to it, or clears it when it is the only one selected.
-                    if (MonoSingletonBase<EditorObjectSelection>.Instance.SelectedGameObjects.Count > 1)
+                    if (EditorObjectSelection.Instance.SelectedGameObjects.Count > 1)
                     {
-                        MonoSingletonBase<EditorObjectSelection>.Instance.ClearSelection(true);
-                        MonoSingletonBase<EditorObjectSelection>.Instance.AddObjectToSelection(correspondentGameObject, true);
+                        EditorObjectSelection.Instance.ClearSelection(true);
+                        EditorObjectSelection.Instance.AddObjectToSelection(correspondentGameObject, true);
                     }
                     else
                     {
-                        MonoSingletonBase<EditorObjectSelection>.Instance.ClearSelection(true);
+                        EditorObjectSelection.Instance.ClearSelection(true);
                     }
                 }
             }
@@ -152,12 +152,12 @@ public class HierarchyButton : MonoBehaviour
             {
                 if (Input.GetKey(KeyCode.LeftControl))
                 {
-                    MonoSingletonBase<EditorObjectSelection>.Instance.AddObjectToSelection(correspondentGameObject, true);
+                    EditorObjectSelection.Instance.AddObjectToSelection(correspondentGameObject, true);
                 }
                 else
                 {
-                    MonoSingletonBase<EditorObjectSelection>.Instance.ClearSelection(true);
-                    MonoSingletonBase<EditorObjectSelection>.Instance.AddObjectToSelection(correspondentGameObject, true);
+                    EditorObjectSelection.Instance.ClearSelection(true);
+                    EditorObjectSelection.Instance.AddObjectToSelection(correspondentGameObject, true);
                 }
             }
 

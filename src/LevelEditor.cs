@@ -304,16 +304,16 @@ public class LevelEditor : Photon.PunBehaviour {
         if (CPlayerManager.myPlayer == null && Input.GetKeyUp(KeyCode.S) && Input.GetKey(KeyCode.LeftShift)) {
             switch (EditorGizmoSystem.Instance.ActiveGizmoType) {
                 case GizmoType.Translation:
-                    ChangeTransformValues(9);
+                    ChangeTransformValues((int)transformBoxType.SnapPos);
                     break;
                 case GizmoType.Rotation:
-                    ChangeTransformValues(10);
+                    ChangeTransformValues((int)transformBoxType.SnapRot);
                     break;
                 case GizmoType.Scale:
-                    ChangeTransformValues(11);
+                    ChangeTransformValues((int)transformBoxType.SnapScale);
                     break;
                 case GizmoType.VolumeScale:
-                    ChangeTransformValues(11);
+                    ChangeTransformValues((int)transformBoxType.SnapScale);
                     break;
             }
         }
@@ -712,11 +712,11 @@ public class LevelEditor : Photon.PunBehaviour {
         Gizmos.color = Color.yellow;
         Gizmos.DrawSphere(groundMousePosition, 1);
 
-        Vector3 points = totalBounds.center;
-        Vector3 sizes = totalBounds.size;
+        Vector3 center = totalBounds.center;
+        Vector3 size = totalBounds.size;
 
         Gizmos.color = Color.white;
-        Gizmos.DrawWireCube(points, sizes);
+        Gizmos.DrawWireCube(center, size);
     }
     private bool controlPressed;
     private int amountSelectedWhenControlPressed;

@@ -470,7 +470,7 @@ public class LevelSerializer : MonoBehaviour
                 //Saving the general object information by using the list of EditableObject
                 var data = new JSONObject(JSONObject.Type.OBJECT);
 
-                data.SetField("uid", (int)editable.uniqueID);
+                data.SetField("uid", editable.uniqueID);
 
                 Debug.Log("Serializing object with name [" + Get.ColorString(editable.name, Color.cyan) + "] with UDID [" + Get.ColorString(editable.uniqueID, Color.yellow) + "]");
 
@@ -810,10 +810,10 @@ public class LevelSerializer : MonoBehaviour
         SerializeJson();
     }
 
-    public Texture2D ConvertTextImageToTexture(string xml, int width, int height)
+    public Texture2D ConvertTextImageToTexture(string base64Image, int width, int height)
     {
 
-        byte[] bytes = System.Convert.FromBase64String(xml);
+        byte[] bytes = System.Convert.FromBase64String(base64Image);
         Texture2D tex = new Texture2D(width, height);
         tex.LoadImage(bytes);
 

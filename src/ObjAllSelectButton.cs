@@ -11,10 +11,10 @@ public class ObjAllSelectButton : MonoBehaviour
 
     private LevelEditorObject myObject;
 
-    public void SetEditorObject(LevelEditorObject spr)
+    public void SetEditorObject(LevelEditorObject levelEditorObj)
     {
-        myObject = spr;
-        img.sprite = spr.previewImage;
+        myObject = levelEditorObj;
+        img.sprite = levelEditorObj.previewImage;
         img.enabled = true;
     }
 

@@ -41,9 +41,9 @@ public class ObjPaletteButton : MonoBehaviour
         }
     }
 
-    public void SetEditorObject(LevelEditorObject spr)
+    public void SetEditorObject(LevelEditorObject levelEditorObj)
     {
-        editorObject = spr;
+        editorObject = levelEditorObj;
     }
 
     void Awake()

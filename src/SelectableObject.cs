@@ -28,7 +28,7 @@ public class SelectableObject : MonoBehaviour, RTEditor.IRTEditorEventListener
     {
         // When a child without its own EditableObject is picked, the selection moves to the
         // nearest parent EditableObject. The child is removed before the parent is added.
-        if (!base.gameObject.GetComponent<EditableObject>())
+        if (!gameObject.GetComponent<EditableObject>())
         {
 
             RTEditor.EditorObjectSelection selection = RTEditor.EditorObjectSelection.Instance;
