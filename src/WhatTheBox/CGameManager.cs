@@ -200,7 +200,7 @@ namespace WhatTheBox
 				int toReturn = 0;
 				for (int i = 0; i < CPlayerManager.playersList.Count; i++)
 				{
-					// Only players in the Live state count as live.
+					// Only players in the Live state are counted.
 					if (CPlayerManager.playersList[i].state == PlayerState.Live)
 					{
 						toReturn++;
